@@ -26,7 +26,7 @@ namespace Brarania.BusinessLayerLogic
             List<Obstacle> obstacles = QpdServiceImpl.GetAllOfType<Obstacle, ProductSize>(GetAllOtherPartSizes(), false, true);
             // Codes starting with "BOX" are rectangular. Every other code, including cylinders, is
             // treated as circular.
-            obstacles.ForEach(o => o.GeometryType = o.ProductCode.StartsWith("BOX") ? eGeometryType.Rect : eGeometryType.Circular );
+            obstacles.ForEach(o => o.GeometryType = o.ProductCode.StartsWith("BOX") ? eGeometryType.Rectangular : eGeometryType.Circular );
             return obstacles;
         }
 

@@ -18,5 +18,10 @@ namespace Brarania.BusinessLayerEntities
         {
 
         }
+
+        public ElectricProduct DeepClone()
+        {
+            return Utils.DeepClone(this);
+        }
     }
 }

@@ -37,11 +37,11 @@ namespace Brarania.BusinessLayerEntities
 
             switch (this.GeometryType)
             {
-                case eGeometryType.Box:
+                case eGeometryType.Rectangular:
                     qpdParamSb.Append(string.Format("H={0};W={1};L={2};", this.dim1.ToString(), this.dim2.ToString(), this.dim3.ToString()));
                     break;
 
-                case eGeometryType.Cylinder:
+                case eGeometryType.Circular:
                     qpdParamSb.Append(string.Format("H={0};D={1};", this.dim1.ToString(), this.dim2.ToString()));
                     break;
             }

@@ -39,6 +39,10 @@ namespace Brarania.BusinessLayerEntities
         [DataMember]
         public string InfoTextId { get; set; }
 
+        /// <summary>Width and height of the info text written beside the product in the drawing.</summary>
+        public double TextWidth { get; set; } = 500;
+        public double TextHeight { get; set; } = 50;
+
         public QPDProduct()
         {
             Image = new MemoryStream();

@@ -191,7 +191,7 @@ namespace Brarania.AddinApplication
                 var light = editVM.ProductPackage.GetAllLights().First();
                 braraniaPalette.LightVM.OldDeviceHandle = light.Handle;
                 braraniaPalette.LightVM.SelectedMountingType = light.MountingType;
-                braraniaPalette.LightVM.SelectedProductType = eElectricProductType.LightAsset;
+                braraniaPalette.LightVM.SelectedProductType = eElectricProductType.LIGHT;
                 braraniaPalette.LightVM.CurrentElectricProduct = braraniaPalette.LightVM.Lights.FirstOrDefault(l => l.ProductCode.Equals(light.ProductCode));
                 braraniaPalette.Show(BraraniaPalette.Tabs.ElectricProducts);
             }
@@ -203,7 +203,7 @@ namespace Brarania.AddinApplication
                 var light = editVM.ProductPackage.GetAllDistributionBoxes().First();
                 braraniaPalette.LightVM.CurrentElectricProduct = braraniaPalette.LightVM.DistributionBoxes.FirstOrDefault(l => l.ProductCode.Equals(light.ProductCode));
                 braraniaPalette.LightVM.OldDeviceHandle = light.Handle;
-                braraniaPalette.LightVM.SelectedProductType = eElectricProductType.DistributionBox;
+                braraniaPalette.LightVM.SelectedProductType = eElectricProductType.DISTRIBUTION_BOX;
                 braraniaPalette.Show(BraraniaPalette.Tabs.ElectricProducts);
             }
 

@@ -1,0 +1,58 @@
+namespace Brarania.BusinessLayerEntities
+{
+    /// <summary>
+    /// Air side of a device. Callers spell the two sides in several ways; each spelling of a side
+    /// has the same value.
+    /// </summary>
+    public enum eAirSide
+    {
+        Supply = 0,
+        SupplyAir = Supply,
+        supply = Supply,
+        Extract = 1,
+        ExtractAir = Extract,
+        Exhaust = Extract,
+        exhaust = Extract
+    }
+
+    /// <summary>Shape of an obstacle (other part); NULL means none is chosen yet.</summary>
+    public enum eGeometryType
+    {
+        NULL = -1,
+        Rectangular,
+        Circular
+    }
+
+    public enum eElectricProductType
+    {
+        NONE,
+        LIGHT,
+        DISTRIBUTION_BOX
+    }
+
+    /// <summary>Mounting of a light; the value is written to the QPD parameter "MT".</summary>
+    public enum eMountType
+    {
+        NONE,
+        C1,
+        C2,
+        C3,
+        C4,
+        PendantEvacF
+    }
+
+    /// <summary>Kinds of product in a package. The names are written into saved files.</summary>
+    public enum ProductTypes
+    {
+        Hood,
+        Device,
+        Light,
+        DistributionBox,
+        Obstacle
+    }
+}
+
+// The former name of Welvidor.IRTParams, still imported by some files; its types now live there.
+namespace IRTParams
+{
+}
