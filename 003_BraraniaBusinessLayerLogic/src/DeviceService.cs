@@ -64,7 +64,7 @@ namespace Brarania.BusinessLayerLogic
         {
             QpdProductManager productManager = new QpdProductManager("Brarania");
             // Exhaust uses grille families and every other air side uses diffuser families.
-            var neededPartClassID = airside == eAirSide.Exhaust ? partClassId.GrilleGroup : partClassId.DiffuserGroup;
+            var neededPartClassID = airside == eAirSide.Extract ? partClassId.GrilleGroup : partClassId.DiffuserGroup;
             var productFamilies = productManager.GetProductFamilies(cat => (cat as ProductCategory).PartClassID == neededPartClassID, null);
             // We don't want the Exhaust spigot groups
             productFamilies = productFamilies.Where(product => !product.ID.Contains("Exhaust spigot *+*-*")).ToList();

@@ -1,18 +1,10 @@
 namespace Brarania.BusinessLayerEntities
 {
-    /// <summary>
-    /// Air side of a device. Callers spell the two sides in several ways; each spelling of a side
-    /// has the same value.
-    /// </summary>
+    /// <summary>Air side of a device.</summary>
     public enum eAirSide
     {
-        Supply = 0,
-        SupplyAir = Supply,
-        supply = Supply,
-        Extract = 1,
-        ExtractAir = Extract,
-        Exhaust = Extract,
-        exhaust = Extract
+        Supply,
+        Extract
     }
 
     /// <summary>Shape of an obstacle (other part); NULL means none is chosen yet.</summary>

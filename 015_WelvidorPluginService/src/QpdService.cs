@@ -157,7 +157,7 @@ namespace Welvidor.PluginService
         //1.67g
         string textStyle = "BraraniaTextStyle";
         DeviceInfo DevInfo = obj as DeviceInfo;
-        if (DevInfo != null && (DevInfo.Airside == eAirSide.exhaust || DevInfo.Airside == eAirSide.supply) && DevInfo.IsAdditionalText)
+        if (DevInfo != null && (DevInfo.Airside == eAirSide.Extract || DevInfo.Airside == eAirSide.Supply) && DevInfo.IsAdditionalText)
         {
           DevInfo.Position = MagiComAttributeUtils.GetPartAttribute<Point3D>(handle, "/part/position/wcs");
           DevInfo.Direction = MagiComAttributeUtils.GetPartAttribute<Vector3D>(handle, "/part/direction/wcs");

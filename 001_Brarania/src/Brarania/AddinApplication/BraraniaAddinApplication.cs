@@ -164,7 +164,7 @@ namespace Brarania.AddinApplication
 
             else if (editVM.ContainsSupplyDevice())
             {
-                var deviceInfo = editVM.ProductPackage.GetAllDevicesOfAirside(eAirSide.SupplyAir).First();
+                var deviceInfo = editVM.ProductPackage.GetAllDevicesOfAirside(eAirSide.Supply).First();
                 braraniaPalette.SupplyDeviceVM.IsLockedDp = deviceInfo.IsLockedDp;
                 braraniaPalette.SupplyDeviceVM.OldDeviceHandle = deviceInfo.Handle;
                 braraniaPalette.SupplyDeviceVM.RequiredAirflow = deviceInfo.UserGivenReqAirFlow.GetValue();
@@ -177,7 +177,7 @@ namespace Brarania.AddinApplication
 
             else if (editVM.ContainsExtractDevice())
             {
-                var deviceInfo = editVM.ProductPackage.GetAllDevicesOfAirside(eAirSide.ExtractAir).First();
+                var deviceInfo = editVM.ProductPackage.GetAllDevicesOfAirside(eAirSide.Extract).First();
                 braraniaPalette.ExtractDeviceVM.OldDeviceHandle = deviceInfo.Handle;
                 braraniaPalette.ExtractDeviceVM.RequiredAirflow = deviceInfo.UserGivenReqAirFlow.GetValue();
                 braraniaPalette.ExtractDeviceVM.CurrentDeviceFamily = braraniaPalette.ExtractDeviceVM.FindDeviceFamily(deviceInfo.ProductCode);
