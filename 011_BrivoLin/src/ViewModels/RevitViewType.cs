@@ -1,0 +1,15 @@
+namespace BrivoLin.ViewModels
+{
+    /// <summary>
+    /// Art einer Revit-View.
+    /// </summary>
+    public enum RevitViewType
+    {
+        undefined,
+        FloorPlan,
+        CeilingPlan,
+        Elevation,
+        Section,
+        ThreeD
+    }
+}
