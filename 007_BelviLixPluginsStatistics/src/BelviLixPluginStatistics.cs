@@ -10,7 +10,8 @@ namespace BelviLix.Plugins.Statistics
         Production,
         QA,
         Development,
-        Local
+        Local,
+        BelviLixTelemetryServer = Production
     }
 
     public enum Action
@@ -18,7 +19,15 @@ namespace BelviLix.Plugins.Statistics
         Insert,
         ManualUpdate,
         ReplaceUpdate,
-        AutoUpdate
+        AutoUpdate,
+        Update,
+        Resize,
+        PropertyChange,
+        DeviceInserted,
+        Inserted,
+        Create,
+        Delete,
+        Replace
     }
 
     public class PluginStatistics

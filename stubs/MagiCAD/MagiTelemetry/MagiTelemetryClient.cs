@@ -1,0 +1,95 @@
+// Stand-in for the MEP CAD application's telemetry library (MagiTelemetry.Lib), written from
+// the calls of 007 BelviLix.Plugins.Statistics. The client sends nothing over the network: it
+// keeps the events it is sent and on Close appends them to a local file, one line each. The file
+// is named by the environment variable MAGITELEMETRY_EVENTS_FILE, else
+// %TEMP%\MagiTelemetry\<clientId>_<server>.log.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MagiTelemetry.Lib.Classes;
+
+namespace MagiTelemetry.Lib
+{
+    public static class MagiTelemetryClient
+    {
+        private static ITelemetryClient defaultClient;
+
+        public static void Initialize(string clientId, Server server)
+        {
+            defaultClient = CreateClient(clientId, server);
+        }
+
+        public static ITelemetryClient CreateClient(string clientId, Server server)
+        {
+            string file = Environment.GetEnvironmentVariable("MAGITELEMETRY_EVENTS_FILE");
+            if (string.IsNullOrEmpty(file))
+                file = Path.Combine(Path.GetTempPath(), "MagiTelemetry", clientId + "_" + server + ".log");
+            return new FileTelemetryClient(file, server);
+        }
+
+        private class FileTelemetryClient : ITelemetryClient
+        {
+            private readonly string file;
+            private readonly Server server;
+            private readonly List<string> pending = new List<string>();
+
+            public FileTelemetryClient(string file, Server server)
+            {
+                this.file = file;
+                this.server = server;
+            }
+
+            public void SendEvent(string eventName, object data)
+            {
+                lock (pending)
+                    pending.Add(server + "\t" + eventName + "\t" + Describe(data));
+            }
+
+            public void Close()
+            {
+                lock (pending)
+                {
+                    if (pending.Count == 0)
+                        return;
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
+                    File.AppendAllLines(file, pending);
+                    pending.Clear();
+                }
+            }
+
+            // Public properties, or public fields where there are none, as name=value pairs.
+            private static string Describe(object data)
+            {
+                if (data == null)
+                    return string.Empty;
+                Type type = data.GetType();
+                IEnumerable<string> pairs = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                    .Where(p => p.GetIndexParameters().Length == 0)
+                    .Select(p => p.Name + "=" + p.GetValue(data, null));
+                if (!pairs.Any())
+                    pairs = type.GetFields(BindingFlags.Public | BindingFlags.Instance)
+                        .Select(f => f.Name + "=" + f.GetValue(data));
+                return string.Join(";", pairs);
+            }
+        }
+    }
+}
+
+namespace MagiTelemetry.Lib.Classes
+{
+    public enum Server
+    {
+        Production = 0,
+        QA = 1,
+        Development = 2,
+        Local = 3
+    }
+
+    public interface ITelemetryClient
+    {
+        void SendEvent(string eventName, object data);
+        void Close();
+    }
+}
