@@ -2,7 +2,7 @@ using System;
  using System.Reflection;
  using System.Resources;
  using System.Runtime.InteropServices;
- using BelviLix.Plugins.Models.CustomerData;
+ using static BelviLix.Plugins.Models.CustomerData;
 
 // General Information about an assembly is controlled through the following 
 // set of attributes. Change these attribute values to modify the information

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using BelviLix.Plugins.Common;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Hood;
 using BelviLixProjectSystem = BelviLix.Plugins.Models.BelviLixProject.BelviLixProjectSystem;
 

@@ -6,7 +6,7 @@ using System.Windows;
 using Microsoft.Win32;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.HoodProject;
 using BelviLix.Plugins.Services;
 using BelviLix.Plugins.Statistics;
@@ -73,7 +73,7 @@ namespace BelviLix.Plugins.Application.HoodProject
                                 // Schema validation runs only after the manufacturer check, so a
                                 // file from another maker gets that message, not the schema
                                 // errors.
-                                var xmlValid = valid.ValidateWithEmbeddedSchemas(xmlContent, schemasList, out reason);
+                                var xmlValid = valid.ValidateWithEmbeddedSchemas(xmlContent, schemasList, ref reason);
                                 if (xmlValid)
                                 {
                                     // HoodConnModule is used without a null check here, unlike in

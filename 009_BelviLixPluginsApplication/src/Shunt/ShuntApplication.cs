@@ -124,7 +124,7 @@ namespace BelviLix.Plugins.Application.Shunt
 
             var msgBoxIcon = MessageBoxImage.Information;
             string resMsg = null;
-            var opStatus = ShuntService.UpdateSingleShunt(belviLixShunt, customerShunt, ref resMsg);
+            var opStatus = ShuntService.UpdateSingleShunt(belviLixShunt, customerShunt, out resMsg);
             // -1 means failure. Every other status is cast straight to Action for statistics, so
             // status codes must match Action values.
             switch (opStatus)

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using BelviLix.Plugins.Application.ViewModels;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 
 namespace BelviLix.Plugins.Application.Ventilation
 {

@@ -8,7 +8,7 @@ using System.Windows.Threading;
 using BelviLix.Plugins.Application.Converters;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Extensions;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using System.IO;
 
 namespace BelviLix.Plugins.Application.Ventilation

@@ -1,4 +1,4 @@
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

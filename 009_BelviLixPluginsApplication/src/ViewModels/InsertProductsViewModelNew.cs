@@ -8,7 +8,7 @@ using System.Windows.Media.Imaging;
 using BelviLix.Plugins.Application.Properties;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Extensions;
 using BelviLix.Plugins.Models.Spaces;
 using BelviLix.Plugins.QPD;

@@ -3,7 +3,7 @@ using BelviLix.Plugins.Application.Properties;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Converters;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Pump;
 using System;
 using System.Globalization;

@@ -3,7 +3,7 @@ using System.Windows;
 using BelviLix.Plugins.Application.Space;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Application.Ventilation;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 
 namespace BelviLix.Plugins.Application.Views
 {

@@ -3,7 +3,7 @@ using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Services.SystemService.ViewModels;
 using System.Windows;
 using BelviLix.Plugins.Application.Properties;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 
 namespace BelviLix.Plugins.Application.Views
 {

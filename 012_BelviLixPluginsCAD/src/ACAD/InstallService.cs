@@ -2,7 +2,7 @@ using g3 = Teigha.Geometry;
 using System;
 using System.Windows.Media.Media3D;
 using BelviLix.Plugins.CAD.Utils;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 
 namespace BelviLix.Plugins.CAD.ACAD
 {

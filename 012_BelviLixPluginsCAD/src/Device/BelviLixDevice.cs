@@ -1,5 +1,5 @@
 using BelviLix.Plugins.MagiCOM;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

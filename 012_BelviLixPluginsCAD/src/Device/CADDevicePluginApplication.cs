@@ -5,7 +5,7 @@ using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using Bricscad.Runtime;
 using BelviLix.Plugins.Application.Device;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Device;
 using BelviLix.Plugins.Utils;
 using Teigha.Runtime;

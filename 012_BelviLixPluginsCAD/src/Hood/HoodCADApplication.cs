@@ -4,7 +4,7 @@ using Bricscad.ApplicationServices;
 using BelviLix.Plugins.Application.Hood;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.MagiCOM;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Project;
 using BelviLix.Plugins.Utils;
 using BelviLix.Plugins.CAD.ACAD;

@@ -12,7 +12,7 @@ using BelviLix.Plugins.CAD.Water;
 using BelviLix.Plugins.Utils;
 using BelviLix.Plugins.CAD.Utils;
 using BelviLix.Plugins.Services;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Hood;
 using BelviLix.Plugins.Application.Cursor;
 

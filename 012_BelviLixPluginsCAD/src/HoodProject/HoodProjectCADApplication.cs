@@ -5,7 +5,7 @@ using BelviLix.Plugins.Application.Views;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Controllers;
 using BelviLix.Plugins.MagiCOM;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.Services;
 using System;

@@ -5,7 +5,7 @@ using BelviLix.Plugins.CAD.Utils;
 using static BelviLix.Plugins.CAD.Utils.JigglerUtils;
 using BelviLix.Plugins.CAD.ViewModels;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Extensions;
 using BelviLix.Plugins.Models.HoodProject;
 using BelviLix.Plugins.Models.ManualHangerCreation;

@@ -6,7 +6,7 @@ using BelviLix.Plugins.Application.Piping;
 using BelviLix.Plugins.CAD.ACAD;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.MagiCOM;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 
 namespace BelviLix.Plugins.CAD.Piping
 {

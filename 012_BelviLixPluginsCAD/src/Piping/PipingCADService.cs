@@ -7,7 +7,7 @@ using BelviLix.Plugins.CAD.Utils;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.McCadClient.CLI;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Pump;
 using BelviLix.Plugins.MagiCOM;
 using BelviLix.Plugins.QPD;

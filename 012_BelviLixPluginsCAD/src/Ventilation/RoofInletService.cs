@@ -7,7 +7,7 @@ using BelviLix.Plugins.MagiCOM;
 using System.Windows.Media.Media3D;
 using BelviLix.Plugins.CAD.Utils.AutoCAD;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 
 namespace BelviLix.Plugins.CAD.Ventilation
 {

@@ -233,7 +233,7 @@ namespace BelviLix.Plugins.CAD.Ventilation
                             Vector3D normalVectorUcs = new Vector3D(0, 0, 1);
                             // CL stays 0 when the geometry parameters have no CL value.
                             short CL = 0;
-                            variant.GetGeometryModelParameterValue("CL", ref CL);
+                            variant.GetGeometryModelParameterValue("CL", out CL);
                             var offsetVectorUcs = ACADUtils.TransformByUCSNoInverse(new Point3D(0, 0, variant.Offset));
 
                             part = magiCom.CreateAirTerminalDevice(airDevice.Class, variantProductCode, airDevice.ID, airDevice.GetSelectedVariantId(),

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Devices.Models;
-using BelviLix.Plugins.MagiQpd;
 
 namespace BelviLix.Plugins.Models.Extensions
 {

@@ -18,6 +18,17 @@ namespace BelviLix.Plugins.Models.Shunt
         [XmlElement("p_id")]
         public string ProductId { get; set; } = NewId();
 
+        /// <summary>
+        /// CalcStatus codes of the calculation tool: 0 updated, 1 error, 2 new unit (with a
+        /// warning).
+        /// </summary>
+        public enum CalculationStatus
+        {
+            Updated = 0,
+            Error = 1,
+            New = 2
+        }
+
         [XmlIgnore] public const string Class = "hShuntStationType";
         [XmlIgnore] public const double QvTolPrs = 5.0;
         [XmlIgnore] public const double DpTolPrs = 5.0;

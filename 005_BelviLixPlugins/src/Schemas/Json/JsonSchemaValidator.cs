@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using BelviLix.Plugins.Common;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using NJsonSchema;
 
 namespace BelviLix.Plugins.Schemas.Json

@@ -12,7 +12,7 @@ using BelviLix.Plugins.Application.Ventilation;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Extensions;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Extensions;
 using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.QPD;

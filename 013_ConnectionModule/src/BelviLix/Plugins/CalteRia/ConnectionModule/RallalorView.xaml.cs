@@ -14,7 +14,7 @@ using BelviLix.Plugins.Application.EssentialObjects.License;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Extensions;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using Runtime = EO.Base.Runtime;
 
 namespace BelviLix.Plugins.CalteRia.ConnectionModule

@@ -1,0 +1,13 @@
+namespace BelviLix.Plugins.Common
+{
+    /// <summary>
+    /// Product behaviours written into the product data as their integer values.
+    /// </summary>
+    public enum Behavior
+    {
+        ShuntValveConfTypeDisabledInPP,
+        ShuntValveKVValuesDisabledInPP,
+        ShuntSizingFlowDisabledInPP,
+        ShuntTempDiffDisabledinPP
+    }
+}
