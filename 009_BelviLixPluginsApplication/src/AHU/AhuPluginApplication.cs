@@ -11,7 +11,7 @@ using BelviLix.Plugins.Extensions;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
 using BelviLix.Plugins.Models.Ventilation;
-using BelviLix.Plugins.Utils;
+using static BelviLix.Plugins.Utils;
 using BelviLix.Plugins.Views;
 using Microsoft.Win32;
 using Newtonsoft.Json;

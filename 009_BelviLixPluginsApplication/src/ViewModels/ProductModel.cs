@@ -8,9 +8,9 @@ using BrivoLin.ViewModels;
 using BelviLix.Plugins.Common;
 using System.Windows;
 using BelviLix.Plugins.Models.Spaces;
-using BelviLix.Plugins.Common.Utils;
+using static BelviLix.Plugins.Utils;
 using System.Windows.Media.Media3D;
-using MagiDefines;
+using static BelviLix.Plugins.MagiDefines;
 using ODBCAccess;
 
 namespace BelviLix.Plugins.Application.ViewModels

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using BelviLix.Plugins.Exceptions;
-using BelviLix.Plugins.Utils;
+using static BelviLix.Plugins.Utils;
 using BelviLix.Plugins.CAD.ACAD;
 using System.Xml.Serialization;
 using Bricscad.ApplicationServices;

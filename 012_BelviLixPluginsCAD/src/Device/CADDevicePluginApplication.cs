@@ -7,7 +7,7 @@ using Bricscad.Runtime;
 using BelviLix.Plugins.Application.Device;
 using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Device;
-using BelviLix.Plugins.Utils;
+using static BelviLix.Plugins.Utils;
 using Teigha.Runtime;
 
 using BelviLix.Plugins.MagiCOM;

@@ -6,7 +6,7 @@ using BelviLix.Plugins.Common;
 using BelviLix.Plugins.MagiCOM;
 using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Project;
-using BelviLix.Plugins.Utils;
+using static BelviLix.Plugins.Utils;
 using BelviLix.Plugins.CAD.ACAD;
 using System;
 using System.Windows;

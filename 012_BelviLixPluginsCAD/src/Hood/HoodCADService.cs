@@ -9,7 +9,7 @@ using BelviLix.Plugins.Models.Project;
 using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.CAD.Drainage;
 using BelviLix.Plugins.CAD.Water;
-using BelviLix.Plugins.Utils;
+using static BelviLix.Plugins.Utils;
 using BelviLix.Plugins.CAD.Utils;
 using BelviLix.Plugins.Services;
 using static BelviLix.Plugins.Models.CustomerData;

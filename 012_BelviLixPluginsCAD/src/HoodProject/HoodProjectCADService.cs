@@ -13,7 +13,7 @@ using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.MagiCOM;
 using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.Services;
-using BelviLix.Plugins.Utils;
+using static BelviLix.Plugins.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
