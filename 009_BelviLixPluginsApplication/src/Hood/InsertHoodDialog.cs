@@ -6,7 +6,7 @@ using System.Windows.Input;
 using BelviLix.Plugins.Common;
 using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Hood;
-using BelviLixProjectSystem = BelviLix.Plugins.Models.BelviLixProject.BelviLixProjectSystem;
+using BelviLixProjectSystem = BelviLix.Plugins.BelviLixProjectSystem;
 
 namespace BelviLix.Plugins.Application.Hood
 {
