@@ -1,10 +1,10 @@
 using BelviLix.Plugins.MagiCOM;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using BelviLix.Plugins.Exceptions;
-using BelviLix.Plugins.Utils;
+using static BelviLix.Plugins.Utils;
 using BelviLix.Plugins.CAD.ACAD;
 using System.Xml.Serialization;
 using Bricscad.ApplicationServices;

@@ -9,10 +9,10 @@ using BelviLix.Plugins.Models.Project;
 using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.CAD.Drainage;
 using BelviLix.Plugins.CAD.Water;
-using BelviLix.Plugins.Utils;
+using static BelviLix.Plugins.Utils;
 using BelviLix.Plugins.CAD.Utils;
 using BelviLix.Plugins.Services;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Hood;
 using BelviLix.Plugins.Application.Cursor;
 
