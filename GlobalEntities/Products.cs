@@ -53,7 +53,7 @@ namespace Welvidor.GlobalEntities
         public string ProductCode { get; set; }
         public string Description { get; set; }
         public ItemType Type { get; set; }
-        public Welvidor.PluginService.partClassId PartClassID { get; set; }
+        public MagiQpdSrv.partClassId PartClassID { get; set; }
         public IEnumerable<ProductItem> SubProductItems { get; set; }
     }
 
@@ -73,21 +73,5 @@ namespace Welvidor.GlobalEntities
     {
         public string ID { get; set; }
         public string Name { get; set; }
-    }
-}
-
-namespace Welvidor.PluginService
-{
-    /// <summary>
-    /// The part class of a product database node. It stands in this namespace so that the plug-in
-    /// service and the services that use it see it.
-    /// </summary>
-    public enum partClassId
-    {
-        none,
-        PtHousing,
-        GrilleGroup,
-        DiffuserGroup,
-        VentilationHood
     }
 }

@@ -37,10 +37,10 @@ namespace Welvidor.PluginService
 
         /// <summary>
         /// This creates an MText in model space on the "Brarania texts" layer, creating that layer
-        /// if needed. It returns the new ObjectId boxed as object. The document is locked because
+        /// if needed. It returns the new ObjectId. The document is locked because
         /// the database is modified.
         /// </summary>
-        public static object CreateMultilineText(string text, System.Windows.Media.Media3D.Point3D point, Vector3d direction, double width, string styleName, double defaultTextHeight)
+        public static ObjectId CreateMultilineText(string text, System.Windows.Media.Media3D.Point3D point, Vector3d direction, double width, string styleName, double defaultTextHeight)
         {
             // create the insertion point for the MultilineText
             Point3d insertPoint = new Point3d(point.X, point.Y, point.Z);

@@ -112,7 +112,7 @@ namespace Welvidor.PluginService
             {
                 // Each system costs four separate attribute reads, so a group of n systems makes
                 // 4n+1 COM calls.
-                result.Add(new BelviLixSystem(MagiComAttributeUtils.GetPartAttribute<string>("", "/Project/" + SystemName + "/System[" + i + "]/ID"), MagiComAttributeUtils.GetPartAttribute<string>("", "/Project/" + SystemName + "/System[" + i + "]/Name"), (MagiDefines.EWA_SystemType)MagiComAttributeUtils.GetPartAttribute<int>("", "/Project/" + SystemName + "/System[" + i + "]/Type/ID"), MagiComAttributeUtils.GetPartAttribute<string>("", "/Project/" + SystemName + "/System[" + i + "]/UserCode")));
+                result.Add(new BelviLixSystem(MagiComAttributeUtils.GetPartAttribute<string>("", "/Project/" + SystemName + "/System[" + i + "]/ID"), MagiComAttributeUtils.GetPartAttribute<string>("", "/Project/" + SystemName + "/System[" + i + "]/Name"), (global::MagiDefines.EWA_SystemType)MagiComAttributeUtils.GetPartAttribute<int>("", "/Project/" + SystemName + "/System[" + i + "]/Type/ID"), MagiComAttributeUtils.GetPartAttribute<string>("", "/Project/" + SystemName + "/System[" + i + "]/UserCode")));
             }
             return result;
         }

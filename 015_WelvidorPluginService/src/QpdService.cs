@@ -257,7 +257,7 @@ namespace Welvidor.PluginService
       // The new part is dragged to its final place. If the drag does not finish, the part is
       // erased, so a cancelled placement leaves nothing behind.
       JigglerUtils.JigglingResult result = JigglerUtils.Jigg(working_handles, flowstart_position, true, false, true);
-      if (result != JigglerUtils.JigglingResult.FINISHED)
+      if (result != JigglerUtils.JigglingResult.JigglingResultOk)
       {
         MagiComUtils.ErasePart(working_handles);
         // This only changes the local copy. The caller's handle still points to the erased part.
