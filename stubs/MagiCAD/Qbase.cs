@@ -20,14 +20,17 @@ namespace Qbase
     }
 
     /// <summary>
-    /// One open product database file. A record is made current by fetchEqualRec or createRec; the
-    /// get/set calls work on the current record, and saveRec writes the file.
+    /// One open product database file. A record is made current by fetchEqualRec, fetchFirstRec/
+    /// fetchNextRec or createRec; the get/set calls work on the current record, and saveRec writes
+    /// the file.
     /// </summary>
     public class CQbaseFile
     {
         private QpdFile file;
         private string filePath;
         private QpdNode current;
+        private List<QpdNode> scan;
+        private int scanPos;
 
         /// <summary>
         /// Opens (or with create, makes a new empty) database file. The data dictionary file must
@@ -64,6 +67,42 @@ namespace Qbase
         {
             current = file == null ? null : file.FindRecord(recType, key);
             return current != null;
+        }
+
+        /// <summary>Makes the first record of the type (0: of any type) current, in file order; fetchNextRec goes on from it.</summary>
+        public bool fetchFirstRec(uint recType)
+        {
+            scan = file == null ? new List<QpdNode>() : file.AllNodes().Where(n => n.IsRecord && (recType == 0 || n.RecType == recType)).ToList();
+            scanPos = 0;
+            current = scan.FirstOrDefault();
+            return current != null;
+        }
+
+        public bool fetchNextRec()
+        {
+            scanPos++;
+            current = scan != null && scanPos < scan.Count ? scan[scanPos] : null;
+            return current != null;
+        }
+
+        /// <summary>Type, key and product code of the current record.</summary>
+        public bool getRecInfo(ref uint recType, ref string key, ref string code)
+        {
+            if (current == null)
+                return false;
+            recType = current.RecType;
+            key = current.Key;
+            code = current.Code;
+            return true;
+        }
+
+        public bool setRecCode(string code, string description)
+        {
+            if (current == null)
+                return false;
+            current.Code = code ?? "";
+            current.Desc = description ?? "";
+            return true;
         }
 
         public bool createRec(uint recType, string key)
