@@ -5,27 +5,20 @@ using System.IO.Compression;
 using System.Linq;
 using System.Windows;
 using BelviLix.Plugins.Application.ConnectionModule;
-using BelviLix.Plugins.Database;
-using BelviLix.Plugins.DatabaseTools;
 using BelviLix.Plugins.Extensions;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
 using BelviLix.Plugins.Models.Ventilation;
 using static BelviLix.Plugins.Utils;
-using BelviLix.Plugins.Views;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using AirDevice = BelviLix.Plugins.Models.Ventilation.AirDevice;
 using Action = BelviLix.Plugins.Statistics.Action;
 using ExtensionMethods = BelviLix.Plugins.Extensions.ExtensionMethods;
-using BelviLix.Plugins.Logging;
-using BelviLix.Plugins.Products;
 using BelviLix.Plugins.Services;
-using BelviLix.Plugins.Services.Datasource;
-using BelviLix.Plugins.Services.Product;
-using BelviLix.Plugins.Views.AHU;
 using QPReader;
 using BelviLix.Plugins.QPD;
+using BelviLix.Plugins.Common;
 
 namespace BelviLix.Plugins.Application.AHU
 {

@@ -16,7 +16,7 @@ using EO.WebEngine;
 
 using BelviLix.Plugins.Application.Cursor;
 using BelviLix.Plugins.Application.Browser;
-using CustomerSpecificData = BelviLix.Plugins.Models.CustomerData.CustomerSpecificData;
+using static BelviLix.Plugins.Models.CustomerData;
 using MenuItem = EO.WebBrowser.MenuItem;
 using Timer = System.Timers.Timer;
 

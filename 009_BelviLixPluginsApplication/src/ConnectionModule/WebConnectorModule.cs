@@ -479,7 +479,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
         /// </summary>
         public string GetPluginUiPath()
         {
-            var executingLoc = System.Reflection.Assembly.GetAssembly(typeof(Common.Utils)).Location;
+            var executingLoc = System.Reflection.Assembly.GetAssembly(typeof(BelviLix.Plugins.Utils)).Location;
             var executionDirectory = Directory.GetParent(executingLoc).ToString();
             var pluginUiPath = executionDirectory + "//PluginUI.exe";
 

@@ -16,6 +16,6 @@ namespace BelviLix.Plugins.Application.Hood
         /// Callers use the returned hood to build InsertHoodDialog, so it needs at least one
         /// module.
         /// </summary>
-        public abstract Models.Hood.Hood StartInsertOperation();
+        public abstract BelviLix.Plugins.Models.Hood.Hood StartInsertOperation();
     }
 }

@@ -38,7 +38,7 @@ namespace BelviLix.Plugins.Application.Hood
         /// Every list argument must be non-null, and the hood must have at least one module,
         /// because First() reads the height of the first module and throws on an empty list.
         /// </summary>
-        public InsertHoodDialog(Models.Hood.Hood hood, List<BelviLixProjectSystem> supplySystems,
+        public InsertHoodDialog(BelviLix.Plugins.Models.Hood.Hood hood, List<BelviLixProjectSystem> supplySystems,
             List<BelviLixProjectSystem> extractSystems, List<BelviLixProjectSystem> drainageSystems, List<BelviLixProjectSystem> waterSystems)
         {
             InitializeComponent();

@@ -57,7 +57,7 @@ namespace BelviLix.Plugins.Application.HoodProject
                         try
                         {
                             var xmlContent = reader.ReadToEnd();
-                            var hoodProject = XmlSerializeUtils.DeserializeObject<Models.HoodProject.HoodProject>(xmlContent);
+                            var hoodProject = XmlSerializeUtils.DeserializeObject<BelviLix.Plugins.Models.HoodProject.HoodProject>(xmlContent);
                             hoodProject.HoodProjectTempPath = Path.GetDirectoryName(filepath);
                             // Every product must name the configured manufacturer, compared
                             // case-insensitively as a substring; a project with no products passes

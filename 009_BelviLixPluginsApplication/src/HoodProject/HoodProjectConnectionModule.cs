@@ -14,12 +14,12 @@ namespace BelviLix.Plugins.Application.HoodProject
         /// <summary>
         /// A null return means nothing is inserted; CommandInsert checks for this.
         /// </summary>
-        public abstract Models.HoodProject.HoodProject StartInsertOperation(System.Version pluginVersion, 
+        public abstract BelviLix.Plugins.Models.HoodProject.HoodProject StartInsertOperation(System.Version pluginVersion, 
             string applicationName, int operation);
         /// <summary>
         /// CommandImport reads Count on the result, so implementations should return an empty list,
         /// not null.
         /// </summary>
-        public abstract List<HoodData> StartImportOperation(Models.HoodProject.HoodProject project, HoodProjectService service); 
+        public abstract List<HoodData> StartImportOperation(BelviLix.Plugins.Models.HoodProject.HoodProject project, HoodProjectService service); 
     }
 }

@@ -60,7 +60,7 @@ namespace BelviLix.Plugins.Application.ProgressBar
             // 
             // PluginProgressBarForm
             // 
-            this.AutoScaleRallalorns = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(344, 61);
             this.Controls.Add(this.progressBar1);

@@ -26,8 +26,8 @@ namespace BelviLix.Plugins.Application.Shunt
         /// Filled by CommandRecalculate and read later by UpdateRecalculatedShunts. Entry i of this
         /// list, recalcShuntList and calcReportList must describe the same shunt.
         /// </summary>
-        private Models.Shunt.Shunts belviLixShuntList;
-        private List<Models.Shunt.Shunt> recalcShuntList;
+        private BelviLix.Plugins.Models.Shunt.Shunts belviLixShuntList;
+        private List<BelviLix.Plugins.Models.Shunt.Shunt> recalcShuntList;
         private List<CalculationReportItem> calcReportList;
 
         public ShuntApplication(string pluginName) : base(pluginName)
@@ -85,7 +85,7 @@ namespace BelviLix.Plugins.Application.Shunt
             }
         }
 
-        public virtual void CommandUpdate(Models.Shunt.Shunt belviLixShunt = null, int webApp = 1, string userPrompt = null)
+        public virtual void CommandUpdate(BelviLix.Plugins.Models.Shunt.Shunt belviLixShunt = null, int webApp = 1, string userPrompt = null)
         {
             if (belviLixShunt == null)
                 return;
@@ -142,14 +142,14 @@ namespace BelviLix.Plugins.Application.Shunt
             MessageBox.Show(resMsg, "Update single shunt unit", MessageBoxButton.OK, msgBoxIcon);
         }
 
-        public virtual void CommandRecalculate(Models.Shunt.Shunts shunts = null, int webApp = 1, string userPrompt = null)
+        public virtual void CommandRecalculate(BelviLix.Plugins.Models.Shunt.Shunts shunts = null, int webApp = 1, string userPrompt = null)
         {
             if (shunts == null)
                 return;
 
             // Reset on every run so that a previous selection cannot leak into the report
             // callback.
-            belviLixShuntList = new Models.Shunt.Shunts();
+            belviLixShuntList = new BelviLix.Plugins.Models.Shunt.Shunts();
             var shuntsWithReqPressure = 0;
             var supplySystems = new List<BelviLixProjectSystem>();
             var returnSystems = new List<BelviLixProjectSystem>();
@@ -208,7 +208,7 @@ namespace BelviLix.Plugins.Application.Shunt
             }
         }
 
-        public virtual void CommandMirror(Models.Shunt.Shunt originalShunt = null, string userPrompt = null)
+        public virtual void CommandMirror(BelviLix.Plugins.Models.Shunt.Shunt originalShunt = null, string userPrompt = null)
         {
             try
             {
@@ -238,7 +238,7 @@ namespace BelviLix.Plugins.Application.Shunt
         /// Inserts one copy on each confirmed dialog and repeats until the dialog is cancelled. The
         /// same shunt object is reused for every copy.
         /// </summary>
-        public virtual void CommandCopy(Models.Shunt.Shunt copiedShunt = null, string userPrompt = null)
+        public virtual void CommandCopy(BelviLix.Plugins.Models.Shunt.Shunt copiedShunt = null, string userPrompt = null)
         {
             if (copiedShunt == null)
                 return;
@@ -272,7 +272,7 @@ namespace BelviLix.Plugins.Application.Shunt
                     copiedShunt.UserCode = dialog.SelectedUserCode;
                     // A fresh ID keeps each inserted copy distinct from the source and from
                     // earlier copies.
-                    copiedShunt.ProductId = Models.Shunt.Shunt.NewId();
+                    copiedShunt.ProductId = BelviLix.Plugins.Models.Shunt.Shunt.NewId();
 
                     if (ShuntService.InsertShunt(copiedShunt))
                     {
@@ -287,7 +287,7 @@ namespace BelviLix.Plugins.Application.Shunt
             }
         }
 
-        public virtual void CommandView(Models.Shunt.Shunt shunt = null, string userPrompt = null)
+        public virtual void CommandView(BelviLix.Plugins.Models.Shunt.Shunt shunt = null, string userPrompt = null)
         {
             if (shunt == null)
                 return;
@@ -333,7 +333,7 @@ namespace BelviLix.Plugins.Application.Shunt
             return calcReportList;
         }
 
-        private bool CheckSystemsBalanceCalculation(Models.Shunt.Shunts shunts)
+        private bool CheckSystemsBalanceCalculation(BelviLix.Plugins.Models.Shunt.Shunts shunts)
         {
             foreach (var belviLixShunt in shunts)
             {
@@ -414,7 +414,7 @@ namespace BelviLix.Plugins.Application.Shunt
             }
         }
 
-        private double? GetPrimarySystemPressure(Models.Shunt.Shunt shunt, List<BelviLixProjectSystem> systems)
+        private double? GetPrimarySystemPressure(BelviLix.Plugins.Models.Shunt.Shunt shunt, List<BelviLixProjectSystem> systems)
         {
             // Also returns null for other shunt types, so a null result does not always mean the
             // read failed.
@@ -429,7 +429,7 @@ namespace BelviLix.Plugins.Application.Shunt
             return primSystemPressure;
         }
 
-        private void GenerateCalculationReport(ref List<Models.Shunt.Shunt> recalculatedShunts, List<Models.Shunt.Shunt> originalShunts)
+        private void GenerateCalculationReport(ref List<BelviLix.Plugins.Models.Shunt.Shunt> recalculatedShunts, List<BelviLix.Plugins.Models.Shunt.Shunt> originalShunts)
         {
             calcReportList = new List<CalculationReportItem>();
             foreach (var recalculatedShunt in recalculatedShunts)
@@ -463,7 +463,7 @@ namespace BelviLix.Plugins.Application.Shunt
             }
         }
 
-        private bool ShuntPrimaryCircuitBalanced(Models.Shunt.Shunt shunt)
+        private bool ShuntPrimaryCircuitBalanced(BelviLix.Plugins.Models.Shunt.Shunt shunt)
         {
             // Without a main pump no driving pressure is demanded, so only the primary flow is
             // checked.
@@ -480,12 +480,12 @@ namespace BelviLix.Plugins.Application.Shunt
             return true;
         }
 
-        private bool ShuntSecondaryCircuitBalanced(Models.Shunt.Shunt shunt)
+        private bool ShuntSecondaryCircuitBalanced(BelviLix.Plugins.Models.Shunt.Shunt shunt)
         {
             return !(shunt.SecCircuit.PressureDrop_pa <= 0 || shunt.SecCircuit.Flow_ls <= 0);
         }
 
-        private void SetShuntSystemIDsAndTemperatures(ref Models.Shunt.Shunt customerShunt, PrimaryCircuit primCircuit, SecondaryCircuit secCircuit)
+        private void SetShuntSystemIDsAndTemperatures(ref BelviLix.Plugins.Models.Shunt.Shunt customerShunt, PrimaryCircuit primCircuit, SecondaryCircuit secCircuit)
         {
             customerShunt.PrimCircuit.SystemId1 = primCircuit.SystemId1;
             customerShunt.PrimCircuit.SystemId2 = primCircuit.SystemId2;
@@ -497,7 +497,7 @@ namespace BelviLix.Plugins.Application.Shunt
             customerShunt.SecCircuit.TempReturn = secCircuit.TempReturn;
         }
 
-        private void UpdateShuntQModelParams(ref Models.Shunt.Shunt customerShunt, Models.Shunt.Shunt belviLixShunt)
+        private void UpdateShuntQModelParams(ref BelviLix.Plugins.Models.Shunt.Shunt customerShunt, BelviLix.Plugins.Models.Shunt.Shunt belviLixShunt)
         {
             // Prepends the six-character marker taken from the drawing's shunt. For example
             // "A=1;SID=L;B=2" gives "SID=L;" at the front. Both QModelParams must be non-null.

@@ -15,9 +15,9 @@ namespace BelviLix.Plugins.Application.Shunt
     /// </summary>
     public abstract class ShuntConnectionModule : BaseConnectionModule
     {
-        public abstract Models.Shunt.Shunt StartInsertOperation(PrimaryCircuit primCircuit, SecondaryCircuit secCircuit);
-        public abstract Models.Shunt.Shunt StartUpdateOperation(Models.Shunt.Shunt shunt);
-        public abstract List<Models.Shunt.Shunt> StartRecalculateOperation(Models.Shunt.Shunts shunts, ref int resCode, ref string resMsg);
+        public abstract BelviLix.Plugins.Models.Shunt.Shunt StartInsertOperation(PrimaryCircuit primCircuit, SecondaryCircuit secCircuit);
+        public abstract BelviLix.Plugins.Models.Shunt.Shunt StartUpdateOperation(BelviLix.Plugins.Models.Shunt.Shunt shunt);
+        public abstract List<BelviLix.Plugins.Models.Shunt.Shunt> StartRecalculateOperation(BelviLix.Plugins.Models.Shunt.Shunts shunts, ref int resCode, ref string resMsg);
 
         /// <summary>
         /// The legacy operations return an empty string unless a subclass overrides them.

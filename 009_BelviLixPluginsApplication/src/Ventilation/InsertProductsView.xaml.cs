@@ -32,7 +32,7 @@ namespace BelviLix.Plugins.Application.Ventilation
             ProductList.ItemsSource = viewModel.ProductModels;
 
             var viewTitleText = viewModel.Products.Count > 1 ? Properties.Resources.InsertProductsViewTitleText : Properties.Resources.InsertText;
-            var appVersion = Models.CustomerData.CustomerSpecificData.PluginAppVersion;
+            var appVersion = BelviLix.Plugins.Models.CustomerData.CustomerSpecificData.PluginAppVersion;
             var appVersionAsStr = appVersion == null ? string.Empty : appVersion.ToStringType(".", 1);
 
             Title = CustomerSpecificData.ApplicationName + " " + appVersionAsStr + " - " + viewTitleText;

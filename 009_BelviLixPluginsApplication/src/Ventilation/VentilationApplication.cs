@@ -129,7 +129,7 @@ namespace BelviLix.Plugins.Application.Ventilation
             var fanCoil = VentilationConnModule.StartInsertFanCoilOperation(selVm);
             if (fanCoil == null) return;
 
-            var result = VentilationService.InsertAirDevice(fanCoil, insertMode, systems: systems);
+            var result = VentilationService.InsertAirDevice(fanCoil, insertMode, preSelectedSystems: systems);
             if (result != null)
             {
                 AddStatistics(this, StatisticsAction.Insert, fanCoil.GetProductCodeAll(), result,
@@ -153,10 +153,10 @@ namespace BelviLix.Plugins.Application.Ventilation
 
                 if (selectedFanCoil == null)
                 {
-                    dialogRes = MessageBox.Show($"Selected object is not {Models.CustomerData.CustomerSpecificData.ManufacturerName}" +
+                    dialogRes = MessageBox.Show($"Selected object is not {BelviLix.Plugins.Models.CustomerData.CustomerSpecificData.ManufacturerName}" +
                                                 $@" fan coil product.{Environment.NewLine}Please select a correct product.",
-                        Models.CustomerData.CustomerSpecificData.ApplicationName + " " +
-                        Models.CustomerData.CustomerSpecificData.PluginAppVersion.ToStringType(".", 1),
+                        BelviLix.Plugins.Models.CustomerData.CustomerSpecificData.ApplicationName + " " +
+                        BelviLix.Plugins.Models.CustomerData.CustomerSpecificData.PluginAppVersion.ToStringType(".", 1),
                         promptKeywordAllowed ? MessageBoxButtons.OK : MessageBoxButtons.OKCancel, MessageBoxIcon.Hand);
                     if (promptKeywordAllowed) return;
                 }
@@ -220,7 +220,7 @@ namespace BelviLix.Plugins.Application.Ventilation
                     var msg = "Incorrect roof hood pressure drop data." + Environment.NewLine;
                     msg += "Fixed pressure drop value or pressure drop curve data is not valid.";
 
-                    var caption = Models.CustomerData.CustomerSpecificData.ApplicationNameAndVersion;
+                    var caption = BelviLix.Plugins.Models.CustomerData.CustomerSpecificData.ApplicationNameAndVersion;
                     MessageBox.Show(msg, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
@@ -389,7 +389,7 @@ namespace BelviLix.Plugins.Application.Ventilation
         public virtual void CommandImportDuctAccessory(InsertProductsViewConfig viewConfig)
         {
             // Extract selected file to application directory
-            var extractDir = Models.CustomerData.CustomerSpecificData.GetApplicationTempFilePath("") + '\\';
+            var extractDir = BelviLix.Plugins.Models.CustomerData.CustomerSpecificData.GetApplicationTempFilePath("") + '\\';
             if (!Utils.ExtractFile(extractDir)) return;
 
             var ductAccessory = VentilationConnModule.StartImportAirDeviceOperation(extractDir);
@@ -510,7 +510,7 @@ namespace BelviLix.Plugins.Application.Ventilation
             RoomSelectionType selType = RoomSelectionType.MultiSelectionDwgAndRevitSpaces,
             double roomHeight = 0,
             InsertProductsViewConfig viewConfig = null,
-            Func<List<Models.Spaces.ProductInstance>, object[]> systemsSelectionAllowanceFunc = null,
+            Func<List<BelviLix.Plugins.Models.Spaces.ProductInstance>, object[]> systemsSelectionAllowanceFunc = null,
             bool singleOnly = true, SupportedRoomShapes allowedRoomShapes = SupportedRoomShapes.RectangleAndPolygon, bool showErrorMessageForDisallowedShapes = false)
         {
             if (SpaceService == null)
@@ -782,7 +782,7 @@ namespace BelviLix.Plugins.Application.Ventilation
             }
             else
             {
-                System.Windows.MessageBox.Show(Resources.InvalidProductText, Models.CustomerData.CustomerSpecificData.ApplicationName);
+                System.Windows.MessageBox.Show(Resources.InvalidProductText, BelviLix.Plugins.Models.CustomerData.CustomerSpecificData.ApplicationName);
             }
         }
 
@@ -797,7 +797,7 @@ namespace BelviLix.Plugins.Application.Ventilation
             }
             else
             {
-                System.Windows.MessageBox.Show(Resources.InvalidProductText, Models.CustomerData.CustomerSpecificData.ApplicationName);
+                System.Windows.MessageBox.Show(Resources.InvalidProductText, BelviLix.Plugins.Models.CustomerData.CustomerSpecificData.ApplicationName);
             }
         }
 
@@ -842,7 +842,7 @@ namespace BelviLix.Plugins.Application.Ventilation
 
                         if (LinkSelectionToolProjectToCADProject(projectLinkInfo))
                         {
-                            Models.CustomerData.CustomerSpecificData.ProjectLinkInfo = projectLinkInfo;
+                            BelviLix.Plugins.Models.CustomerData.CustomerSpecificData.ProjectLinkInfo = projectLinkInfo;
                         }
                     }
 

@@ -2,7 +2,6 @@ using System;
 using BelviLix.Plugins.Application.ConnectionModule;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.Common;
 using BelviLix.Plugins.Models.Ventilation;
 
 namespace BelviLix.Plugins.Application.Ventilation

@@ -1,4 +1,3 @@
-using BelviLix.Plugins.Application.Helpers;
 using BelviLix.Plugins.Extensions;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.Ventilation;

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using BrivoLin.ViewModels;
+using BelviLix.Plugins.Common;
 
 namespace BelviLix.Plugins.Application.ViewModels
 {

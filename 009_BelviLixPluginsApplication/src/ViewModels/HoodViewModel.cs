@@ -192,6 +192,8 @@ namespace BelviLix.Plugins.Application.ViewModels
 
     #region IDataErrorInfo
 
+    public string Error => string.Empty;
+
     public string this[string name]
     {
       get

@@ -31,7 +31,7 @@ namespace BelviLix.Plugins.Application.ViewModels
         /// </summary>
         private void SetMainTextLabel()
         {
-            var settings = Common.PlatformSettings.Get();
+            var settings = BelviLix.Plugins.Common.PlatformSettings.Get();
             if (settings.IsAutoCad)
             {
                 MainTextLabel = "Set the device airflow and the user code.";

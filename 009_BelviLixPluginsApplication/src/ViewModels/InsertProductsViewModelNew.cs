@@ -13,7 +13,6 @@ using BelviLix.Plugins.Models.Extensions;
 using BelviLix.Plugins.Models.Spaces;
 using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.Models.Ventilation;
-using ViewModels;
 using System.Windows.Media;
 
 namespace BelviLix.Plugins.Application.ViewModels

@@ -1,5 +1,4 @@
 using BelviLix.Plugins.Common;
-using BelviLix.Plugins.Common.Io;
 using BelviLix.Plugins.Models.Ventilation;
 using System.Windows;
 using System.Windows.Media.Media3D;

@@ -5,6 +5,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Windows;
+using BelviLix.Plugins.Common;
 
 namespace BelviLix.Plugins.Application.ViewModels
 {
@@ -124,8 +125,8 @@ namespace BelviLix.Plugins.Application.ViewModels
             // other mode, one CID value combines "Revit" or "MP" with the installation version.
             if (separatePlatformFromId)
             {
-                content = AddPostDataItem(content, "PLA", Common.PlatformSettings.Get().Platform);
-                System.Version appVersion = Models.CustomerData.CustomerSpecificData.PluginAppVersion;
+                content = AddPostDataItem(content, "PLA", BelviLix.Plugins.Common.PlatformSettings.Get().Platform);
+                System.Version appVersion = BelviLix.Plugins.Models.CustomerData.CustomerSpecificData.PluginAppVersion;
                 // Each version part is padded to two digits and the parts are joined. Example:
                 // 2.5.13 gives "020513", which is sent as 20513. A part of 100 or more adds extra
                 // digits. A Build of -1, when unset, makes the string unparsable, and long.Parse

@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using BelviLix.Plugins.Common;
 
 namespace BelviLix.Plugins.Application.Views
 {

@@ -1,6 +1,5 @@
 using BelviLix.Plugins.Application.Converters;
 using BelviLix.Plugins.Application.ViewModels;
-using BelviLix.Plugins.Services.SystemService.ViewModels;
 using System.Windows;
 using BelviLix.Plugins.Application.Properties;
 using static BelviLix.Plugins.Models.CustomerData;

@@ -41,6 +41,8 @@ namespace BelviLix.Plugins.Models.Spaces
 
         [XmlElement("space_name")] public string SpaceName { get; set; }
 
+        [XmlElement("mark")] public string Mark { get; set; }
+
         [XmlElement("operation")] public OperationType Operation { get; set; }
 
         [XmlElement("position")] public Point3D Position { get; set; }

@@ -37,7 +37,7 @@ namespace BelviLix.Plugins.Models.Spaces
 
     public class Floor
     {
-        [XmlElement("id")] public string Id { get; set; }
+        [XmlElement("id")] public long Id { get; set; }
 
         [XmlElement("name")] public string Name { get; set; }
 
