@@ -11,6 +11,7 @@ using static BelviLix.Plugins.Utils;
 using Teigha.Runtime;
 
 using BelviLix.Plugins.MagiCOM;
+using ApplicationException = System.ApplicationException;
 
 namespace BelviLix.Plugins.CAD.Device
 {

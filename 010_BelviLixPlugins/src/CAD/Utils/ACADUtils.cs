@@ -13,7 +13,6 @@ using Teigha.Colors;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Teigha.GraphicsInterface;
-using Bricscad = Bricscad.ApplicationServices.Application;
 using Color = Teigha.Colors.Color;
 using Database = Teigha.DatabaseServices.Database;
 using Document = Bricscad.ApplicationServices.Document;
@@ -24,6 +23,8 @@ using Vector3d = Teigha.Geometry.Vector3d;
 
 namespace BelviLix.Plugins.CAD.Utils
 {
+    using Bricscad = global::Bricscad.ApplicationServices.Application;
+
     public class ACADUtils
     {
         public static Version GetCadVersion()
@@ -551,7 +552,7 @@ namespace BelviLix.Plugins.CAD.Utils
         /// <param name="prompt">The prompt.</param>
         /// <param name="retVal">The ret val.</param>
         /// <returns></returns>
-        public static AcadHandlesList SelectObjects(string prompt, ref SelectObjectsRetVal retVal, bool singleOnly)
+        public static AcadHandlesList SelectObjects(string prompt, ref SelectObjectsRetVal retVal, bool singleOnly = false)
         {
             AcadHandlesList retSet = new AcadHandlesList();
             try

@@ -15,9 +15,15 @@ namespace BelviLix.Plugins.CAD.Utils
     /// </summary>
     public class JigglerUtils
     {
+        /// <summary>
+        /// Callers spell the success in several ways; they share its value.
+        /// </summary>
         public enum JigglingResult
         {
             JigglingResultOk,
+            OK = JigglingResultOk,
+            AllGood = JigglingResultOk,
+            ManualSelection = JigglingResultOk,
             JigglingResultCancelled
         }
 
@@ -184,7 +190,7 @@ namespace BelviLix.Plugins.CAD.Utils
         /// also adds a closed polyline to the current space and returns it through createdRect;
         /// otherwise nothing is written.
         /// </summary>
-        public static List<Point3D> StartRectangularJig(string firstPrompt, string secondPrompt, bool createFinalRect, out Polyline createdRect)
+        public static List<Point3D> StartRectangularJig(string firstPrompt, string secondPrompt, bool createFinalRect, ref Polyline createdRect)
         {
             List<Point3D> points = new List<Point3D>();
             createdRect = null;
@@ -229,7 +235,7 @@ namespace BelviLix.Plugins.CAD.Utils
 
                         // The returned points are the corners as the jig reports them, not the
                         // transformed polyline.
-                        points.Add(BelviLix.Plugins.CAD.ACADUtils.AcadPointToDotNetPoint(acPoint));
+                        points.Add(BelviLix.Plugins.CAD.Utils.ACADUtils.AcadPointToDotNetPoint(acPoint));
                     }
 
                     if (createFinalRect)

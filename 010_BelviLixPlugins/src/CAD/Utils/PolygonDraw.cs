@@ -65,7 +65,7 @@ namespace BelviLix.Plugins.CAD.Utils
 
                     // Each segment adds only its start point, so returning to the first point adds
                     // no duplicate: A, B, C, back to A gives [A, B, C].
-                    points.Add(BelviLix.Plugins.CAD.ACADUtils.AcadPointToDotNetPoint(jigger.LineEntity.StartPoint));
+                    points.Add(BelviLix.Plugins.CAD.Utils.ACADUtils.AcadPointToDotNetPoint(jigger.LineEntity.StartPoint));
                     startPt = jigger.LineEntity.EndPoint; //end point is the start point of the next line
                     if (ptGuid.IsEqualTo(startPt))
                     {
@@ -98,14 +98,14 @@ namespace BelviLix.Plugins.CAD.Utils
 
                         LineEntities.Add(mtmpLine1);
 
-                        points.Add(BelviLix.Plugins.CAD.ACADUtils.AcadPointToDotNetPoint(startPt));
+                        points.Add(BelviLix.Plugins.CAD.Utils.ACADUtils.AcadPointToDotNetPoint(startPt));
                         Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.Regen();
                     }
                 }
                 else if (pdr.Status == PromptStatus.Cancel)
                 {
                     //remove all existing entities
-                    BelviLix.Plugins.CAD.ACADUtils.DeleteEntities(LineEntities);
+                    BelviLix.Plugins.CAD.Utils.ACADUtils.DeleteEntities(LineEntities);
                     points.Clear();
                 }
                 // Reached only when no segment was committed in this pass, so the temporary line
@@ -117,7 +117,7 @@ namespace BelviLix.Plugins.CAD.Utils
             // ACADUtils.TransformByUCS before returning.
             for (int i = 0; i < points.Count; i++)
             {
-                points[i] = BelviLix.Plugins.CAD.ACADUtils.TransformByUCS(points[i]);
+                points[i] = BelviLix.Plugins.CAD.Utils.ACADUtils.TransformByUCS(points[i]);
             }
             return points;
         }

@@ -38,7 +38,7 @@ namespace BelviLix.Plugins.McCadClient.CLI
 
             // The last argument is the selected variant id for a variant insert and the product ID
             // otherwise. The leading hyphen selects the command-line form of the command.
-            Application.DocumentManager.MdiActiveDocument.Editor.Command(
+            Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.Command(
                 "-MAGIINSPROD",
                 productModel.QpdTempFileName,
                 productModel.Class,
@@ -79,7 +79,7 @@ namespace BelviLix.Plugins.McCadClient.CLI
 
         public static void MagiInstallRadiator()
         {
-            Application.DocumentManager.MdiActiveDocument.Editor.Command("MAGIRAD2");
+            Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.Command("MAGIRAD2");
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace BelviLix.Plugins.McCadClient.CLI
         /// </summary>
         private static void Execute(string command, bool activate = false, bool wrapUpInactiveDoc = false, bool echo = false)
         {
-            Application.DocumentManager.MdiActiveDocument.SendStringToExecute(command + "\n", activate, wrapUpInactiveDoc, echo);
+            Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.SendStringToExecute(command + "\n", activate, wrapUpInactiveDoc, echo);
         }
 
         /// <summary>
