@@ -434,7 +434,7 @@ namespace BelviLix.Plugins.MagiCOM
         /// </summary>
         public string CreateConnectionStub(string stubType, string parentHandle, int systemId, int systemType, string userCode,
                                            double airFlow, double pressureDrop, double flowRef, double dpRef, double kFactor,
-                                           List<double> soundPower, List<double> attenuation, List<IBelviLixConnectionStub> connections)
+                                           List<double> soundPower, List<double> attenuation, IEnumerable<IBelviLixConnectionStub> connections)
         {
             IBelviLixConnectionStub first = connections.First();
             XElement part = PartElement("EWAPART_CONNECTIONSTUB", systemId.ToString(CultureInfo.InvariantCulture), first.Position, first.Direction, first.Normal);
@@ -473,7 +473,7 @@ namespace BelviLix.Plugins.MagiCOM
         /// <summary>
         /// The same, with the connections given third.
         /// </summary>
-        public string CreateConnectionStub(string stubType, string parentHandle, List<IBelviLixConnectionStub> connections, int systemId, int systemType, string userCode,
+        public string CreateConnectionStub(string stubType, string parentHandle, IEnumerable<IBelviLixConnectionStub> connections, int systemId, int systemType, string userCode,
                                            double airFlow, double pressureDrop, double flowRef, double dpRef, double kFactor,
                                            List<double> soundPower, List<double> attenuation)
         {
