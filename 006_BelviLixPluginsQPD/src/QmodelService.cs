@@ -39,6 +39,11 @@ namespace BelviLix.Plugins.QPD
             return GetPorts("SEWER");
         }
 
+        public List<QmodelConnectionPort> GetConnectionPortsWater()
+        {
+            return GetPorts("WATER");
+        }
+
         /// <summary>
         /// Lowest and highest Z of the model, relative to its insertion point.
         /// </summary>

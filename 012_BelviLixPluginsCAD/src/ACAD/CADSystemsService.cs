@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BelviLix.Plugins.Models.Project;
 using BelviLix.Plugins.MagiCOM;
 
 namespace BelviLix.Plugins.CAD.ACAD

@@ -3,7 +3,6 @@ using static BelviLix.Plugins.Models.CustomerData;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using BelviLix.Plugins.Exceptions;
 using static BelviLix.Plugins.Utils;
 using BelviLix.Plugins.CAD.ACAD;
 using System.Xml.Serialization;

@@ -5,6 +5,7 @@ using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using Bricscad.Runtime;
 using BelviLix.Plugins.Application.Device;
+using BelviLix.Plugins.Common;
 using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Device;
 using static BelviLix.Plugins.Utils;
@@ -67,7 +68,7 @@ namespace BelviLix.Plugins.CAD.Device
         /// validateSystems stays false if the user check fails or an exception is thrown, and
         /// becomes true only after the selection step finishes.
         /// </summary>
-        public override DeviceProject CommandInsertDevice(ref bool validateSystems, CustomerData customerData)
+        public override DeviceProject CommandInsertDevice(ref bool validateSystems, Models.CustomerData customerData)
         {
             if (!InitializeApp()) return null;
 

@@ -5,7 +5,6 @@ using BelviLix.Plugins.Application.Hood;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.MagiCOM;
 using static BelviLix.Plugins.Models.CustomerData;
-using BelviLix.Plugins.Models.Project;
 using static BelviLix.Plugins.Utils;
 using BelviLix.Plugins.CAD.ACAD;
 using System;

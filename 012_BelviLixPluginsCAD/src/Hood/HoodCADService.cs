@@ -1,11 +1,9 @@
-using BelviLix.Plugins.Models.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media.Media3D;
 using BelviLix.Plugins.MagiCOM;
-using BelviLix.Plugins.Models.Project;
 using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.CAD.Drainage;
 using BelviLix.Plugins.CAD.Water;

@@ -3,7 +3,6 @@ using BelviLix.Plugins.Application.HoodProject;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Application.Views;
 using BelviLix.Plugins.Common;
-using BelviLix.Plugins.Controllers;
 using BelviLix.Plugins.MagiCOM;
 using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.QPD;

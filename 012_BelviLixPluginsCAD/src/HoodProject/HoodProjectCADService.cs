@@ -8,7 +8,6 @@ using BelviLix.Plugins.Models;
 using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Extensions;
 using BelviLix.Plugins.Models.HoodProject;
-using BelviLix.Plugins.Models.ManualHangerCreation;
 using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.MagiCOM;
 using BelviLix.Plugins.QPD;

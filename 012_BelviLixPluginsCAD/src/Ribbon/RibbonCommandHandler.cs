@@ -31,7 +31,7 @@ namespace BelviLix.Plugins.CAD.Ribbon
             if (!(parameter is RibbonButton button)) return;
             // The trailing space ends the command as if Enter were pressed. Execute does not
             // repeat the CanExecute checks.
-            Application.DocumentManager.MdiActiveDocument.SendStringToExecute($"{button.CommandParameter} ", true, false, Echo);
+            Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.SendStringToExecute($"{button.CommandParameter} ", true, false, Echo);
         }
     }
 }

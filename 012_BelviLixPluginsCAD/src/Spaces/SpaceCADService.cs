@@ -5,11 +5,9 @@ using BelviLix.Plugins.CAD.Utils;
 using BelviLix.Plugins.CAD.Ventilation;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.BaseHDHeatingAndCooling;
 using BelviLix.Plugins.Models.Spaces;
 using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.MagiCOM;
-using BelviLix.Plugins.Properties;
 using BelviLix.Plugins.QPD;
 using BelviLix.Plugins.Services;
 using Teigha.DatabaseServices;
@@ -20,7 +18,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media.Media3D;
 using AcadApp = Bricscad.ApplicationServices.Application;
-using BelviLix.Plugins.CAD.Utils.XData;
 
 namespace BelviLix.Plugins.CAD.Spaces
 {

@@ -5,7 +5,6 @@ using BelviLix.Plugins.CAD.Utils;
 using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.MagiCOM;
 using System.Windows.Media.Media3D;
-using BelviLix.Plugins.CAD.Utils.AutoCAD;
 using BelviLix.Plugins.Models;
 using static BelviLix.Plugins.Models.CustomerData;
 

@@ -4,11 +4,9 @@ using BelviLix.Plugins.Application.Views;
 using BelviLix.Plugins.CAD.ACAD;
 using BelviLix.Plugins.CAD.Drainage;
 using BelviLix.Plugins.CAD.Utils;
-using BelviLix.Plugins.CAD.Utils.Extensions;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.MagiCOM;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.Drainage;
 using BelviLix.Plugins.Models.Extensions;
 using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.QPD;
@@ -1637,7 +1635,7 @@ namespace BelviLix.Plugins.CAD.Ventilation
             //>>
 
             if (useSelectedVariant)
-                airDevice.VariantSizeIndex = (int)magiCom.FindVariantSizeIndexFromFamily(airDevice.Class, airDevice.ID, airDevice.GetSelectedVariantId());
+                airDevice.VariantSizeIndex = magiCom.FindVariantSizeIndexFromFamily(airDevice.Class, airDevice.ID, airDevice.GetSelectedVariantId());
 
             McCadClient.CLI.AcadCommand.BelviLixInstallAirDevice(airDevice);
 
