@@ -363,7 +363,7 @@ namespace BelviLix.Plugins.CAD.HoodProject
         {
             bool? windowResult = false;
             HoodProjectView view = new HoodProjectView(viewModel);
-            // windowResult is never changed from false here, so this always returns false.
+            windowResult = view.ShowDialog();
             return windowResult.HasValue && windowResult.Value;
         }
 

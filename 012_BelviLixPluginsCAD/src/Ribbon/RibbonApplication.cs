@@ -37,9 +37,8 @@ namespace BelviLix.Plugins.CAD.Ribbon
             // text.
             this.splitButtonId = string.IsNullOrEmpty(splitButtonId) ? this.manufacturerName : splitButtonId;
 
-            // This subscribes through ComponentManager.Ribbon before any null check, so the ribbon
-            // must already exist when the constructor runs.
-            ComponentManager.Ribbon.Loaded += OnRibbonLoaded;
+            // A ribbon that is not there yet is waited for by CreateRibbonPanel's timer.
+            if (ComponentManager.Ribbon != null) ComponentManager.Ribbon.Loaded += OnRibbonLoaded;
         }
 
         public void CreateRibbonPanel()
@@ -245,7 +244,7 @@ namespace BelviLix.Plugins.CAD.Ribbon
 
         private RibbonButton CreateNewButton(RibbonCommandData commandData)
         {
-            var button = new RibbonButton { CommandParameter = commandData.ExecCommand, Text = commandData.CommandName, LargeImage = commandData.LargeImage, Image = commandData.SmallImage, ButtonStyle = commandData.ButtonStyle, };
+            var button = new RibbonButton { CommandParameter = commandData.ExecCommand, Text = commandData.CommandName, LargeImage = commandData.LargeImage, Image = commandData.SmallImage, ButtonStyle = commandData.ButtonStyle, CommandHandler = new RibbonCommandHandler() };
             EnableButtonTooltip(commandData, ref button);
             return button;
         }

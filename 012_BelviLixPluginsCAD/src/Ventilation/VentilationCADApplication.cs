@@ -392,6 +392,7 @@ namespace BelviLix.Plugins.CAD.Ventilation
         {
             try
             {
+                ((VentilationCADService)VentilationApplication.VentilationService).ConnectionModule = this.VentilationConnModule;
                 if (checkBelviLix)
                 {
                     // Every command passes through here. When the host or project check fails, the

@@ -136,6 +136,10 @@ namespace Bricscad.Windows
     public class RibbonButton : RibbonItem
     {
         public object CommandParameter { get; set; }
+        /// <summary>
+        /// What runs when the button is pressed, with the button as the parameter.
+        /// </summary>
+        public System.Windows.Input.ICommand CommandHandler { get; set; }
         public ImageSource LargeImage { get; set; }
         public ImageSource Image { get; set; }
         public RibbonButtonStyle ButtonStyle { get; set; }
