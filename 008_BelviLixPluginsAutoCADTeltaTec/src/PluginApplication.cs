@@ -8,7 +8,6 @@ using BelviLix.Plugins.Application.Ventilation;
 using BelviLix.Plugins.BricsCAD.TeltaTec.Properties;
 using BelviLix.Plugins.CAD.Ribbon;
 using BelviLix.Plugins.CAD.Ventilation;
-using BelviLix.Plugins.Interfaces.Ventilation;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Updater;
 using Teigha.Runtime;
@@ -36,7 +35,7 @@ namespace BelviLix.Plugins.AutoCAD.TeltaTec
         /// A field initializer, so it runs before the constructor body; the update folder is the
         /// directory that holds this assembly.
         /// </summary>
-        private readonly Updater updater = new Updater(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "mcbrx", AppPluginName, "TeltaTec", false);
+        private readonly Updater.Updater updater = new Updater.Updater(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "mcbrx", AppPluginName, "TeltaTec", false);
 
         public PluginApplication() : base(AppPluginName)
         {
