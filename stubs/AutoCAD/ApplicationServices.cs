@@ -2,7 +2,6 @@
 // an in-memory drawing, and a command line whose input comes from standard input.
 using System;
 using System.Collections.Generic;
-using System.Text;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 
@@ -36,7 +35,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         /// <summary>Queues the text as command-line input, to be read before standard input.</summary>
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand)
         {
-            CommandLine.Send(command);
+            global::StandIn.QueuedInput.Send(command);
         }
     }
 
@@ -81,37 +80,17 @@ namespace Autodesk.AutoCAD.ApplicationServices
     }
 
     /// <summary>
-    /// The command line. Each prompt reads one line: first from text queued by
-    /// SendStringToExecute, then from standard input. An escape character, or the end of input,
+    /// The command line. Each prompt reads one line of standard input, where text queued by
+    /// SendStringToExecute comes first. A line with an escape character, or the end of input,
     /// cancels the prompt (null).
     /// </summary>
     internal static class CommandLine
     {
-        private static readonly Queue<string> pending = new Queue<string>();
-
-        internal static void Send(string text)
-        {
-            StringBuilder token = new StringBuilder();
-            foreach (char c in text)
-            {
-                if (c == (char)27)
-                    pending.Enqueue(null);
-                else if (c == ' ' || c == '\n' || c == '\r')
-                {
-                    pending.Enqueue(token.ToString());
-                    token.Clear();
-                }
-                else
-                    token.Append(c);
-            }
-            if (token.Length > 0)
-                pending.Enqueue(token.ToString());
-        }
-
         internal static string ReadLine(string prompt)
         {
             Console.Out.Write(prompt);
-            return pending.Count > 0 ? pending.Dequeue() : Console.In.ReadLine();
+            string line = Console.In.ReadLine();
+            return line == null || line.IndexOf((char)27) >= 0 ? null : line;
         }
     }
 }

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
 using Bricscad.EditorInput;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
@@ -86,8 +85,6 @@ namespace Bricscad.ApplicationServices
 
     public sealed class Document
     {
-        private readonly StringBuilder queuedText = new StringBuilder();
-
         internal Document(string name)
         {
             Name = name;
@@ -108,22 +105,12 @@ namespace Bricscad.ApplicationServices
         public DocumentLock LockDocument(DocumentLockMode lockMode, string globalCommandName, string localCommandName, bool promptIfFails) => new DocumentLock(this);
 
         /// <summary>
-        /// Queues text for the command line. It runs when the current command has ended, as if
-        /// typed: each line (or text ended by a space) is a command or an answer to its prompts;
-        /// ESC cancels.
+        /// Queues text for the command line, in front of standard input: each word is a command or
+        /// an answer to its prompts; ESC cancels.
         /// </summary>
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand)
         {
-            queuedText.Append(command);
-        }
-
-        internal string TakeQueuedText()
-        {
-            if (queuedText.Length == 0)
-                return null;
-            string text = queuedText.ToString();
-            queuedText.Clear();
-            return text;
+            global::StandIn.QueuedInput.Send(command);
         }
     }
 

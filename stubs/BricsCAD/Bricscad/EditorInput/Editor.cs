@@ -1,6 +1,6 @@
 // Stand-in for BricsCAD's .NET API (Bricscad.EditorInput.Editor): the command line of a document.
-// Every prompt, selection and jig reads one line from standard input (after any answers queued by
-// Editor.Command or SendStringToExecute); at the end of the input it returns Cancel. Written from
+// Every prompt, selection and jig reads one line from standard input (where text queued by
+// SendStringToExecute comes first); at the end of the input it returns Cancel. Written from
 // the plug-ins' calls.
 //
 // Answer forms (one line each; numbers with a decimal point):
