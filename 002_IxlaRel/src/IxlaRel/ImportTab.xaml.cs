@@ -1,6 +1,5 @@
 using Brarania.Application.ViewModels;
 using System.Windows.Controls;
-using Brarania.BusinessLayerLogic.LayerEntities;
 using System.Windows.Interop;
 using Autodesk.AutoCAD.DatabaseServices;
 

@@ -1,14 +1,8 @@
 using System;
-using Brarania.BusinessLayer;
-using Brarania.BusinessLayerLogic.Services;
-using Brarania.BusinessLayerLogic.LayerEntities;
 using Brarania.Application.ViewModels;
-using Brarania.Service.Validation;
-using Welvidor.PluginService.Aconcept.Brarania;
-using Belvilix.Plugins.Statistics;
+using BelviLix.Plugins.Statistics;
 using System.Runtime.InteropServices.ComTypes;
 using System.Net.NetworkInformation;
-using IRTParams;
 using System.Runtime.InteropServices;
 
 namespace Brarania.Application

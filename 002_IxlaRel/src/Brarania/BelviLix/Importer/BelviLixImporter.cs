@@ -14,6 +14,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Media.Media3D;
 using System.Threading.Tasks;
+using Light = Brarania.BusinessLayerEntities.Light;
 
 namespace Brarania.BelviLix.Importer
 {
@@ -432,7 +433,7 @@ namespace Brarania.BelviLix.Importer
                 double airflow = (double)device.UserGivenReqAirFlow.GetValue(AirFlowUnits.m3s);
 
                 string partHandle = MagiComPartsUtils.CreateAirTerminalDevice(deviceType, belvilixDuctSystemUserCode, familyId, productKey,
-                    MagiComCommonUtils.GetTypeDefineByQPDClassName(deviceType), SystemId, device.Position, device.Direction, device.Normal, airflow);
+                    MagiComCommonUtils.GetTypeDefineByQPDClassName(deviceType), SystemId, device.Position, device.Direction, device.Normal, airflow, 0, 0);
 
                 try
                 {
@@ -489,7 +490,7 @@ namespace Brarania.BelviLix.Importer
             MemoryStream mStreamData = m_oQpd.GetQmodelAsStream(product.QpdServerID, sSpec);
             // Always uses the first ductwork system, so an empty system list throws here. An empty
             // user product code falls back to the product's own code.
-            string custom_object_handle = MagiComPartsUtils.CreateCustomObject(systems_list[0].ID, product.Position, product.Direction, product.Normal, partNameInBOM, string.IsNullOrEmpty(UserGivenProductCode) ? product.ProductCode : UserGivenProductCode);
+            string custom_object_handle = MagiComPartsUtils.CreateCustomObject(systems_list[0].ID, product.Position, product.Direction, product.Normal, partNameInBOM, string.IsNullOrEmpty(UserGivenProductCode) ? product.ProductCode : UserGivenProductCode, "");
             MagiComPartsUtils.SetGeometryForCustomObject(custom_object_handle, mStreamData, sSpec);
             return custom_object_handle;
         }
