@@ -49,6 +49,7 @@ namespace IxlaRel
 
             InitializeComponent();
 
+            DataContext = new FileTabViewModel();
         }
     }
     public partial class ElectricProductsTab : UserControl
