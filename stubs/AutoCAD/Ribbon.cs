@@ -13,12 +13,12 @@ namespace Autodesk.Windows
 
     public class RibbonItemEventArgs : EventArgs
     {
-        public RibbonItemEventArgs(object item)
+        public RibbonItemEventArgs(RibbonItem item)
         {
             Item = item;
         }
 
-        public object Item { get; }
+        public RibbonItem Item { get; }
     }
 
     /// <summary>The host's ribbon, which exists from start-up in the stand-in.</summary>

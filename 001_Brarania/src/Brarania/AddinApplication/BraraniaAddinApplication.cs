@@ -5,6 +5,8 @@ using Brarania.Application.ViewModels;
 using Brarania.BusinessLayerEntities;
 using Brarania.BusinessLayerLogic;
 using Welvidor.PluginService;
+using Welvidor.GlobalEntities;
+using Welvidor.IRTParams;
 using System;
 using System.Linq;
 using System.Windows;
@@ -34,7 +36,7 @@ namespace Brarania.AddinApplication
         /// Points to PluginUpdater.exe in the same folder as this assembly. Every command calls
         /// Check before doing its work.
         /// </summary>
-        private BelviLix.Plugins.Updater updater = new BelviLix.Plugins.Updater(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\PluginUpdater.exe","mcaca", "Brarania BelviLix plugin", "Brarania BelviLix plugin",false);
+        private global::BelviLix.Plugins.Updater.Updater updater = new global::BelviLix.Plugins.Updater.Updater(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\PluginUpdater.exe","mcaca", "Brarania BelviLix plugin", "Brarania BelviLix plugin",false);
 
         #region InitMethods
 
@@ -154,10 +156,10 @@ namespace Brarania.AddinApplication
                 braraniaPalette.HoodVM.MaterialID = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo.MaterialID;
                 braraniaPalette.HoodVM.MaterialForSidesID = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo.MaterialForSidesID;
                 braraniaPalette.HoodVM.MaterialForRoofID = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo.MaterialForRoofID;
-                braraniaPalette.HoodVM.HoodWidth = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo.Width.GetValue();
-                braraniaPalette.HoodVM.HoodLength = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo.Length.GetValue();
-                braraniaPalette.HoodVM.HoodHeight = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo.Height.GetValue();
-                braraniaPalette.HoodVM.JacketHeight = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo.JacketHeight.GetValue();
+                braraniaPalette.HoodVM.HoodWidth = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo.Width.GetValue(LengthUnits.Millimeters);
+                braraniaPalette.HoodVM.HoodLength = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo.Length.GetValue(LengthUnits.Millimeters);
+                braraniaPalette.HoodVM.HoodHeight = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo.Height.GetValue(LengthUnits.Millimeters);
+                braraniaPalette.HoodVM.JacketHeight = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo.JacketHeight.GetValue(LengthUnits.Millimeters);
                 braraniaPalette.Show(BraraniaPalette.Tabs.Hoods);
 
             }
@@ -167,7 +169,7 @@ namespace Brarania.AddinApplication
                 var deviceInfo = editVM.ProductPackage.GetAllDevicesOfAirside(eAirSide.Supply).First();
                 braraniaPalette.SupplyDeviceVM.IsLockedDp = deviceInfo.IsLockedDp;
                 braraniaPalette.SupplyDeviceVM.OldDeviceHandle = deviceInfo.Handle;
-                braraniaPalette.SupplyDeviceVM.RequiredAirflow = deviceInfo.UserGivenReqAirFlow.GetValue();
+                braraniaPalette.SupplyDeviceVM.RequiredAirflow = deviceInfo.UserGivenReqAirFlow.GetValue(AirFlowUnits.LitersPerSecond);
                 // The family matches on a product code prefix and the size on a suffix. With no
                 // match, FirstOrDefault leaves the selection null.
                 braraniaPalette.SupplyDeviceVM.CurrentDeviceFamily = braraniaPalette.SupplyDeviceVM.DeviceFamilies.FirstOrDefault(f => deviceInfo.ProductCode.StartsWith(f.ProductCode));
@@ -179,7 +181,7 @@ namespace Brarania.AddinApplication
             {
                 var deviceInfo = editVM.ProductPackage.GetAllDevicesOfAirside(eAirSide.Extract).First();
                 braraniaPalette.ExtractDeviceVM.OldDeviceHandle = deviceInfo.Handle;
-                braraniaPalette.ExtractDeviceVM.RequiredAirflow = deviceInfo.UserGivenReqAirFlow.GetValue();
+                braraniaPalette.ExtractDeviceVM.RequiredAirflow = deviceInfo.UserGivenReqAirFlow.GetValue(AirFlowUnits.LitersPerSecond);
                 braraniaPalette.ExtractDeviceVM.CurrentDeviceFamily = braraniaPalette.ExtractDeviceVM.FindDeviceFamily(deviceInfo.ProductCode);
                 braraniaPalette.ExtractDeviceVM.CurrentDeviceSize = braraniaPalette.ExtractDeviceVM.DeviceSizes.FirstOrDefault(e => deviceInfo.ProductCode.EndsWith(e.ProductCode));
                 braraniaPalette.ExtractDeviceVM.NumOfConnections = deviceInfo.NumberOfConnections;
@@ -445,7 +447,7 @@ namespace Brarania.AddinApplication
             btn.KeyTip = buttonName;
             btn.Size = RibbonItemSize.Large;
             btn.Orientation = System.Windows.Controls.Orientation.Vertical;
-            btn.CommandHandler = new BelviLix.Plugins.AutoCAD.AutoCADCommandHandler();
+            btn.CommandHandler = new global::BelviLix.Plugins.AutoCAD.AutoCADCommandHandler();
 
             var tooltip = new RibbonToolTip();
             tooltip.Title = buttonName;
