@@ -1,6 +1,5 @@
 using Brarania.Application.ViewModels;
 using System.Windows.Controls;
-using Brarania.BusinessLayerLogic.LayerEntities;
 using System.Windows.Interop;
 using Autodesk.AutoCAD.DatabaseServices;
 
@@ -50,6 +49,7 @@ namespace IxlaRel
 
             InitializeComponent();
 
+            DataContext = new FileTabViewModel();
         }
     }
     public partial class ElectricProductsTab : UserControl
