@@ -29,5 +29,6 @@ using System;
 //      Minor Version
 //      Build Number
 //      Revision
-[assembly: AssemblyVersion(CustomerSpecificData.PluginAppVersion)]
-[assembly: AssemblyFileVersion(CustomerSpecificData.PluginAppVersion)]
+// An attribute takes a constant: CustomerSpecificData.PluginAppVersion is the plugin's version, set at run time.
+[assembly: AssemblyVersion("1.0.0.0")]
+[assembly: AssemblyFileVersion("1.0.0.0")]

@@ -11,5 +11,7 @@ namespace BelviLix.Plugins.Models.Ventilation
         [XmlIgnore] public string ElbowDuctUniqueId { get; set; }
 
         [XmlElement("is_bend")] public bool IsBend { get; set; }
+
+        [XmlElement("user_code")] public string UserCode { get; set; }
     }
 }
