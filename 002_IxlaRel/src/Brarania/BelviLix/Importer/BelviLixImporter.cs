@@ -366,7 +366,7 @@ namespace Brarania.BelviLix.Importer
                 {
                     // An empty group or dictionary leaves the sum at 0. The decimal is appended
                     // with the current culture's formatting.
-                    AFAmount += device.UserGivenReqAirFlow.GetValue(AirFlowUnits.m3s);
+                    AFAmount += device.UserGivenReqAirFlow.GetValue(AirFlowUnits.LitersPerSecond);
                 }
             }
             builder.Append(AFAmount);
@@ -430,7 +430,7 @@ namespace Brarania.BelviLix.Importer
                 // created from it.
                 MagiComProjectUtils.AddDeviceToBelviLixProject(tempDatabase, deviceType, belvilixDuctSystemUserCode, familyId, productKey);
 
-                double airflow = (double)device.UserGivenReqAirFlow.GetValue(AirFlowUnits.m3s);
+                double airflow = (double)device.UserGivenReqAirFlow.GetValue(AirFlowUnits.LitersPerSecond);
 
                 string partHandle = MagiComPartsUtils.CreateAirTerminalDevice(deviceType, belvilixDuctSystemUserCode, familyId, productKey,
                     MagiComCommonUtils.GetTypeDefineByQPDClassName(deviceType), SystemId, device.Position, device.Direction, device.Normal, airflow, 0, 0);
@@ -438,9 +438,9 @@ namespace Brarania.BelviLix.Importer
                 try
                 {
                     // A null or zero specific airflow leaves the attribute unset.
-                    if (device.SpecificAirFlow != null && device.SpecificAirFlow.GetValue(AirFlowUnits.m3s) > 0)
+                    if (device.SpecificAirFlow != null && device.SpecificAirFlow.GetValue(AirFlowUnits.LitersPerSecond) > 0)
                     {
-                        MagiComAttributeUtils.SetPartAtt<double>(partHandle, "/Part/Qv_Hood_ForCalc/ls", (double)device.SpecificAirFlow.GetValue(AirFlowUnits.m3s));
+                        MagiComAttributeUtils.SetPartAtt<double>(partHandle, "/Part/Qv_Hood_ForCalc/ls", (double)device.SpecificAirFlow.GetValue(AirFlowUnits.LitersPerSecond));
                     }
                     if (device.IsLockedDp && MagiComCommonUtils.IsBelviLixLoaded(20183605))
                     {
