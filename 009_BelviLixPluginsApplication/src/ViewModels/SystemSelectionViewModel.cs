@@ -5,7 +5,7 @@ using BrivoLin.ViewModels;
 namespace BelviLix.Plugins.Application.ViewModels
 {
     /// <summary>
-    /// One row of the AHU systems view: a description with its flow arrow, the systems offered
+    /// One row of the AHU systems view: a description, the systems offered
     /// and the connections (or, for the unit's own row, the unit) the chosen system is set on.
     /// </summary>
     public class SystemSelectionViewModel : VMBase
@@ -22,27 +22,19 @@ namespace BelviLix.Plugins.Application.ViewModels
         public SystemSelectionViewModel(PluginPlatform platform, string description, string systemTypeId, string arrowPath, List<BelviLixProjectSystem> systems,
             List<AhuConnection> connections, PluginAhu ahu, bool isEnabled, bool isPrimarySupply, bool isAhusSystem)
         {
-            Platform = platform;
             Description = description;
-            SystemTypeId = systemTypeId;
-            ArrowPath = arrowPath;
             Systems = systems ?? new List<BelviLixProjectSystem>();
             this.connections = connections ?? new List<AhuConnection>();
             this.ahu = ahu;
             IsEnabled = isEnabled;
-            IsPrimarySupply = isPrimarySupply;
             IsAhusSystem = isAhusSystem;
             var systemId = isAhusSystem ? ahu?.SystemID : this.connections.Count > 0 ? this.connections[0].SystemID : null;
             SelectedSystem = Systems.Find(sys => sys.ID == systemId);
         }
 
-        public PluginPlatform Platform { get; }
         public string Description { get; }
-        public string SystemTypeId { get; }
-        public string ArrowPath { get; }
         public List<BelviLixProjectSystem> Systems { get; }
         public bool IsEnabled { get; }
-        public bool IsPrimarySupply { get; }
         public bool IsAhusSystem { get; }
 
         private BelviLixProjectSystem selectedSystem;
