@@ -131,18 +131,17 @@ namespace MagiQpdSrv
     /// <summary>
     /// Searches the indexed product databases. Items are found by their id (see QpdFile.cs); a part
     /// class set with setPc hides the nodes marked with another part class, unless the set one is
-    /// on the node's database or above it.
+    /// on the node's database or above it. There is one data source (the local files) and one
+    /// description per node, so setDataSource and setDescriptionLng change nothing.
     /// </summary>
     public class CProductSearch
     {
         private short maxQmodelVersion = short.MaxValue;
-        private dataSourceIds dataSource = dataSourceIds.Local;
-        private string language = "";
         private partClassId partClass = partClassId.none;
 
         public void setQmodelMaxVersionId(short versionId) { maxQmodelVersion = versionId; }
-        public void setDataSource(dataSourceIds source) { dataSource = source; }
-        public void setDescriptionLng(string descriptionLanguage) { language = descriptionLanguage; }
+        public void setDataSource(dataSourceIds source) { }
+        public void setDescriptionLng(string descriptionLanguage) { }
         public void setPc(partClassId pc) { partClass = pc; }
 
         public bool getDisciplineNodes(ref CProductSearchItem[] nodes)

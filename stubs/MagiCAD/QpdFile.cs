@@ -352,7 +352,7 @@ namespace Magiqpd
             return sb.ToString();
         }
 
-        public static void WriteTree(StringBuilder sb, QpdNode n, int depth)
+        private static void WriteTree(StringBuilder sb, QpdNode n, int depth)
         {
             string indent = new string(' ', depth * 2);
             sb.Append(indent).Append(n.Kind).Append(' ').Append(n.Key);

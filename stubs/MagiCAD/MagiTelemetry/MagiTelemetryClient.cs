@@ -14,11 +14,9 @@ namespace MagiTelemetry.Lib
 {
     public static class MagiTelemetryClient
     {
-        private static ITelemetryClient defaultClient;
-
+        /// <summary>The callers send only through clients made by CreateClient, so there is nothing to set up.</summary>
         public static void Initialize(string clientId, Server server)
         {
-            defaultClient = CreateClient(clientId, server);
         }
 
         public static ITelemetryClient CreateClient(string clientId, Server server)
