@@ -260,7 +260,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ResultBuffer XData
         {
-            get => new ResultBuffer(xdata.SelectMany(run => run).ToArray());
             set
             {
                 TypedValue[] values = value.AsArray();

@@ -28,28 +28,16 @@ namespace Autodesk.AutoCAD.EditorInput
         UseBasePointElevation = 4096
     }
 
-    public class Keyword
-    {
-        internal Keyword(string globalName, string localName)
-        {
-            GlobalName = globalName;
-            LocalName = localName;
-        }
-
-        public string GlobalName { get; }
-        public string LocalName { get; }
-    }
-
     public class KeywordCollection
     {
-        private readonly List<Keyword> keywords = new List<Keyword>();
+        private readonly List<(string GlobalName, string LocalName)> keywords = new List<(string GlobalName, string LocalName)>();
 
         public void Add(string globalName) => Add(globalName, globalName, globalName, true, true);
 
         public void Add(string globalName, string localName, string displayName, bool visible, bool enabled)
         {
             if (enabled)
-                keywords.Add(new Keyword(globalName, localName));
+                keywords.Add((globalName, localName));
         }
 
         /// <summary>The global name of the keyword the input names; an empty line names "\r".</summary>
@@ -57,7 +45,7 @@ namespace Autodesk.AutoCAD.EditorInput
         {
             string name = input.Length == 0 ? "\r" : input;
             return keywords.FirstOrDefault(k => string.Equals(k.GlobalName, name, StringComparison.OrdinalIgnoreCase)
-                                             || (name != "\r" && string.Equals(k.LocalName, name, StringComparison.OrdinalIgnoreCase)))?.GlobalName;
+                                             || (name != "\r" && string.Equals(k.LocalName, name, StringComparison.OrdinalIgnoreCase))).GlobalName;
         }
     }
 
@@ -68,7 +56,7 @@ namespace Autodesk.AutoCAD.EditorInput
             Message = message;
         }
 
-        public string Message { get; set; }
+        public string Message { get; }
         public KeywordCollection Keywords { get; } = new KeywordCollection();
     }
 
@@ -114,7 +102,6 @@ namespace Autodesk.AutoCAD.EditorInput
         {
         }
 
-        public Point3d BasePoint { get; set; }
         public bool UseBasePoint { get; set; }
     }
 
@@ -179,8 +166,6 @@ namespace Autodesk.AutoCAD.EditorInput
             this.objects = objects;
         }
 
-        public int Count => objects.Count;
-
         public IEnumerator<SelectedObject> GetEnumerator() => objects.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -212,9 +197,6 @@ namespace Autodesk.AutoCAD.EditorInput
             string line = CommandLine.ReadLine(options.Message + " ");
             if (line == null)
                 return new PromptDoubleResult(PromptStatus.Cancel, null, 0);
-            string keyword = options.Keywords.Match(line.Trim());
-            if (keyword != null)
-                return new PromptDoubleResult(PromptStatus.Keyword, keyword, 0);
             if (TryParseNumber(line, out double value))
                 return new PromptDoubleResult(PromptStatus.OK, null, value);
             if (options.UseBasePoint && TryParsePoint(line, out Point3d point))

@@ -41,15 +41,10 @@ namespace Autodesk.AutoCAD.Colors
 
     public class Color
     {
-        private Color(ColorMethod colorMethod, short colorIndex)
+        private Color()
         {
-            ColorMethod = colorMethod;
-            ColorIndex = colorIndex;
         }
 
-        public ColorMethod ColorMethod { get; }
-        public short ColorIndex { get; }
-
-        public static Color FromColorIndex(ColorMethod colorMethod, short colorIndex) => new Color(colorMethod, colorIndex);
+        public static Color FromColorIndex(ColorMethod colorMethod, short colorIndex) => new Color();
     }
 }

@@ -9,13 +9,13 @@ using System.Windows.Media;
 
 namespace Autodesk.Windows
 {
-    public enum RibbonItemSize { Standard, Large }
+    public enum RibbonItemSize { Large }
 
+    /// <summary>Never raised by the stand-in: see ComponentManager.ItemInitialized.</summary>
     public class RibbonItemEventArgs : EventArgs
     {
-        public RibbonItemEventArgs(RibbonItem item)
+        private RibbonItemEventArgs()
         {
-            Item = item;
         }
 
         public RibbonItem Item { get; }

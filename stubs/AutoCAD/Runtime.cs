@@ -10,10 +10,7 @@ namespace Autodesk.AutoCAD.Runtime
     {
         public CommandMethodAttribute(string globalName)
         {
-            GlobalName = globalName;
         }
-
-        public string GlobalName { get; }
     }
 
     /// <summary>A plug-in's entry point: the host calls Initialize on load and Terminate on exit.</summary>

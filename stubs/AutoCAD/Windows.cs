@@ -8,18 +8,13 @@ using System.Windows.Media;
 namespace Autodesk.AutoCAD.Windows
 {
     [Flags]
-    public enum DockSides { None = 0, Left = 1, Right = 2 }
+    public enum DockSides { Left = 1, Right = 2 }
 
     public class PaletteActivatedEventArgs : EventArgs
     {
-        internal PaletteActivatedEventArgs(int activated, int deactivated)
+        internal PaletteActivatedEventArgs()
         {
-            Activated = activated;
-            Deactivated = deactivated;
         }
-
-        public int Activated { get; }
-        public int Deactivated { get; }
     }
 
     public delegate void PaletteActivatedEventHandler(object sender, PaletteActivatedEventArgs e);
@@ -27,16 +22,13 @@ namespace Autodesk.AutoCAD.Windows
     public class PaletteSet
     {
         private readonly List<KeyValuePair<string, Visual>> palettes = new List<KeyValuePair<string, Visual>>();
-        private int active = -1;
 
         public PaletteSet(string name)
         {
-            Name = name;
         }
 
         public event PaletteActivatedEventHandler PaletteActivated;
 
-        public string Name { get; }
         public bool Visible { get; set; }
         public bool KeepFocus { get; set; }
         public System.Drawing.Size Size { get; set; }
@@ -49,14 +41,12 @@ namespace Autodesk.AutoCAD.Windows
             palettes.Add(new KeyValuePair<string, Visual>(name, control));
         }
 
-        /// <summary>Makes the tab at the index the active one and tells the subscribers.</summary>
+        /// <summary>Activates the tab at the index: tells the subscribers.</summary>
         public void Activate(int index)
         {
             if (index < 0 || index >= palettes.Count)
                 throw new ArgumentOutOfRangeException(nameof(index));
-            int previous = active;
-            active = index;
-            PaletteActivated?.Invoke(this, new PaletteActivatedEventArgs(index, previous));
+            PaletteActivated?.Invoke(this, new PaletteActivatedEventArgs());
         }
     }
 }
