@@ -162,7 +162,7 @@ namespace EO.Wpf
 			}
 			catch (Exception e)
 			{
-				return () => Fail(request.Url, e.Message);
+				return () => Fail(e.Message);
 			}
 		}
 
@@ -194,9 +194,9 @@ namespace EO.Wpf
 			DownloadCompleted?.Invoke(this, new DownloadEventArgs(item));
 		}
 
-		private void Fail(string url, string errorMessage)
+		private void Fail(string errorMessage)
 		{
-			LoadFailedEventArgs args = new LoadFailedEventArgs(url, errorMessage);
+			LoadFailedEventArgs args = new LoadFailedEventArgs();
 			LoadFailed?.Invoke(this, args);
 			if (args.DefaultMessageUsed)
 			{

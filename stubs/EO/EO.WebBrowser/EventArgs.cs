@@ -13,15 +13,9 @@ namespace EO.WebBrowser
 
 	public class LoadFailedEventArgs : EventArgs
 	{
-		internal LoadFailedEventArgs(string url, string errorMessage)
+		internal LoadFailedEventArgs()
 		{
-			Url = url;
-			ErrorMessage = errorMessage;
 		}
-
-		public string Url { get; private set; }
-
-		public string ErrorMessage { get; private set; }
 
 		internal bool DefaultMessageUsed { get; private set; }
 
