@@ -1,7 +1,6 @@
 // Stand-in for AutoCAD's .NET API (Autodesk.AutoCAD.ApplicationServices): one open document with
 // an in-memory drawing, and a command line whose input comes from standard input.
 using System;
-using System.Collections.Generic;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 
