@@ -9,10 +9,8 @@
 //   distance    a number, or a point: its distance from the base point
 //   angle       (jigs) degrees, or a point: its direction seen from the base point
 //   keyword     its name, or the start of it when that is unique
-//   string      the text (up to the first space unless spaces are allowed)
 //   selection   handles in hexadecimal, separated by spaces or commas, e.g. "1A3 1B0"
-//   entity      one handle
-//   empty line  None (a selection gives Error; a string gives ""); with a hidden "\r" keyword,
+//   empty line  None (a selection gives Error); with a hidden "\r" keyword,
 //               that keyword
 //   Escape      a line holding ESC or "*Cancel*", or the end of the input: Cancel
 // An answer that fits none of these is refused with "Invalid input." and the prompt asks again.
@@ -29,8 +27,6 @@ namespace Bricscad.EditorInput
 {
     public sealed class Editor
     {
-        private ObjectId[] impliedSelection = new ObjectId[0];
-
         internal Editor(Document document)
         {
             Document = document;
@@ -50,8 +46,6 @@ namespace Bricscad.EditorInput
 
         public void WriteMessage(string message) => CommandLine.Write(message);
 
-        public void WriteMessage(string message, params object[] parameter) => CommandLine.Write(string.Format(CultureInfo.InvariantCulture, message, parameter));
-
         public PromptPointResult GetPoint(string message) => GetPoint(new PromptPointOptions(message));
 
         /// <summary>
@@ -60,14 +54,12 @@ namespace Bricscad.EditorInput
         public PromptPointResult GetPoint(PromptPointOptions options)
         {
             Point3d point = default;
-            var status = Ask(options.Message, options.Keywords, s => TryParsePoint(s, options.UseBasePoint ? options.BasePoint : (Point3d?)null, out point), out string text);
+            var status = Ask(options.Message, options.Keywords, s => TryParsePoint(s, null, out point), out string text);
             if (status != PromptStatus.OK)
                 return new PromptPointResult(status, text, default);
             PointAnswered(point);
             return new PromptPointResult(status, text, point);
         }
-
-        public PromptDistanceResult GetDistance(string message) => GetDistance(new PromptDistanceOptions(message));
 
         public PromptDistanceResult GetDistance(PromptDistanceOptions options)
         {
@@ -87,58 +79,6 @@ namespace Bricscad.EditorInput
                 PointAnswered(picked.Value);
             return new PromptDistanceResult(status, text, status == PromptStatus.OK ? value : 0);
         }
-
-        public PromptResult GetString(string message) => GetString(new PromptStringOptions(message));
-
-        public PromptResult GetString(PromptStringOptions options)
-        {
-            string line = ReadAnswer(options.Message, null);
-            if (line == null)
-                return new PromptResult(PromptStatus.Cancel, string.Empty);
-            if (!options.AllowSpaces)
-                line = line.Trim().Split(' ')[0];
-            return new PromptResult(PromptStatus.OK, line);
-        }
-
-        public PromptResult GetKeywords(string message, params string[] globalKeywords)
-        {
-            var options = new PromptKeywordOptions(message);
-            foreach (var keyword in globalKeywords)
-                options.Keywords.Add(keyword);
-            return GetKeywords(options);
-        }
-
-        /// <summary>
-        /// The keyword's global name with status OK; an empty answer picks Keywords.Default, or
-        /// gives None.
-        /// </summary>
-        public PromptResult GetKeywords(PromptKeywordOptions options)
-        {
-            var status = Ask(options.Message, options.Keywords, s => false, out string text);
-            if (status == PromptStatus.Keyword)
-                return new PromptResult(PromptStatus.OK, text);
-            if (status == PromptStatus.None && !string.IsNullOrEmpty(options.Keywords.Default))
-                return new PromptResult(PromptStatus.OK, options.Keywords.Default);
-            return new PromptResult(status, text);
-        }
-
-        public PromptEntityResult GetEntity(string message) => GetEntity(new PromptEntityOptions(message));
-
-        public PromptEntityResult GetEntity(PromptEntityOptions options)
-        {
-            ObjectId id = ObjectId.Null;
-            var status = Ask(options.Message, options.Keywords, s =>
-            {
-                var ids = FindEntities(s);
-                if (ids.Count != 1)
-                    return false;
-                id = ids[0];
-                return true;
-            }, out string text);
-            return new PromptEntityResult(status, text, status == PromptStatus.OK ? id : ObjectId.Null);
-        }
-
-        public PromptSelectionResult GetSelection() => GetSelection(new PromptSelectionOptions());
 
         /// <summary>
         /// Entities by handle; unknown or erased handles are left out, and a line that names none
@@ -162,21 +102,9 @@ namespace Bricscad.EditorInput
         }
 
         /// <summary>
-        /// The objects selected before the command (see SetImpliedSelection); Error when there are
-        /// none.
+        /// The objects selected before the command: a console host selects none, so Error.
         /// </summary>
-        public PromptSelectionResult SelectImplied()
-        {
-            var ids = impliedSelection.Where(id => id.IsValid && !id.IsErased).ToList();
-            return ids.Count == 0
-                ? new PromptSelectionResult(PromptStatus.Error, null)
-                : new PromptSelectionResult(PromptStatus.OK, new SelectionSet(ids));
-        }
-
-        public void SetImpliedSelection(ObjectId[] selectedObjects)
-        {
-            impliedSelection = selectedObjects?.ToArray() ?? new ObjectId[0];
-        }
+        public PromptSelectionResult SelectImplied() => new PromptSelectionResult(PromptStatus.Error, null);
 
         /// <summary>
         /// One drag: the jig's sampler reads one answer, the jig updates from it, and the status
@@ -267,16 +195,6 @@ namespace Bricscad.EditorInput
             if (status == PromptStatus.OK && picked.HasValue)
                 PointAnswered(picked.Value);
             return new PromptDoubleResult(status, text, status == PromptStatus.OK ? value : 0);
-        }
-
-        internal PromptDoubleResult AcquireJigDistance(JigPromptDistanceOptions options)
-        {
-            var distance = GetDistance(new PromptDistanceOptions(options.Message)
-            {
-                BasePoint = options.BasePoint.TransformBy(CurrentUserCoordinateSystem.Inverse()),
-                UseBasePoint = options.UseBasePoint
-            }.WithKeywords(options.Keywords));
-            return new PromptDoubleResult(distance.Status, distance.StringResult, distance.Value);
         }
 
         // --- reading answers ---
@@ -407,16 +325,6 @@ namespace Bricscad.EditorInput
                 default:
                     return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
-        }
-    }
-
-    internal static class PromptOptionsExtensions
-    {
-        public static PromptDistanceOptions WithKeywords(this PromptDistanceOptions options, KeywordCollection keywords)
-        {
-            foreach (var keyword in keywords)
-                options.Keywords.Add(keyword.GlobalName, keyword.LocalName, keyword.DisplayName, keyword.Visible, keyword.Enabled);
-            return options;
         }
     }
 }

@@ -50,8 +50,6 @@ namespace Bricscad.EditorInput
 
         protected Entity Entity { get; }
 
-        public Entity GetEntity() => Entity;
-
         protected internal abstract bool Update();
 
         internal override void Refresh() => Update();
@@ -69,10 +67,6 @@ namespace Bricscad.EditorInput
 
     public abstract class JigPromptOptions
     {
-        protected JigPromptOptions()
-        {
-        }
-
         protected JigPromptOptions(string message)
         {
             Message = message;
@@ -87,10 +81,6 @@ namespace Bricscad.EditorInput
 
     public abstract class JigPromptGeometryOptions : JigPromptOptions
     {
-        protected JigPromptGeometryOptions()
-        {
-        }
-
         protected JigPromptGeometryOptions(string message) : base(message)
         {
         }
@@ -104,10 +94,6 @@ namespace Bricscad.EditorInput
 
     public class JigPromptPointOptions : JigPromptGeometryOptions
     {
-        public JigPromptPointOptions()
-        {
-        }
-
         public JigPromptPointOptions(string message) : base(message)
         {
         }
@@ -115,22 +101,7 @@ namespace Bricscad.EditorInput
 
     public class JigPromptAngleOptions : JigPromptGeometryOptions
     {
-        public JigPromptAngleOptions()
-        {
-        }
-
         public JigPromptAngleOptions(string message) : base(message)
-        {
-        }
-    }
-
-    public class JigPromptDistanceOptions : JigPromptGeometryOptions
-    {
-        public JigPromptDistanceOptions()
-        {
-        }
-
-        public JigPromptDistanceOptions(string message) : base(message)
         {
         }
     }
@@ -151,8 +122,6 @@ namespace Bricscad.EditorInput
 
         internal PromptResult Last { get; private set; }
 
-        public PromptPointResult AcquirePoint(string message) => AcquirePoint(new JigPromptPointOptions(message));
-
         public PromptPointResult AcquirePoint(JigPromptPointOptions options)
         {
             var result = editor.AcquireJigPoint(options);
@@ -163,13 +132,6 @@ namespace Bricscad.EditorInput
         public PromptDoubleResult AcquireAngle(JigPromptAngleOptions options)
         {
             var result = editor.AcquireJigAngle(options);
-            Last = result;
-            return result;
-        }
-
-        public PromptDoubleResult AcquireDistance(JigPromptDistanceOptions options)
-        {
-            var result = editor.AcquireJigDistance(options);
             Last = result;
             return result;
         }

@@ -41,31 +41,14 @@ namespace Bricscad.EditorInput
     /// keyword starts so; the result carries the global name. A hidden keyword "\r" makes an
     /// empty answer a Keyword result with the text "\r".
     /// </summary>
-    public class KeywordCollection : IEnumerable<Keyword>
+    public class KeywordCollection
     {
         private readonly List<Keyword> keywords = new List<Keyword>();
 
-        public int Count => keywords.Count;
-
-        /// <summary>
-        /// The global name of the keyword that an empty answer to GetKeywords picks.
-        /// </summary>
-        public string Default { get; set; }
-
-        public void Add(string globalAndLocalName) => Add(globalAndLocalName, globalAndLocalName);
-
-        public void Add(string globalName, string localName) => Add(globalName, localName, localName);
-
-        public void Add(string globalName, string localName, string displayName) => Add(globalName, localName, displayName, true, true);
+        public void Add(string globalAndLocalName) => Add(globalAndLocalName, globalAndLocalName, globalAndLocalName, true, true);
 
         public void Add(string globalName, string localName, string displayName, bool visible, bool enabled) =>
             keywords.Add(new Keyword(globalName, localName, displayName, visible, enabled));
-
-        public void Clear() => keywords.Clear();
-
-        public IEnumerator<Keyword> GetEnumerator() => keywords.GetEnumerator();
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
         internal Keyword ForEmptyAnswer => keywords.FirstOrDefault(k => k.Enabled && k.GlobalName == "\r");
 
@@ -106,13 +89,6 @@ namespace Bricscad.EditorInput
         {
         }
 
-        /// <summary>
-        /// In UCS coordinates; a relative answer "@dx,dy,dz" is taken from it when UseBasePoint is
-        /// set.
-        /// </summary>
-        public Point3d BasePoint { get; set; }
-        public bool UseBasePoint { get; set; }
-        public bool AllowNone { get; set; }
     }
 
     public class PromptDistanceOptions : PromptOptions
@@ -126,37 +102,6 @@ namespace Bricscad.EditorInput
         /// </summary>
         public Point3d BasePoint { get; set; }
         public bool UseBasePoint { get; set; }
-        public bool AllowNone { get; set; }
-    }
-
-    public class PromptStringOptions : PromptOptions
-    {
-        public PromptStringOptions(string message) : base(message)
-        {
-        }
-
-        /// <summary>
-        /// Without it, the answer ends at its first space.
-        /// </summary>
-        public bool AllowSpaces { get; set; }
-    }
-
-    public class PromptKeywordOptions : PromptOptions
-    {
-        public PromptKeywordOptions(string message) : base(message)
-        {
-        }
-
-        public bool AllowNone { get; set; }
-    }
-
-    public class PromptEntityOptions : PromptOptions
-    {
-        public PromptEntityOptions(string message) : base(message)
-        {
-        }
-
-        public bool AllowNone { get; set; }
     }
 
     public class PromptSelectionOptions
@@ -211,16 +156,6 @@ namespace Bricscad.EditorInput
         }
     }
 
-    public class PromptEntityResult : PromptResult
-    {
-        internal PromptEntityResult(PromptStatus status, string stringResult, ObjectId objectId) : base(status, stringResult)
-        {
-            ObjectId = objectId;
-        }
-
-        public ObjectId ObjectId { get; }
-    }
-
     public class PromptSelectionResult
     {
         internal PromptSelectionResult(PromptStatus status, SelectionSet value)
@@ -256,10 +191,6 @@ namespace Bricscad.EditorInput
             items = ids.Select(id => new SelectedObject(id)).ToList();
         }
 
-        public int Count => items.Count;
-
-        public SelectedObject this[int index] => items[index];
-
         public ObjectId[] GetObjectIds() => items.Select(i => i.ObjectId).ToArray();
 
         public IEnumerator<SelectedObject> GetEnumerator() => items.GetEnumerator();
@@ -287,10 +218,8 @@ namespace Bricscad.EditorInput
         internal InputPointContext(Point3d point)
         {
             RawPoint = point;
-            ComputedPoint = point;
         }
 
         public Point3d RawPoint { get; }
-        public Point3d ComputedPoint { get; }
     }
 }
