@@ -1,7 +1,6 @@
 // Stand-in for BricsCAD's .NET API (Bricscad.ApplicationServices): the application with one
 // drawing document, its system variables and the document lock. Written from the plug-ins' calls.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using Bricscad.EditorInput;
@@ -59,7 +58,7 @@ namespace Bricscad.ApplicationServices
     /// <summary>
     /// The open drawings: one, created at the first use.
     /// </summary>
-    public sealed class DocumentCollection : IEnumerable
+    public sealed class DocumentCollection
     {
         private Document active;
 
@@ -71,11 +70,7 @@ namespace Bricscad.ApplicationServices
         public event DocumentCollectionEventHandler DocumentActivated;
 #pragma warning restore CS0067
 
-        public Document MdiActiveDocument => active ??= new Document("Drawing1.dwg");
-
-        public int Count => 1;
-
-        public IEnumerator GetEnumerator() => new[] { MdiActiveDocument }.GetEnumerator();
+        public Document MdiActiveDocument => active ??= new Document();
     }
 
     public enum DocumentLockMode
@@ -85,14 +80,11 @@ namespace Bricscad.ApplicationServices
 
     public sealed class Document
     {
-        internal Document(string name)
+        internal Document()
         {
-            Name = name;
             Database = new Database(true, false);
             Editor = new Editor(this);
         }
-
-        public string Name { get; }
 
         public Database Database { get; }
 
@@ -100,9 +92,9 @@ namespace Bricscad.ApplicationServices
 
         public TransactionManager TransactionManager => Database.TransactionManager;
 
-        public DocumentLock LockDocument() => new DocumentLock(this);
+        public DocumentLock LockDocument() => new DocumentLock();
 
-        public DocumentLock LockDocument(DocumentLockMode lockMode, string globalCommandName, string localCommandName, bool promptIfFails) => new DocumentLock(this);
+        public DocumentLock LockDocument(DocumentLockMode lockMode, string globalCommandName, string localCommandName, bool promptIfFails) => new DocumentLock();
 
         /// <summary>
         /// Queues text for the command line, in front of standard input: each word is a command or
@@ -120,12 +112,9 @@ namespace Bricscad.ApplicationServices
     /// </summary>
     public sealed class DocumentLock : IDisposable
     {
-        internal DocumentLock(Document document)
+        internal DocumentLock()
         {
-            Document = document;
         }
-
-        public Document Document { get; }
 
         public void Dispose()
         {

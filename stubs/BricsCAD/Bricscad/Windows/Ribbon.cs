@@ -60,15 +60,6 @@ namespace Bricscad.Windows
             if (item.IsActive)
                 ribbon.ActiveTab = item;
         }
-
-        protected override void RemoveItem(int index)
-        {
-            var item = this[index];
-            base.RemoveItem(index);
-            item.Ribbon = null;
-            if (ribbon.ActiveTab == item)
-                ribbon.ActiveTab = null;
-        }
     }
 
     public class RibbonTab
