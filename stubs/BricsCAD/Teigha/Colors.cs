@@ -34,8 +34,6 @@ namespace Teigha.Colors
         public byte Green { get; }
         public byte Blue { get; }
 
-        public System.Drawing.Color ColorValue => System.Drawing.Color.FromArgb(Red, Green, Blue);
-
         public static Color FromRgb(byte red, byte green, byte blue) =>
             new Color(ColorMethod.ByColor, NearestIndex(red, green, blue), red, green, blue);
 

@@ -7,20 +7,18 @@ using System.Globalization;
 namespace Teigha.Geometry
 {
     /// <summary>
-    /// Equality limits for points (distance) and vectors (component difference).
+    /// The equality limit for points (their distance).
     /// </summary>
     public struct Tolerance
     {
-        public Tolerance(double equalVector, double equalPoint)
+        private Tolerance(double equalPoint)
         {
-            EqualVector = equalVector;
             EqualPoint = equalPoint;
         }
 
-        public double EqualVector { get; }
         public double EqualPoint { get; }
 
-        public static Tolerance Global { get; } = new Tolerance(1e-12, 1e-10);
+        public static Tolerance Global { get; } = new Tolerance(1e-10);
     }
 
     public struct Point2d
@@ -102,8 +100,6 @@ namespace Teigha.Geometry
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
         public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static bool operator ==(Point3d a, Point3d b) => a.Equals(b);
-        public static bool operator !=(Point3d a, Point3d b) => !a.Equals(b);
 
         public bool Equals(Point3d other) => X == other.X && Y == other.Y && Z == other.Z;
         public override bool Equals(object obj) => obj is Point3d p && Equals(p);
@@ -165,23 +161,13 @@ namespace Teigha.Geometry
 
         public Vector3d MultiplyBy(double value) => new Vector3d(X * value, Y * value, Z * value);
 
-        public Vector3d DivideBy(double value) => new Vector3d(X / value, Y / value, Z / value);
-
         public Vector3d Negate() => new Vector3d(-X, -Y, -Z);
-
-        public bool IsEqualTo(Vector3d vector) => IsEqualTo(vector, Tolerance.Global);
-
-        public bool IsEqualTo(Vector3d vector, Tolerance tolerance) =>
-            Math.Abs(X - vector.X) <= tolerance.EqualVector && Math.Abs(Y - vector.Y) <= tolerance.EqualVector && Math.Abs(Z - vector.Z) <= tolerance.EqualVector;
 
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Vector3d a) => a.Negate();
         public static Vector3d operator *(Vector3d a, double d) => a.MultiplyBy(d);
         public static Vector3d operator *(double d, Vector3d a) => a.MultiplyBy(d);
-        public static Vector3d operator /(Vector3d a, double d) => a.DivideBy(d);
-        public static bool operator ==(Vector3d a, Vector3d b) => a.Equals(b);
-        public static bool operator !=(Vector3d a, Vector3d b) => !a.Equals(b);
 
         public bool Equals(Vector3d other) => X == other.X && Y == other.Y && Z == other.Z;
         public override bool Equals(object obj) => obj is Vector3d v && Equals(v);
@@ -191,14 +177,6 @@ namespace Teigha.Geometry
 
     public struct CoordinateSystem3d
     {
-        public CoordinateSystem3d(Point3d origin, Vector3d xAxis, Vector3d yAxis)
-        {
-            Origin = origin;
-            Xaxis = xAxis;
-            Yaxis = yAxis;
-            Zaxis = xAxis.CrossProduct(yAxis);
-        }
-
         internal CoordinateSystem3d(Point3d origin, Vector3d xAxis, Vector3d yAxis, Vector3d zAxis)
         {
             Origin = origin;
@@ -300,16 +278,6 @@ namespace Teigha.Geometry
             return new Matrix3d(data);
         }
 
-        /// <summary>
-        /// this · right: the right matrix is applied first.
-        /// </summary>
-        public Matrix3d PostMultiplyBy(Matrix3d rightSide) => this * rightSide;
-
-        /// <summary>
-        /// left · this: this matrix is applied first.
-        /// </summary>
-        public Matrix3d PreMultiplyBy(Matrix3d leftSide) => leftSide * this;
-
         public static Matrix3d operator *(Matrix3d a, Matrix3d b)
         {
             var data = new double[16];
@@ -326,15 +294,6 @@ namespace Teigha.Geometry
 
         public static Matrix3d Displacement(Vector3d vector) =>
             new Matrix3d(new double[] { 1, 0, 0, vector.X, 0, 1, 0, vector.Y, 0, 0, 1, vector.Z, 0, 0, 0, 1 });
-
-        public static Matrix3d Scaling(double scaleAll, Point3d center) =>
-            new Matrix3d(new double[]
-            {
-                scaleAll, 0, 0, center.X * (1 - scaleAll),
-                0, scaleAll, 0, center.Y * (1 - scaleAll),
-                0, 0, scaleAll, center.Z * (1 - scaleAll),
-                0, 0, 0, 1
-            });
 
         /// <summary>
         /// Rotation by the angle in radians about the axis through the center (right-hand rule).
@@ -372,17 +331,6 @@ namespace Teigha.Geometry
         internal static Matrix3d PlaneToWorld(Point3d origin, Vector3d x, Vector3d y, Vector3d z) =>
             new Matrix3d(new double[] { x.X, y.X, z.X, origin.X, x.Y, y.Y, z.Y, origin.Y, x.Z, y.Z, z.Z, origin.Z, 0, 0, 0, 1 });
 
-        public bool IsEqualTo(Matrix3d matrix) => IsEqualTo(matrix, Tolerance.Global);
-
-        public bool IsEqualTo(Matrix3d matrix, Tolerance tolerance)
-        {
-            for (int r = 0; r < 4; r++)
-                for (int c = 0; c < 4; c++)
-                    if (Math.Abs(E(r, c) - matrix.E(r, c)) > tolerance.EqualVector)
-                        return false;
-            return true;
-        }
-
         internal Point3d Apply(Point3d p)
         {
             if (m == null)
@@ -404,9 +352,6 @@ namespace Teigha.Geometry
         }
 
         private double E(int row, int column) => m == null ? (row == column ? 1 : 0) : m[row * 4 + column];
-
-        public static bool operator ==(Matrix3d a, Matrix3d b) => a.Equals(b);
-        public static bool operator !=(Matrix3d a, Matrix3d b) => !a.Equals(b);
 
         public bool Equals(Matrix3d other)
         {

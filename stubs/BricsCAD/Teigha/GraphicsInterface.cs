@@ -6,22 +6,14 @@ using Teigha.Geometry;
 
 namespace Teigha.GraphicsInterface
 {
+    /// <summary>
+    /// A text style's font; a console host draws no text, so nothing of it is kept.
+    /// </summary>
     public struct FontDescriptor
     {
         public FontDescriptor(string typeFace, bool bold, bool italic, int characterSet, int pitchAndFamily)
         {
-            TypeFace = typeFace;
-            Bold = bold;
-            Italic = italic;
-            CharacterSet = characterSet;
-            PitchAndFamily = pitchAndFamily;
         }
-
-        public string TypeFace { get; }
-        public bool Bold { get; }
-        public bool Italic { get; }
-        public int CharacterSet { get; }
-        public int PitchAndFamily { get; }
     }
 
     /// <summary>

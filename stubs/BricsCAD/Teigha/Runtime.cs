@@ -25,10 +25,7 @@ namespace Teigha.Runtime
     {
         public CommandMethodAttribute(string globalName)
         {
-            GlobalName = globalName;
         }
-
-        public string GlobalName { get; }
     }
 
     public static class SystemObjects
