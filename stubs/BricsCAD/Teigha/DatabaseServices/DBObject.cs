@@ -1,5 +1,5 @@
 // Stand-in for BricsCAD's .NET API (Teigha.DatabaseServices): the base of every drawing object,
-// with extended data and extension dictionaries (Xrecords). Written from the plug-ins' calls.
+// with extension dictionaries (Xrecords). Written from the plug-ins' calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +15,6 @@ namespace Teigha.DatabaseServices
         private ObjectId ownerId;
         private bool erased;
         private ObjectId extensionDictionary;
-        private ResultBuffer xData;
 
         public Database Database => database;
 
@@ -34,19 +33,6 @@ namespace Teigha.DatabaseServices
         /// </summary>
         public ObjectId ExtensionDictionary => extensionDictionary;
 
-        /// <summary>
-        /// The extended data: a copy is handed out and a copy is stored.
-        /// </summary>
-        public ResultBuffer XData
-        {
-            get => xData?.Copy();
-            set
-            {
-                WillChange();
-                xData = value?.Copy();
-            }
-        }
-
         public void CreateExtensionDictionary()
         {
             if (!extensionDictionary.IsNull)
@@ -57,14 +43,12 @@ namespace Teigha.DatabaseServices
             extensionDictionary = database.AddObject(new DBDictionary(), ObjectId);
         }
 
-        public void Erase() => Erase(true);
-
-        public void Erase(bool erasing)
+        public void Erase()
         {
             if (database == null)
                 throw new InvalidOperationException("eNoDatabase: the object is not in a database.");
             WillChange();
-            erased = erasing;
+            erased = true;
         }
 
         /// <summary>
@@ -121,7 +105,6 @@ namespace Teigha.DatabaseServices
         internal DBObject CopyState()
         {
             var copy = (DBObject)MemberwiseClone();
-            copy.xData = xData?.Copy();
             copy.CopyLists();
             return copy;
         }
@@ -190,15 +173,11 @@ namespace Teigha.DatabaseServices
     /// Objects kept under names (compared without case), e.g. the Xrecords of an extension
     /// dictionary.
     /// </summary>
-    public class DBDictionary : DBObject, IEnumerable<DBDictionaryEntry>
+    public class DBDictionary : DBObject
     {
         private List<DBDictionaryEntry> entries = new List<DBDictionaryEntry>();
 
-        public int Count => Live.Count();
-
         public bool Contains(string entryName) => FindEntry(entryName) != null;
-
-        public bool Contains(ObjectId id) => Live.Any(e => e.Value == id);
 
         public ObjectId GetAt(string entryName) =>
             FindEntry(entryName)?.Value ?? throw new ArgumentException("eKeyNotFound: the dictionary has no entry " + entryName + ".", nameof(entryName));
@@ -223,22 +202,6 @@ namespace Teigha.DatabaseServices
             entries.Add(new DBDictionaryEntry(searchKey, id));
             return id;
         }
-
-        /// <summary>
-        /// Takes the entry out and erases its object.
-        /// </summary>
-        public ObjectId Remove(string key)
-        {
-            var entry = FindEntry(key) ?? throw new ArgumentException("eKeyNotFound: the dictionary has no entry " + key + ".", nameof(key));
-            WillChange();
-            entries.RemoveAll(e => e.Value == entry.Value);
-            entry.Value.Object?.Erase();
-            return entry.Value;
-        }
-
-        public IEnumerator<DBDictionaryEntry> GetEnumerator() => Live.ToList().GetEnumerator();
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
         private IEnumerable<DBDictionaryEntry> Live => entries.Where(e => e.Value.IsValid && !e.Value.IsErased);
 

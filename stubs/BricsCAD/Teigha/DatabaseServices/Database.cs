@@ -17,9 +17,9 @@ namespace Teigha.DatabaseServices
         internal HeaderValues Header = new HeaderValues();
 
         /// <summary>
-        /// A new drawing: model and paper space, layer "0", text style "Standard", the "*Active"
-        /// viewport (a plan view of 420 x 297 units) and the named objects dictionary. Both flags
-        /// are accepted as given; every new database starts with these.
+        /// A new drawing: model and paper space, layer "0", text style "Standard" and the "*Active"
+        /// viewport (a plan view of 420 x 297 units). Both flags are accepted as given; every new
+        /// database starts with these.
         /// </summary>
         public Database(bool buildDefaultDrawing, bool noDocument)
         {
@@ -52,8 +52,6 @@ namespace Teigha.DatabaseServices
                 ViewDirection = Vector3d.ZAxis
             });
 
-            NamedObjectsDictionaryId = AddObject(new DBDictionary(), ObjectId.Null);
-
             Header.CurrentSpaceId = modelSpace.ObjectId;
             Header.Clayer = layer0.ObjectId;
             Header.Textstyle = standard.ObjectId;
@@ -68,7 +66,6 @@ namespace Teigha.DatabaseServices
         public ObjectId LayerTableId { get; }
         public ObjectId TextStyleTableId { get; }
         public ObjectId ViewportTableId { get; }
-        public ObjectId NamedObjectsDictionaryId { get; }
 
         public ObjectId CurrentSpaceId => Header.CurrentSpaceId;
 
@@ -170,8 +167,6 @@ namespace Teigha.DatabaseServices
         // --- internal model ---
 
         internal DBObject Find(long handle) => objects.TryGetValue(handle, out var obj) ? obj : null;
-
-        internal IEnumerable<DBObject> AllObjects => objects.Values;
 
         /// <summary>
         /// Makes the object part of this database, owned by ownerId, and tells the open
@@ -291,10 +286,6 @@ namespace Teigha.DatabaseServices
     /// </summary>
     public sealed class DatabaseSummaryInfoBuilder
     {
-        public DatabaseSummaryInfoBuilder()
-        {
-        }
-
         public DatabaseSummaryInfoBuilder(DatabaseSummaryInfo info)
         {
             foreach (var pair in info.Custom)

@@ -140,31 +140,23 @@ namespace Teigha.DatabaseServices
         private static Polyline CreatePolyline(Record record, Vector3d normal)
         {
             var polyline = new Polyline { Normal = normal, Elevation = record.Number(38, 0), Closed = ((int)record.Number(70, 0) & 1) != 0 };
-            double constantWidth = record.Number(43, 0);
-            double x = 0, y = 0, bulge = 0, startWidth = constantWidth, endWidth = constantWidth;
+            double x = 0, y = 0;
             bool pending = false;
             void Flush()
             {
                 if (pending)
-                    polyline.AddVertexAt(polyline.NumberOfVertices, new Point2d(x, y), bulge, startWidth, endWidth);
-                bulge = 0;
-                startWidth = endWidth = constantWidth;
+                    polyline.AddVertexAt(polyline.NumberOfVertices, new Point2d(x, y), 0, 0, 0);
             }
             foreach (var pair in record.Codes)
             {
-                double value = pair.Key == 10 || pair.Key == 20 || pair.Key == 40 || pair.Key == 41 || pair.Key == 42 ? ParseNumber(pair.Value) : 0;
-                switch (pair.Key)
+                if (pair.Key == 10)
                 {
-                    case 10:
-                        Flush();
-                        pending = true;
-                        x = value;
-                        break;
-                    case 20: y = value; break;
-                    case 40: startWidth = value; break;
-                    case 41: endWidth = value; break;
-                    case 42: bulge = value; break;
+                    Flush();
+                    pending = true;
+                    x = ParseNumber(pair.Value);
                 }
+                else if (pair.Key == 20)
+                    y = ParseNumber(pair.Value);
             }
             Flush();
             return polyline;

@@ -38,8 +38,6 @@ namespace Teigha.DatabaseServices
             }
         }
 
-        public string Layer => (layerId.Object as LayerTableRecord)?.Name ?? string.Empty;
-
         public void SetLayerId(ObjectId newValue, bool doSubents) => LayerId = newValue;
 
         /// <summary>
@@ -140,10 +138,6 @@ namespace Teigha.DatabaseServices
         private Point3d startPoint;
         private Point3d endPoint;
 
-        public Line()
-        {
-        }
-
         public Line(Point3d pointer1, Point3d pointer2)
         {
             startPoint = pointer1;
@@ -184,11 +178,11 @@ namespace Teigha.DatabaseServices
 
     /// <summary>
     /// A planar polyline: 2D vertices in the plane given by Normal and Elevation (DXF's object
-    /// coordinate system). Bulges and widths are kept; edges are treated as straight.
+    /// coordinate system). Bulges and widths are not kept: the edges are straight.
     /// </summary>
     public class Polyline : Curve
     {
-        private List<Vertex> vertices = new List<Vertex>();
+        private List<Point2d> vertices = new List<Point2d>();
         private Vector3d normal = Vector3d.ZAxis;
         private double elevation;
         private bool closed;
@@ -230,10 +224,10 @@ namespace Teigha.DatabaseServices
             if (index < 0 || index > vertices.Count)
                 throw new ArgumentOutOfRangeException(nameof(index));
             WillChange();
-            vertices.Insert(index, new Vertex { Point = pt, Bulge = bulge, StartWidth = startWidth, EndWidth = endWidth });
+            vertices.Insert(index, pt);
         }
 
-        public Point3d GetPoint3dAt(int index) => ToWorld(vertices[index].Point);
+        public Point3d GetPoint3dAt(int index) => ToWorld(vertices[index]);
 
         public override Point3d StartPoint
         {
@@ -251,10 +245,9 @@ namespace Teigha.DatabaseServices
         {
             WillChange();
             var ocs = Ocs.ToWorld(normal, elevation);
-            var world = vertices.Select(v => ToWorld(v.Point).TransformBy(transform)).ToList();
+            var world = vertices.Select(v => ToWorld(v).TransformBy(transform)).ToList();
             Vector3d x = ocs.CoordinateSystem3d.Xaxis.TransformBy(transform);
             Vector3d y = ocs.CoordinateSystem3d.Yaxis.TransformBy(transform);
-            double scale = x.Length;
             normal = x.CrossProduct(y).GetNormal();
             // The plane's own origin point stays on the plane, so it gives the new elevation.
             Point3d onPlane = ocs.CoordinateSystem3d.Origin.TransformBy(transform);
@@ -263,12 +256,11 @@ namespace Teigha.DatabaseServices
             for (int i = 0; i < vertices.Count; i++)
             {
                 var p = world[i].TransformBy(toPlane);
-                var v = vertices[i];
-                vertices[i] = new Vertex { Point = new Point2d(p.X, p.Y), Bulge = v.Bulge, StartWidth = v.StartWidth * scale, EndWidth = v.EndWidth * scale };
+                vertices[i] = new Point2d(p.X, p.Y);
             }
         }
 
-        internal override IEnumerable<Point3d> ExtentPoints() => vertices.Select(v => ToWorld(v.Point));
+        internal override IEnumerable<Point3d> ExtentPoints() => vertices.Select(ToWorld);
 
         internal override IEnumerable<Point3d[]> Edges()
         {
@@ -280,7 +272,7 @@ namespace Teigha.DatabaseServices
 
         internal override void CopyLists()
         {
-            vertices = new List<Vertex>(vertices);
+            vertices = new List<Point2d>(vertices);
         }
 
         private Point3d ToWorld(Point2d point) => new Point3d(point.X, point.Y, 0).TransformBy(Ocs.ToWorld(normal, elevation));
@@ -289,17 +281,7 @@ namespace Teigha.DatabaseServices
         {
             WillChange();
             var p = point.TransformBy(Ocs.ToWorld(normal, elevation).Inverse());
-            var v = vertices[index];
-            v.Point = new Point2d(p.X, p.Y);
-            vertices[index] = v;
-        }
-
-        private struct Vertex
-        {
-            public Point2d Point;
-            public double Bulge;
-            public double StartWidth;
-            public double EndWidth;
+            vertices[index] = new Point2d(p.X, p.Y);
         }
     }
 
@@ -318,12 +300,6 @@ namespace Teigha.DatabaseServices
             this.normal = normal.GetNormal();
             this.radius = radius;
         }
-
-        public Point3d Center => center;
-
-        public double Radius => radius;
-
-        public Vector3d Normal => normal;
 
         /// <summary>
         /// The point at angle 0 (on the X axis of the circle's plane).
@@ -375,8 +351,6 @@ namespace Teigha.DatabaseServices
             edgeVisible = new[] { edge1Visibility, edge2Visibility, edge3Visibility, edge4Visibility };
         }
 
-        public Point3d GetVertexAt(short index) => vertices[index];
-
         public override void TransformBy(Matrix3d transform)
         {
             WillChange();
@@ -403,14 +377,9 @@ namespace Teigha.DatabaseServices
     public enum AttachmentPoint
     {
         TopLeft = 1,
-        TopCenter = 2,
-        TopRight = 3,
         MiddleLeft = 4,
         MiddleCenter = 5,
-        MiddleRight = 6,
-        BottomLeft = 7,
-        BottomCenter = 8,
-        BottomRight = 9
+        MiddleRight = 6
     }
 
     /// <summary>
@@ -444,16 +413,6 @@ namespace Teigha.DatabaseServices
             {
                 WillChange();
                 direction = value.GetNormal();
-            }
-        }
-
-        public Vector3d Normal
-        {
-            get => normal;
-            set
-            {
-                WillChange();
-                normal = value.GetNormal();
             }
         }
 

@@ -37,8 +37,6 @@ namespace Teigha.DatabaseServices
         public bool Equals(Handle other) => Value == other.Value;
         public override bool Equals(object obj) => obj is Handle h && Equals(h);
         public override int GetHashCode() => Value.GetHashCode();
-        public static bool operator ==(Handle a, Handle b) => a.Value == b.Value;
-        public static bool operator !=(Handle a, Handle b) => a.Value != b.Value;
         public override string ToString() => Value.ToString("X", CultureInfo.InvariantCulture);
     }
 
@@ -118,12 +116,6 @@ namespace Teigha.DatabaseServices
             MaxPoint = new Point3d(Math.Max(MaxPoint.X, point.X), Math.Max(MaxPoint.Y, point.Y), Math.Max(MaxPoint.Z, point.Z));
         }
 
-        public void AddExtents(Extents3d extents)
-        {
-            AddPoint(extents.MinPoint);
-            AddPoint(extents.MaxPoint);
-        }
-
         internal static Extents3d? FromPoints(IEnumerable<Point3d> points)
         {
             Extents3d? result = null;
@@ -155,10 +147,6 @@ namespace Teigha.DatabaseServices
             Value = value;
         }
 
-        public TypedValue(int typeCode) : this(typeCode, null)
-        {
-        }
-
         public short TypeCode { get; }
         public object Value { get; }
 
@@ -170,21 +158,13 @@ namespace Teigha.DatabaseServices
     /// </summary>
     public enum DxfCode
     {
-        Text = 1,
-        Real = 40,
-        Int16 = 70,
-        Int32 = 90,
-        ExtendedDataAsciiString = 1000,
-        ExtendedDataRegAppName = 1001,
-        ExtendedDataReal = 1040,
-        ExtendedDataInteger16 = 1070,
-        ExtendedDataInteger32 = 1071
+        Text = 1
     }
 
     /// <summary>
-    /// A list of typed values, as kept in Xrecords and extended data.
+    /// A list of typed values, as kept in Xrecords.
     /// </summary>
-    public sealed class ResultBuffer : IEnumerable<TypedValue>, IDisposable
+    public sealed class ResultBuffer
     {
         private readonly List<TypedValue> values = new List<TypedValue>();
 
@@ -200,14 +180,6 @@ namespace Teigha.DatabaseServices
         public void Add(TypedValue value) => values.Add(value);
 
         public TypedValue[] AsArray() => values.ToArray();
-
-        public IEnumerator<TypedValue> GetEnumerator() => values.GetEnumerator();
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-
-        public void Dispose()
-        {
-        }
 
         internal ResultBuffer Copy() => new ResultBuffer(values.ToArray());
     }

@@ -18,8 +18,6 @@ namespace Teigha.DatabaseServices
 
         public bool Has(string key) => FindRecord(key) != null;
 
-        public bool Has(ObjectId id) => records.Contains(id) && !id.IsErased;
-
         public ObjectId this[string key] =>
             FindRecord(key)?.ObjectId ?? throw new ArgumentException("eKeyNotFound: the table has no record " + key + ".", nameof(key));
 
@@ -126,9 +124,6 @@ namespace Teigha.DatabaseServices
                 origin = value;
             }
         }
-
-        public bool IsLayout => string.Equals(Name, ModelSpace, StringComparison.OrdinalIgnoreCase)
-                                || string.Equals(Name, PaperSpace, StringComparison.OrdinalIgnoreCase);
 
         public ObjectId AppendEntity(Entity entity)
         {

@@ -20,8 +20,6 @@ namespace Teigha.DatabaseServices
         /// </summary>
         public Transaction TopTransaction => active.Count == 0 ? null : active[active.Count - 1];
 
-        public int NumberOfActiveTransactions => active.Count;
-
         public Transaction StartTransaction()
         {
             var transaction = new Transaction(this, database);
@@ -32,17 +30,9 @@ namespace Teigha.DatabaseServices
         /// <summary>
         /// Opens the object in the innermost open transaction.
         /// </summary>
-        public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false, false);
-
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => GetObject(id, mode, openErased, false);
-
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer) =>
+        public DBObject GetObject(ObjectId id, OpenMode mode) =>
             (TopTransaction ?? throw new InvalidOperationException("eNoActiveTransactions: no transaction is open."))
-            .GetObject(id, mode, openErased, forceOpenOnLockedLayer);
-
-        public void AddNewlyCreatedDBObject(DBObject obj, bool add) =>
-            (TopTransaction ?? throw new InvalidOperationException("eNoActiveTransactions: no transaction is open."))
-            .AddNewlyCreatedDBObject(obj, add);
+            .GetObject(id, mode);
 
         internal Transaction Below(Transaction transaction)
         {
@@ -76,8 +66,6 @@ namespace Teigha.DatabaseServices
         }
 
         public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false, false);
-
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => GetObject(id, mode, openErased, false);
 
         /// <summary>
         /// Opens the object. An erased object needs openErased; opening an entity on a locked layer
