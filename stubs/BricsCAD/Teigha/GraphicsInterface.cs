@@ -1,7 +1,6 @@
 // Stand-in for BricsCAD's .NET API (Teigha.GraphicsInterface): font descriptors and the drawing
-// interface that jigs draw their preview into. A console host has no screen, so drawing keeps
-// only the model transform stack. Written from the plug-ins' calls.
-using System.Collections.Generic;
+// interface that jigs draw their preview into. A console host has no screen, so drawing only
+// counts the model transforms pushed. Written from the plug-ins' calls.
 using Teigha.Geometry;
 
 namespace Teigha.GraphicsInterface
@@ -30,24 +29,22 @@ namespace Teigha.GraphicsInterface
 
     public class WorldGeometry
     {
-        private readonly Stack<Matrix3d> transforms = new Stack<Matrix3d>();
-
-        /// <summary>
-        /// The transform that applies to what is drawn now (the pushed transforms combined).
-        /// </summary>
-        public Matrix3d ModelTransform => transforms.Count == 0 ? Matrix3d.Identity : transforms.Peek();
+        private int pushed;
 
         public bool PushModelTransform(Matrix3d matrix)
         {
-            transforms.Push(ModelTransform * matrix);
+            pushed++;
             return true;
         }
 
+        /// <summary>
+        /// False when no transform is pushed.
+        /// </summary>
         public bool PopModelTransform()
         {
-            if (transforms.Count == 0)
+            if (pushed == 0)
                 return false;
-            transforms.Pop();
+            pushed--;
             return true;
         }
 

@@ -12,7 +12,7 @@ namespace Teigha.DatabaseServices
     /// <summary>
     /// Records kept by name; names are compared without case, erased records are left out.
     /// </summary>
-    public abstract class SymbolTable : DBObject, IEnumerable<ObjectId>
+    public abstract class SymbolTable : DBObject
     {
         private List<ObjectId> records = new List<ObjectId>();
 
@@ -40,16 +40,12 @@ namespace Teigha.DatabaseServices
             return id;
         }
 
-        public IEnumerator<ObjectId> GetEnumerator() => records.Where(id => id.IsValid && !id.IsErased).ToList().GetEnumerator();
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-
         internal abstract bool Accepts(SymbolTableRecord record);
 
         internal SymbolTableRecord FindRecord(string name)
         {
-            foreach (var id in this)
-                if (id.Object is SymbolTableRecord record && string.Equals(record.Name, name, StringComparison.OrdinalIgnoreCase))
+            foreach (var id in records)
+                if (!id.IsErased && id.Object is SymbolTableRecord record && string.Equals(record.Name, name, StringComparison.OrdinalIgnoreCase))
                     return record;
             return null;
         }
