@@ -12,13 +12,11 @@ namespace Teigha.DatabaseServices
     /// <summary>
     /// Records kept by name; names are compared without case, erased records are left out.
     /// </summary>
-    public abstract class SymbolTable : DBObject, IEnumerable<ObjectId>
+    public abstract class SymbolTable : DBObject
     {
         private List<ObjectId> records = new List<ObjectId>();
 
         public bool Has(string key) => FindRecord(key) != null;
-
-        public bool Has(ObjectId id) => records.Contains(id) && !id.IsErased;
 
         public ObjectId this[string key] =>
             FindRecord(key)?.ObjectId ?? throw new ArgumentException("eKeyNotFound: the table has no record " + key + ".", nameof(key));
@@ -42,16 +40,12 @@ namespace Teigha.DatabaseServices
             return id;
         }
 
-        public IEnumerator<ObjectId> GetEnumerator() => records.Where(id => id.IsValid && !id.IsErased).ToList().GetEnumerator();
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-
         internal abstract bool Accepts(SymbolTableRecord record);
 
         internal SymbolTableRecord FindRecord(string name)
         {
-            foreach (var id in this)
-                if (id.Object is SymbolTableRecord record && string.Equals(record.Name, name, StringComparison.OrdinalIgnoreCase))
+            foreach (var id in records)
+                if (!id.IsErased && id.Object is SymbolTableRecord record && string.Equals(record.Name, name, StringComparison.OrdinalIgnoreCase))
                     return record;
             return null;
         }
@@ -126,9 +120,6 @@ namespace Teigha.DatabaseServices
                 origin = value;
             }
         }
-
-        public bool IsLayout => string.Equals(Name, ModelSpace, StringComparison.OrdinalIgnoreCase)
-                                || string.Equals(Name, PaperSpace, StringComparison.OrdinalIgnoreCase);
 
         public ObjectId AppendEntity(Entity entity)
         {
