@@ -5,11 +5,6 @@ namespace BrivoLin.ViewModels
     /// </summary>
     public enum RevitViewType
     {
-        undefined,
-        FloorPlan,
-        CeilingPlan,
-        Elevation,
-        Section,
-        ThreeD
+        undefined
     }
 }
