@@ -17,18 +17,18 @@ namespace BelviLix.Plugins.Services
 
     /// <summary>
     /// How the user picks rooms. Cancelling the choice (SelectNone) is CANCEL; opening the
-    /// selection tool (SelectTool) ends the selection as a command of its own.
+    /// selection tool (SelectTool) ends the selection with the rooms picked, as DEFAULT does.
     /// </summary>
     public enum RoomSelectionType
     {
         DEFAULT,
         Default = DEFAULT,
+        SelectTool = DEFAULT,
         CANCEL,
         SelectNone = CANCEL,
         RECTANGULAR_SELECTION,
         POLYGON_SELECTION,
         SUCCESSFUL_RUNCOMMAND,
-        SelectTool = SUCCESSFUL_RUNCOMMAND,
         MEPSpaceSelection,
         MultiSelection,
         MultiSelectionAllBounded,
