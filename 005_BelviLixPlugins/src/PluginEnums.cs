@@ -13,8 +13,8 @@ namespace BelviLix.Plugins
         HeatingReturn,
         SupplyAirSystem,
         ExhaustAirSystem,
-        SupplyAirWaterCoolingSystem,
-        SupplyAirWaterHeatingSystem
+        SupplyAirWaterCoolingSystem = CoolingSupply,
+        SupplyAirWaterHeatingSystem = HeatingSupply
     }
 
     /// <summary>
