@@ -22,7 +22,7 @@ namespace BelviLix.Plugins.QPD
     /// stream is read from a temporary copy on disk, which is deleted when it is closed.
     ///
     /// Records are found by type and key. The record type of a product class comes from
-    /// MagiQpdClassId; a product family record and its size (variant) records share it, and a
+    /// MagiQpdClassId, a pump's is HPU; a product family record and its sizes share it, and a
     /// family lists the keys of its sizes in attribute 1604. The geometry model is a record of type
     /// QMD named by attribute 1549 (or the older 1525) of the product; 1507 holds a size's model
     /// parameters, 1517 the device type, 1518 the applications a record is meant for (e.g.
@@ -32,6 +32,7 @@ namespace BelviLix.Plugins.QPD
     public class QPDManager
     {
         private const uint T_QDRAW_MODEL = 4476241;
+        private const uint T_PUMP = 5591112;
         private const short A_QMODEL_PARAMS = 1507;
         private const short A_APPLICATION = 1518;
         private const short A_ELEMENT_GEOMETRY = 1525;
@@ -378,7 +379,7 @@ namespace BelviLix.Plugins.QPD
         /// </summary>
         private static void CreateProductRecords(CQbaseFile target, DBCommon product, IEnumerable<ProductVariant> variants)
         {
-            uint type = MagiQpdClassId(product.Class);
+            uint type = product is Pump ? T_PUMP : MagiQpdClassId(product.Class);
             string modelName = string.IsNullOrEmpty(product.GeometryModelID) ? product.ID : product.GeometryModelID;
             List<ProductVariant> sizes = variants.ToList();
 
