@@ -68,8 +68,8 @@ namespace BelviLix.Plugins.Application
 
     /// <summary>
     /// Discipline is chosen from the caller's type; a null caller or an unlisted type leaves it
-    /// empty. Only Insert, Update, Resize and PropertyChange are recorded; other actions build a
-    /// record and drop it.
+    /// empty. Only inserts (Insert, Inserted, DeviceInserted), Update, Resize and PropertyChange
+    /// are recorded; other actions build a record and drop it.
     /// </summary>
     public void AddStatistics(object callingClass, BelviLix.Plugins.Statistics.Action action,
       string productFamilyCode, string productVariantCode, string productClass, string customClass)
@@ -101,6 +101,8 @@ namespace BelviLix.Plugins.Application
       switch (action)
       {
         case BelviLix.Plugins.Statistics.Action.Insert:
+        case BelviLix.Plugins.Statistics.Action.Inserted:
+        case BelviLix.Plugins.Statistics.Action.DeviceInserted:
           PluginStats.AddInsertStatistics(stats);
           break;
         case BelviLix.Plugins.Statistics.Action.Update:
