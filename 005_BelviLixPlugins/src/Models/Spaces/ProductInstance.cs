@@ -78,12 +78,6 @@ namespace BelviLix.Plugins.Models.Spaces
         [XmlElement("dp_pa")] public double PressureDrop { get; set; }
 
         [XmlElement("lock_dp")] public bool LockDp { get; set; }
-
-        public override bool Compare(ProductInstance other)
-        {
-            return base.Compare(other) && other is AirDeviceInstance air && AirFlow == air.AirFlow &&
-                   PressureDrop == air.PressureDrop;
-        }
     }
 
     /// <summary>
