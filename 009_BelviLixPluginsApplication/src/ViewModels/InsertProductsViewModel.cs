@@ -142,7 +142,9 @@ namespace BelviLix.Plugins.Application.ViewModels
                 VariantCode = instance == null ? product.GetSelectedVariantProductCodeAll() : product.GetVariantById(instance.VariantId)?.GetProductCodeAll(),
                 Systems = systems,
                 PreSelectedSystems = selectedSystems,
-                Settings = settings ?? PlatformSettings.Get()
+                Settings = settings ?? PlatformSettings.Get(),
+                // As InsertProductsViewModelNew.SystemsComboEnabled works it out for one row.
+                SystemsComboEnabled = new ProductModelNew { Product = product }.EnableVentilationSystems() && product.AirDeviceDimData != null
             };
             if (pipingSystems != null) model.PipingSystems = pipingSystems;
             return model;
