@@ -2,32 +2,25 @@ using System;
 using System.Net;
 using System.Text;
 using BelviLix.Plugins.Common;
-using BrivoLin.ViewModels;
 
 namespace BelviLix.Plugins.Application.ViewModels
 {
     /// <summary>
-    /// Opening data of the device selection web application: the session, the duct size, airflow
-    /// and sound of the device to select, and where its result is downloaded from.
+    /// Opening data of the device selection web application: the duct size, airflow and sound of
+    /// the device to select; the session, addresses, title, help and Continue command are the web
+    /// application's.
     /// </summary>
-    public class DeviceWebApplicationViewModel : VMBase
+    public class DeviceWebApplicationViewModel : WebApplicationViewModel
     {
         private readonly bool revit;
         private string downloadingResults;
 
         public DeviceWebApplicationViewModel(string applicationName, bool callerIsRevitPlugin)
+            : base(applicationName, callerIsRevitPlugin)
         {
-            ApplicationName = applicationName;
             revit = callerIsRevitPlugin;
         }
 
-        public string ApplicationName { get; }
-        public string Address { get; set; }
-        public string LogOutAddress { get; set; }
-        public string DownloadUri { get; set; }
-        public string SessionID { get; set; }
-        public string SpecialName { get; set; }
-        public string SpecialValue { get; set; }
         public string ShapeID { get; set; }
         public string Diameter_mm { get; set; }
         public string Width_mm { get; set; }
@@ -40,7 +33,7 @@ namespace BelviLix.Plugins.Application.ViewModels
         /// The device project the web application left at DownloadUri; read once, empty when it
         /// can't be read.
         /// </summary>
-        public string DownloadingResults
+        public new string DownloadingResults
         {
             get
             {
@@ -61,9 +54,14 @@ namespace BelviLix.Plugins.Application.ViewModels
         }
 
         /// <summary>
+        /// Continue waits for the device project; the units' "SFP" check does not apply to it.
+        /// </summary>
+        protected override bool CanDownload() => !string.IsNullOrEmpty(DownloadingResults);
+
+        /// <summary>
         /// key=value pairs joined by '&amp;' (UTF-8); empty values are left out.
         /// </summary>
-        public byte[] GetPostData()
+        public override byte[] GetPostData(bool separatePlatformFromId = false)
         {
             var content = new StringBuilder();
             void Add(string key, string value)

@@ -102,7 +102,7 @@ namespace BelviLix.Plugins.Application.ViewModels
         /// are added exactly as given. Empty values leave out their key entirely, so the receiver
         /// must accept missing keys.
         /// </summary>
-        public byte[] GetPostData(bool separatePlatformFromId = false)
+        public virtual byte[] GetPostData(bool separatePlatformFromId = false)
         {
             byte[] data = null;
             string content = string.Empty;
@@ -187,7 +187,7 @@ namespace BelviLix.Plugins.Application.ViewModels
         /// when the text returned contains "SFP", or when the text is empty without an exception.
         /// Any exception disables the command.
         /// </summary>
-        private bool CanDownload()
+        protected virtual bool CanDownload()
         {
             try
             {
