@@ -90,12 +90,11 @@ namespace BelviLix.Plugins.CAD.Shunt
         /// </summary>
         public override void UpdateShuntData(ref Models.Shunt.Shunt shunt, List<BelviLixProjectSystem> systems1, List<BelviLixProjectSystem> systems2)
         {
-            List<BelviLixProjectSystem> systems = (systems1 ?? new List<BelviLixProjectSystem>()).Concat(systems2 ?? new List<BelviLixProjectSystem>()).ToList();
-            string primarySupply = shunt.PrimCircuit.SystemId1, secondarySupply = shunt.SecCircuit.SystemId1;
-            shunt.PrimCircuit.TempSupply = SystemTemperature(systems, primarySupply, false) ?? shunt.PrimCircuit.TempSupply;
-            shunt.PrimCircuit.TempReturn = SystemTemperature(systems, shunt.PrimCircuit.SystemId2 ?? primarySupply, shunt.PrimCircuit.SystemId2 == null) ?? shunt.PrimCircuit.TempReturn;
-            shunt.SecCircuit.TempSupply = SystemTemperature(systems, secondarySupply, false) ?? shunt.SecCircuit.TempSupply;
-            shunt.SecCircuit.TempReturn = SystemTemperature(systems, shunt.SecCircuit.SystemId2 ?? secondarySupply, shunt.SecCircuit.SystemId2 == null) ?? shunt.SecCircuit.TempReturn;
+            List<BelviLixProjectSystem> systems = AllSystems(systems1, systems2);
+            shunt.PrimCircuit.TempSupply = SystemTemperature(systems, shunt.PrimCircuit.SystemId1, false) ?? shunt.PrimCircuit.TempSupply;
+            shunt.PrimCircuit.TempReturn = ReturnTemperature(systems, shunt.PrimCircuit.SystemId1, shunt.PrimCircuit.SystemId2) ?? shunt.PrimCircuit.TempReturn;
+            shunt.SecCircuit.TempSupply = SystemTemperature(systems, shunt.SecCircuit.SystemId1, false) ?? shunt.SecCircuit.TempSupply;
+            shunt.SecCircuit.TempReturn = ReturnTemperature(systems, shunt.SecCircuit.SystemId1, shunt.SecCircuit.SystemId2) ?? shunt.SecCircuit.TempReturn;
 
             List<string> stubs = string.IsNullOrEmpty(shunt.Handle) ? new List<string>() : magiCom.GetPackagePartList(shunt.Handle).GetHandlesList();
             if (stubs.Count > 1)
@@ -114,6 +113,74 @@ namespace BelviLix.Plugins.CAD.Shunt
         {
             if (primaryPressure.HasValue)
                 shunt.PrimCircuit.DrivingPressure_Pa = primaryPressure.Value;
+        }
+
+        /// <summary>
+        /// The primary circuit of the systems the user chose: the supply system first, then the
+        /// return system where it is another one.
+        /// </summary>
+        public override PrimaryCircuit ReadPrimaryCircuitDataFromSystem(List<BelviLixProjectSystem> systems1, List<BelviLixProjectSystem> systems2, List<string> systemIds)
+        {
+            List<BelviLixProjectSystem> systems = AllSystems(systems1, systems2);
+            string supplyId = systemIds.FirstOrDefault(), returnId = systemIds.Skip(1).FirstOrDefault();
+            return new PrimaryCircuit
+            {
+                SystemId1 = supplyId,
+                SystemId2 = returnId,
+                TempSupply = SystemTemperature(systems, supplyId, false),
+                TempReturn = ReturnTemperature(systems, supplyId, returnId)
+            };
+        }
+
+        /// <summary>
+        /// The secondary circuit of the picked secondary supply and return pipes: their systems'
+        /// temperatures, the flow and pressure drop of the supply pipe (/Part/qv_SizingFlow/ls,
+        /// /Part/ptot_SizingFlow/pa). Null when the user cancels or the circuit is not balanced.
+        /// </summary>
+        public override SecondaryCircuit ReadSecCircuitPipeData(List<BelviLixProjectSystem> systems1, List<BelviLixProjectSystem> systems2)
+        {
+            List<BelviLixProjectSystem> systems = AllSystems(systems1, systems2);
+            string supplyPipe = PipeSelection("Select the supply pipe of the secondary circuit", systems);
+            string returnPipe = supplyPipe == null ? null : PipeSelection("Select the return pipe of the secondary circuit", systems);
+            if (returnPipe == null)
+                return null;
+            // A return pipe of the supply pipe's own system leaves the circuit one system.
+            string supplyId = magiCom.GetPartAttribute<string>(supplyPipe, "/Part/System/ID"), returnId = magiCom.GetPartAttribute<string>(returnPipe, "/Part/System/ID");
+            if (returnId == supplyId)
+                returnId = null;
+            var circuit = new SecondaryCircuit
+            {
+                SystemId1 = supplyId,
+                SystemId2 = returnId,
+                TempSupply = SystemTemperature(systems, supplyId, false),
+                TempReturn = ReturnTemperature(systems, supplyId, returnId),
+                Flow_ls = magiCom.GetPartAttribute(supplyPipe, "/Part/qv_SizingFlow/ls", 0d),
+                PressureDrop_pa = magiCom.GetPartAttribute(supplyPipe, "/Part/ptot_SizingFlow/pa", 0d)
+            };
+            try
+            {
+                CheckSecCircuitBalancing(circuit.PressureDrop_pa, circuit.Flow_ls);
+            }
+            catch (Exception ex)
+            {
+                ShowInsertError(ex.Message);
+                return null;
+            }
+            return circuit;
+        }
+
+        /// <summary>
+        /// The pressure the primary network offers: the total pressure (/Part/ptot_SizingFlow/pa)
+        /// of the picked outermost supply pipe less that of the return pipe. Null when the user
+        /// cancels.
+        /// </summary>
+        public override double? ReadPrimCircuitPipeData(List<BelviLixProjectSystem> systems)
+        {
+            string supplyPipe = PipeSelection("Select the outermost supply pipe of the primary system", systems);
+            string returnPipe = supplyPipe == null ? null : PipeSelection("Select the outermost return pipe of the primary system", systems);
+            if (returnPipe == null)
+                return null;
+            return magiCom.GetPartAttribute(supplyPipe, "/Part/ptot_SizingFlow/pa", 0d) - magiCom.GetPartAttribute(returnPipe, "/Part/ptot_SizingFlow/pa", 0d);
         }
 
         /// <summary>
@@ -173,6 +240,50 @@ namespace BelviLix.Plugins.CAD.Shunt
                 return;
             if (magiCom.AddDeviceToBelviLixProject(shunt.QpdMemoryStream, Models.Shunt.Shunt.Class, shunt.UserCode, shunt.ProductId, null, out string errorMessage) != 0)
                 throw new Exception(errorMessage);
+        }
+
+        /// <summary>
+        /// The pipe of one of the systems that the user picks; null when the user cancels. Any
+        /// other pick asks again.
+        /// </summary>
+        private string PipeSelection(string prompt, List<BelviLixProjectSystem> systems)
+        {
+            while (true)
+            {
+                SelectObjectsRetVal retVal = SelectObjectsRetVal.OK;
+                string handle = ACADUtils.SelectObjects(prompt, ref retVal, true).FirstOrDefault();
+                if (retVal != SelectObjectsRetVal.OK)
+                    return null;
+                if (handle != null && magiCom.GetPartAttribute(handle, "/Part/Type/Name", string.Empty).Contains("Pipe")
+                    && systems.Any(s => s.ID == magiCom.GetPartAttribute<string>(handle, "/Part/System/ID")))
+                    return handle;
+                ACADUtils.WriteMessage("\nPlease select a pipe of a heating or cooling system.");
+            }
+        }
+
+        /// <summary>
+        /// The systems of both lists, either of which may be null.
+        /// </summary>
+        private static List<BelviLixProjectSystem> AllSystems(List<BelviLixProjectSystem> systems1, List<BelviLixProjectSystem> systems2)
+        {
+            return (systems1 ?? new List<BelviLixProjectSystem>()).Concat(systems2 ?? new List<BelviLixProjectSystem>()).ToList();
+        }
+
+        /// <summary>
+        /// Kept out of the reads, so that they run where the message box's library is missing.
+        /// </summary>
+        private static void ShowInsertError(string message)
+        {
+            MessageBox.Show(message, "Shunt insert operation", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        /// <summary>
+        /// The return temperature of a circuit: that of its return system, or the supply system's
+        /// own return temperature when there is no other return system.
+        /// </summary>
+        private static string ReturnTemperature(List<BelviLixProjectSystem> systems, string supplyId, string returnId)
+        {
+            return SystemTemperature(systems, returnId ?? supplyId, returnId == null);
         }
 
         /// <summary>
