@@ -86,6 +86,15 @@ namespace BelviLix.Plugins.CAD.HoodProject
             return CreateProductToDrawing(hoodProject);
         }
 
+        /// <summary>
+        /// Places the hood project the web tool returned as an imported one is placed; returns the
+        /// names of the placed hoods, empty when none was placed.
+        /// </summary>
+        public override string InsertHoodProject(Models.HoodProject.HoodProject hoodProject, InsertMode insertMode, object viewConfig = null, List<BelviLixProjectSystem> preSelectedSystems = null)
+        {
+            return string.Join(", ", ImportHoodProject(hoodProject).Select(hood => hood.Name));
+        }
+
         private void AddHoodProductsToBelviLix(Models.HoodProject.HoodProject hoodProject)
         {
             List<HoodProduct> addedProducts = new List<HoodProduct>();
