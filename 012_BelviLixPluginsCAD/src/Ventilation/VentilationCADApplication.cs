@@ -180,6 +180,35 @@ namespace BelviLix.Plugins.CAD.Ventilation
         }
 
         /// <summary>
+        /// Method for viewing the sound data of a product.
+        /// </summary>
+        /// <param name="pluginVersion">version of the plugin.</param>
+        public override void ViewProductSoundData(Version pluginVersion)
+        {
+            if (!this.InitializeApp())
+            {
+                return;
+            }
+
+            base.ViewProductSoundData(pluginVersion);
+        }
+
+        /// <summary>
+        /// Command user can design products for rooms.
+        /// </summary>
+        /// <param name="pluginVersion">version of the plugin.</param>
+        /// <param name="viewConfig">The config for the view.</param>
+        public override void CommandDesign(Version pluginVersion, InsertProductsViewConfig viewConfig)
+        {
+            if (!this.InitializeApp())
+            {
+                return;
+            }
+
+            base.CommandDesign(pluginVersion, viewConfig);
+        }
+
+        /// <summary>
         /// For reading room settings data from xrecord.
         /// XRecord text will be converted to RoomSettings -object.
         /// </summary>
