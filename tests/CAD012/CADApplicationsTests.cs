@@ -2,8 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BelviLix.Plugins;
+using BelviLix.Plugins.Application;
+using BelviLix.Plugins.CAD.Device;
+using BelviLix.Plugins.CAD.Hood;
+using BelviLix.Plugins.CAD.Piping;
 using BelviLix.Plugins.CAD.Shunt;
+using BelviLix.Plugins.CAD.Ventilation;
+using Bricscad.ApplicationServices;
 using Plugins.Tests.CAD;
 using Teigha.Geometry;
 using Xunit;
@@ -12,10 +19,11 @@ using CadApplication = Bricscad.ApplicationServices.Application;
 namespace Plugins.Tests.CAD012;
 
 /// <summary>
-/// The reads of the 012 shunt service over picked parts of the MEP CAD stand-in's project.
+/// The 012 applications and services over a project of the MEP CAD stand-in that each test
+/// writes.
 /// </summary>
 [Collection(DrawingCollection.Name)]
-public class ShuntCircuitReadsTests : IDisposable
+public class CADApplicationsTests : IDisposable
 {
 	private readonly string projectFile = Path.GetTempFileName();
 	private readonly TextReader input = Console.In;
@@ -25,6 +33,12 @@ public class ShuntCircuitReadsTests : IDisposable
 		Console.SetIn(input);
 		new MagiComSrv.BelviLix().setPartAtt("", "/dwg/epjfilename", "");
 		File.Delete(projectFile);
+	}
+
+	private void OpenProject(params string[] lines)
+	{
+		File.WriteAllText(projectFile, string.Join("\n", lines));
+		new MagiComSrv.BelviLix().setPartAtt("", "/dwg/epjfilename", projectFile);
 	}
 
 	// The primary circuit takes the chosen system's temperatures; the secondary one the picked
@@ -37,13 +51,12 @@ public class ShuntCircuitReadsTests : IDisposable
 	{
 		var db = CadApplication.DocumentManager.MdiActiveDocument.Database;
 		string[] parts = Enumerable.Range(0, 5).Select(i => ACADUtilsTests.AddLine(db, new Point3d(i, 0, 0), new Point3d(i, 5, 0))).ToArray();
-		File.WriteAllText(projectFile, string.Join("\n",
+		OpenProject(
 			"part " + parts[0], "/Part/Type/Name = Heating Pipe", "/Part/System/ID = 31", "/Part/qv_SizingFlow/ls = 0.5", "/Part/ptot_SizingFlow/pa = 12000",
 			"part " + parts[1], "/Part/Type/Name = Heating Pipe", "/Part/System/ID = 31",
 			"part " + parts[2], "/Part/Type/Name = Heating Pipe", "/Part/System/ID = 21", "/Part/ptot_SizingFlow/pa = 30000",
 			"part " + parts[3], "/Part/Type/Name = Heating Pipe", "/Part/System/ID = 21", "/Part/ptot_SizingFlow/pa = 8000",
-			"part " + parts[4], "/Part/Type/Name = Valve", "/Part/System/ID = 31"));
-		new MagiComSrv.BelviLix().setPartAtt("", "/dwg/epjfilename", projectFile);
+			"part " + parts[4], "/Part/Type/Name = Valve", "/Part/System/ID = 31");
 		var systems = new List<BelviLixProjectSystem>
 		{
 			new BelviLixProjectSystem { ID = "21", Temp1 = 70, Temp2 = 40 },
@@ -63,5 +76,25 @@ public class ShuntCircuitReadsTests : IDisposable
 		Console.SetIn(new StringReader(parts[2] + "\n"));
 		Assert.Null(service.ReadPrimCircuitPipeData(systems));
 		Assert.Null(service.ReadSecCircuitPipeData(systems, null));
+	}
+
+	// Each application reads the platform settings again when a drawing becomes active. The
+	// stand-in keeps one drawing and never raises the event, so it is raised here.
+	[Fact]
+	public void ApplicationsReadThePlatformSettingsOfTheActivatedDrawing()
+	{
+		OpenProject("/Project/Units/LiquidFlow/Name = l/s");
+		var applications = new BasePluginApplication[]
+		{
+			new VentilationCADApplication("Ventilation"), new HoodCADApplication("Hood"), new CADDevicePluginApplication("Device"),
+			new ShuntCADApplication("Shunt"), new PipingCADApplication("Piping")
+		};
+		OpenProject("/Project/Units/LiquidFlow/Name = m3/h");
+
+		var manager = CadApplication.DocumentManager;
+		var activated = (Delegate)typeof(DocumentCollection).GetField("DocumentActivated", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
+		activated.DynamicInvoke(manager, Activator.CreateInstance(typeof(DocumentCollectionEventArgs), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { manager.MdiActiveDocument }, null));
+
+		Assert.All(applications, application => Assert.Equal("m3/h", application.PlatformSettings.LiquidFlowUnit.Value));
 	}
 }

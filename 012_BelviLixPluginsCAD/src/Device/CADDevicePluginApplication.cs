@@ -21,6 +21,7 @@ namespace BelviLix.Plugins.CAD.Device
         public CADDevicePluginApplication(string pluginName) : base(pluginName)
         {
             PlatformSettings = PlatformSettings.Set(MagiComUtils.GetMagiComUtilsInstance().ReadPlatformSettings());
+            Bricscad.ApplicationServices.Application.DocumentManager.DocumentActivated += new DocumentCollectionEventHandler(this.DocumentActivated);
         }
 
         #region Initialization methods

@@ -19,6 +19,7 @@ namespace BelviLix.Plugins.CAD.Hood
         {
             HoodApplication.HoodService = new HoodCADService();
             PlatformSettings = PlatformSettings.Set(MagiComUtils.GetMagiComUtilsInstance().ReadPlatformSettings());
+            Bricscad.ApplicationServices.Application.DocumentManager.DocumentActivated += new DocumentCollectionEventHandler(this.DocumentActivated);
         }
 
         /// <summary>

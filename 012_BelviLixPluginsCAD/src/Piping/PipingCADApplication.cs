@@ -19,8 +19,9 @@ namespace BelviLix.Plugins.CAD.Piping
         public PipingCADApplication(string pluginName) : base(pluginName)
         {
             PipingService = new PipingCADService();
-            // Platform settings are read once, at construction.
+            // Platform settings are read at construction and again when a drawing becomes active.
             PlatformSettings = PlatformSettings.Set(MagiComUtils.GetMagiComUtilsInstance().ReadPlatformSettings());
+            Bricscad.ApplicationServices.Application.DocumentManager.DocumentActivated += new DocumentCollectionEventHandler(this.DocumentActivated);
         }
 
         public override void CommandInsertPumpProduct()

@@ -26,6 +26,7 @@ namespace BelviLix.Plugins.CAD.Shunt
             // Platform settings are read once at construction and read again on document
             // activation.
             PlatformSettings = PlatformSettings.Set(MagiComUtils.GetMagiComUtilsInstance().ReadPlatformSettings());
+            Bricscad.ApplicationServices.Application.DocumentManager.DocumentActivated += new DocumentCollectionEventHandler(this.DocumentActivated);
         }
 
         // COMMAND_INSERT

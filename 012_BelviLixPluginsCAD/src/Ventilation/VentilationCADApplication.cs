@@ -39,6 +39,7 @@ namespace BelviLix.Plugins.CAD.Ventilation
             // Platform settings are read once at construction. DocumentActivated reloads them when
             // another document becomes active.
             this.PlatformSettings = Common.PlatformSettings.Set(MagiComUtils.GetMagiComUtilsInstance().ReadPlatformSettings());
+            Bricscad.ApplicationServices.Application.DocumentManager.DocumentActivated += new DocumentCollectionEventHandler(this.DocumentActivated);
         }
 
         /// <summary>
