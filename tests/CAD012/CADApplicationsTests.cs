@@ -19,28 +19,10 @@ using CadApplication = Bricscad.ApplicationServices.Application;
 namespace Plugins.Tests.CAD012;
 
 /// <summary>
-/// The 012 applications and services over a project of the MEP CAD stand-in that each test
-/// writes.
+/// The 012 applications and the shunt circuit reads.
 /// </summary>
-[Collection(DrawingCollection.Name)]
-public class CADApplicationsTests : IDisposable
+public partial class CADServicesTests
 {
-	private readonly string projectFile = Path.GetTempFileName();
-	private readonly TextReader input = Console.In;
-
-	public void Dispose()
-	{
-		Console.SetIn(input);
-		new MagiComSrv.BelviLix().setPartAtt("", "/dwg/epjfilename", "");
-		File.Delete(projectFile);
-	}
-
-	private void OpenProject(params string[] lines)
-	{
-		File.WriteAllText(projectFile, string.Join("\n", lines));
-		new MagiComSrv.BelviLix().setPartAtt("", "/dwg/epjfilename", projectFile);
-	}
-
 	// The primary circuit takes the chosen system's temperatures; the secondary one the picked
 	// pipes' systems (a return pipe of the same system leaves one system) and the supply pipe's
 	// flow and pressure drop; the primary pressure is the outermost supply pipe's total pressure
@@ -67,15 +49,23 @@ public class CADApplicationsTests : IDisposable
 		var primary = service.ReadPrimaryCircuitDataFromSystem(systems, null, new List<string> { "21" });
 		Assert.Equal(("21", null, "70", "40"), (primary.SystemId1, primary.SystemId2, primary.TempSupply, primary.TempReturn));
 
-		Console.SetIn(new StringReader(string.Join("\n", parts[4], parts[0], parts[1], parts[2], parts[3]) + "\n"));
-		var secondary = service.ReadSecCircuitPipeData(systems, null);
-		Assert.Equal(("31", null, "45", "35"), (secondary.SystemId1, secondary.SystemId2, secondary.TempSupply, secondary.TempReturn));
-		Assert.Equal((0.5, 12000d), (secondary.Flow_ls, secondary.PressureDrop_pa));
-		Assert.Equal(22000, service.ReadPrimCircuitPipeData(systems));
+		var input = Console.In;
+		try
+		{
+			Console.SetIn(new StringReader(string.Join("\n", parts[4], parts[0], parts[1], parts[2], parts[3]) + "\n"));
+			var secondary = service.ReadSecCircuitPipeData(systems, null);
+			Assert.Equal(("31", null, "45", "35"), (secondary.SystemId1, secondary.SystemId2, secondary.TempSupply, secondary.TempReturn));
+			Assert.Equal((0.5, 12000d), (secondary.Flow_ls, secondary.PressureDrop_pa));
+			Assert.Equal(22000, service.ReadPrimCircuitPipeData(systems));
 
-		Console.SetIn(new StringReader(parts[2] + "\n"));
-		Assert.Null(service.ReadPrimCircuitPipeData(systems));
-		Assert.Null(service.ReadSecCircuitPipeData(systems, null));
+			Console.SetIn(new StringReader(parts[2] + "\n"));
+			Assert.Null(service.ReadPrimCircuitPipeData(systems));
+			Assert.Null(service.ReadSecCircuitPipeData(systems, null));
+		}
+		finally
+		{
+			Console.SetIn(input);
+		}
 	}
 
 	// Each application reads the platform settings again when a drawing becomes active. The

@@ -20,7 +20,7 @@ namespace Plugins.Tests.CAD012;
 /// The 012 services over a project of the MEP CAD stand-in that each test writes.
 /// </summary>
 [Collection(DrawingCollection.Name)]
-public class CADServicesTests : IDisposable
+public partial class CADServicesTests : IDisposable
 {
 	private readonly string projectFile = Path.GetTempFileName();
 
