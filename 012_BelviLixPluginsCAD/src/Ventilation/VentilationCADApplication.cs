@@ -39,6 +39,7 @@ namespace BelviLix.Plugins.CAD.Ventilation
             // Platform settings are read once at construction. DocumentActivated reloads them when
             // another document becomes active.
             this.PlatformSettings = Common.PlatformSettings.Set(MagiComUtils.GetMagiComUtilsInstance().ReadPlatformSettings());
+            Bricscad.ApplicationServices.Application.DocumentManager.DocumentActivated += new DocumentCollectionEventHandler(this.DocumentActivated);
         }
 
         /// <summary>
@@ -177,6 +178,35 @@ namespace BelviLix.Plugins.CAD.Ventilation
             }
 
             base.ViewProduct(pluginVersion);
+        }
+
+        /// <summary>
+        /// Method for viewing the sound data of a product.
+        /// </summary>
+        /// <param name="pluginVersion">version of the plugin.</param>
+        public override void ViewProductSoundData(Version pluginVersion)
+        {
+            if (!this.InitializeApp())
+            {
+                return;
+            }
+
+            base.ViewProductSoundData(pluginVersion);
+        }
+
+        /// <summary>
+        /// Command user can design products for rooms.
+        /// </summary>
+        /// <param name="pluginVersion">version of the plugin.</param>
+        /// <param name="viewConfig">The config for the view.</param>
+        public override void CommandDesign(Version pluginVersion, InsertProductsViewConfig viewConfig)
+        {
+            if (!this.InitializeApp())
+            {
+                return;
+            }
+
+            base.CommandDesign(pluginVersion, viewConfig);
         }
 
         /// <summary>
