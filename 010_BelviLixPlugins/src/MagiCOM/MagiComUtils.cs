@@ -22,7 +22,8 @@ namespace BelviLix.Plugins.MagiCOM
     /// part attributes, parts created and moved through XML requests, and the project's systems,
     /// duct series and products. One instance per process.
     /// Project attributes read here (handle ""): /dwg/epjfilename (the open project file);
-    /// /Project/&lt;group&gt;/System[i]/{ID, Name, UserCode, Type/ID, Usage/ID, Temp/Supply, Temp/Return}
+    /// /Project/&lt;group&gt;/System[i]/{ID, Name, UserCode, Type/ID, Usage/ID, Temp/Supply, Temp/Return,
+    /// Fluid/Density (kg/m3), Fluid/SpecificHeatCapacity (kJ/(kg K); where given, the project sets it)}
     /// with the groups DuctWork, Heating, Sewer, Sprinkler and Water;
     /// /Project/DuctWork/Serie[i]/{ID, UserCode, Name, Shape/ID (1 rectangular), Size[j]/Name};
     /// /Project/ProductData/Product[i]/{QPDClass/Name, Usercode, Productfamilykey, Productkey};
@@ -166,7 +167,10 @@ namespace BelviLix.Plugins.MagiCOM
                     SystemTypeID = (EWA_SystemType)GetPartAttribute("", system + "/Type/ID", (int)EWA_SystemType.EWAT_UNKNOWN),
                     PipeSystemType = (Utils.PipeSystemType)GetPartAttribute("", system + "/Usage/ID", 0),
                     Temp1 = GetPartAttribute("", system + "/Temp/Supply", 0d),
-                    Temp2 = GetPartAttribute<double?>("", system + "/Temp/Return")
+                    Temp2 = GetPartAttribute<double?>("", system + "/Temp/Return"),
+                    FluidDensity = GetPartAttribute("", system + "/Fluid/Density", 0d),
+                    SpecificHeatCapacity = GetPartAttribute("", system + "/Fluid/SpecificHeatCapacity", 0d),
+                    ShcValueDefineByBelviLix = GetPartAttribute<double?>("", system + "/Fluid/SpecificHeatCapacity") != null
                 });
             }
             return systems;

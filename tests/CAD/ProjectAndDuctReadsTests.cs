@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using BelviLix.Plugins.Common;
+using BelviLix.Plugins.MagiCOM;
+using Teigha.Geometry;
+using Xunit;
+using static BelviLix.Plugins.MagiDefines;
+using CadApplication = Bricscad.ApplicationServices.Application;
+
+namespace Plugins.Tests.CAD;
+
+/// <summary>
+/// Values read from the MEP CAD stand-in's project and from a picked duct.
+/// </summary>
+[Collection(DrawingCollection.Name)]
+public class ProjectAndDuctReadsTests : IDisposable
+{
+	private readonly string projectFile = Path.GetTempFileName();
+	private readonly MagiComUtils magiCom = MagiComUtils.GetMagiComUtilsInstance();
+
+	public void Dispose()
+	{
+		new MagiComSrv.BelviLix().setPartAtt("", "/dwg/epjfilename", "");
+		File.Delete(projectFile);
+	}
+
+	private void OpenProject(params string[] lines)
+	{
+		File.WriteAllText(projectFile, string.Join("\n", lines));
+		new MagiComSrv.BelviLix().setPartAtt("", "/dwg/epjfilename", projectFile);
+	}
+
+	private static BelviLix.Plugins.Models.Ventilation.DuctData ReadDuct(string input)
+	{
+		var console = Console.In;
+		try
+		{
+			Console.SetIn(new StringReader(input));
+			return BelviLixMgr.ReadDuctData("Test", "Select duct");
+		}
+		finally
+		{
+			Console.SetIn(console);
+		}
+	}
+
+	[Fact]
+	public void HeatingSystemsCarryTheirFluid()
+	{
+		OpenProject(
+			"/Project/Heating/System[0]/ID = 7", "/Project/Heating/System[0]/Fluid/Density = 998.2", "/Project/Heating/System[0]/Fluid/SpecificHeatCapacity = 4.18",
+			"/Project/Heating/System[1]/ID = 8", "/Project/Heating/System[1]/Fluid/Density = 1030");
+
+		var systems = magiCom.GetSystems(MagiComUtils.SystemTypeName.SystemTypePipe);
+
+		Assert.Equal((998.2, 4.18, true), (systems[0].FluidDensity, systems[0].SpecificHeatCapacity, systems[0].ShcValueDefineByBelviLix));
+		Assert.Equal((1030d, 0d, false), (systems[1].FluidDensity, systems[1].SpecificHeatCapacity, systems[1].ShcValueDefineByBelviLix));
+	}
+}
