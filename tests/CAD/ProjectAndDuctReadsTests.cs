@@ -44,6 +44,24 @@ public class ProjectAndDuctReadsTests : IDisposable
 		}
 	}
 
+	// The units of the pump's system type are current for its dialog; the application's settings
+	// keep the general ones.
+	[Fact]
+	public void SystemTypeUnitsAreTheCurrentOnes()
+	{
+		OpenProject(
+			"/Project/Units/LiquidPressure/Name = Pa",
+			$"/Project/Units/SystemType[0]/ID = {(int)EWA_SystemType.EWA_Hea}",
+			"/Project/Units/SystemType[0]/LiquidPressure/ID = 4", "/Project/Units/SystemType[0]/LiquidPressure/Name = kPa");
+		var settings = magiCom.ReadPlatformSettings();
+
+		settings.SetSystemTypeSpecificUnits(EWA_SystemType.EWA_Hea);
+
+		Assert.Equal("kPa", PlatformSettings.Get().LiquidPressureUnit.Value);
+		Assert.Equal("l/s", PlatformSettings.Get().LiquidFlowUnit.Value);
+		Assert.Equal("Pa", settings.LiquidPressureUnit.Value);
+	}
+
 	[Fact]
 	public void HeatingSystemsCarryTheirFluid()
 	{

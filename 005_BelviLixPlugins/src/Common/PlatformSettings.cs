@@ -4,7 +4,8 @@ namespace BelviLix.Plugins.Common
 {
     /// <summary>
     /// The CAD platform the plugins run on and the units it shows values in. One instance is
-    /// current per process: Set stores it, Get returns it.
+    /// current per process: Set stores it, Get returns it, and SetSystemTypeSpecificUnits makes a
+    /// copy with a system type's units current.
     /// </summary>
     public class PlatformSettings
     {
@@ -64,16 +65,18 @@ namespace BelviLix.Plugins.Common
             new Dictionary<MagiDefines.EWA_SystemType, KeyValuePair<int, string>[]>();
 
         /// <summary>
-        /// Takes the liquid flow, pressure and temperature units of the system type when there are
-        /// such; otherwise the units stay as they are.
+        /// Makes current (Get) a copy of these settings that takes the liquid flow, pressure and
+        /// temperature units of the system type when there are such, for the dialogs that follow;
+        /// these settings keep their own units, so a later command starts from them again.
         /// </summary>
         public void SetSystemTypeSpecificUnits(MagiDefines.EWA_SystemType systemType)
         {
+            PlatformSettings settings = Set((PlatformSettings)MemberwiseClone());
             if (!SystemTypeLiquidUnits.TryGetValue(systemType, out KeyValuePair<int, string>[] units) || units.Length < 3)
                 return;
-            LiquidFlowUnit = units[0];
-            LiquidPressureUnit = units[1];
-            LiquidTemperatureUnit = units[2];
+            settings.LiquidFlowUnit = units[0];
+            settings.LiquidPressureUnit = units[1];
+            settings.LiquidTemperatureUnit = units[2];
         }
     }
 }

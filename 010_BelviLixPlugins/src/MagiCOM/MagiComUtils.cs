@@ -27,7 +27,9 @@ namespace BelviLix.Plugins.MagiCOM
     /// with the groups DuctWork, Heating, Sewer, Sprinkler and Water;
     /// /Project/DuctWork/Serie[i]/{ID, UserCode, Name, Shape/ID (1 rectangular), Size[j]/Name};
     /// /Project/ProductData/Product[i]/{QPDClass/Name, Usercode, Productfamilykey, Productkey};
-    /// /Project/Units/{AirFlow, LiquidFlow, LiquidPressure, LiquidTemperature}/{ID, Name}.
+    /// /Project/Units/{AirFlow, LiquidFlow, LiquidPressure, LiquidTemperature}/{ID, Name};
+    /// /Project/Units/SystemType[i]/ID (a pipe system type) with /Project/Units/SystemType[i]/{LiquidFlow,
+    /// LiquidPressure, LiquidTemperature}/{ID, Name}, the liquid units of that system type.
     /// </summary>
     public class MagiComUtils
     {
@@ -126,7 +128,8 @@ namespace BelviLix.Plugins.MagiCOM
         }
 
         /// <summary>
-        /// The CAD platform and versions, with the project's units where it names them.
+        /// The CAD platform and versions, with the project's units where it names them, and the
+        /// liquid units of each pipe system type that has its own (the general ones where it names none).
         /// </summary>
         public PlatformSettings ReadPlatformSettings()
         {
@@ -144,6 +147,17 @@ namespace BelviLix.Plugins.MagiCOM
             settings.LiquidFlowUnit = ReadUnit("LiquidFlow", settings.LiquidFlowUnit);
             settings.LiquidPressureUnit = ReadUnit("LiquidPressure", settings.LiquidPressureUnit);
             settings.LiquidTemperatureUnit = ReadUnit("LiquidTemperature", settings.LiquidTemperatureUnit);
+            int systemTypes = GetPartAttribute("", "Count(/Project/Units/SystemType)", 0);
+            for (int i = 0; i < systemTypes; i++)
+            {
+                string units = "SystemType[" + i + "]/";
+                settings.SystemTypeLiquidUnits[GetPartAttribute("", "/Project/Units/" + units + "ID", EWA_SystemType.EWAT_UNKNOWN)] = new[]
+                {
+                    ReadUnit(units + "LiquidFlow", settings.LiquidFlowUnit),
+                    ReadUnit(units + "LiquidPressure", settings.LiquidPressureUnit),
+                    ReadUnit(units + "LiquidTemperature", settings.LiquidTemperatureUnit)
+                };
+            }
             return settings;
         }
 
