@@ -44,6 +44,17 @@ public class ProjectAndDuctReadsTests : IDisposable
 		}
 	}
 
+	[Fact]
+	public void HyperlinkIsThatOfThePickedPartsProduct()
+	{
+		OpenProject(
+			"/Project/ProductData/Product[0]/Productfamilykey = F1", "/Project/ProductData/Product[0]/Hyperlink = https://example.com/f1",
+			"/Project/ProductData/Product[1]/Productfamilykey = F2", "/Project/ProductData/Product[1]/Hyperlink = https://example.com/f2",
+			"part 2C0", "/Part/Productfamilykey = F2");
+
+		Assert.Equal("https://example.com/f2", magiCom.GetPartHyperlink("2C0"));
+	}
+
 	// The units of the pump's system type are current for its dialog; the application's settings
 	// keep the general ones.
 	[Fact]

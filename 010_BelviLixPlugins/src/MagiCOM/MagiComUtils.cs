@@ -26,7 +26,7 @@ namespace BelviLix.Plugins.MagiCOM
     /// Fluid/Density (kg/m3), Fluid/SpecificHeatCapacity (kJ/(kg K); where given, the project sets it)}
     /// with the groups DuctWork, Heating, Sewer, Sprinkler and Water;
     /// /Project/DuctWork/Serie[i]/{ID, UserCode, Name, Shape/ID (1 rectangular), Size[j]/Name};
-    /// /Project/ProductData/Product[i]/{QPDClass/Name, Usercode, Productfamilykey, Productkey};
+    /// /Project/ProductData/Product[i]/{QPDClass/Name, Usercode, Productfamilykey, Productkey, Hyperlink};
     /// /Project/Units/{AirFlow, LiquidFlow, LiquidPressure, LiquidTemperature}/{ID, Name};
     /// /Project/Units/SystemType[i]/ID (a pipe system type) with /Project/Units/SystemType[i]/{LiquidFlow,
     /// LiquidPressure, LiquidTemperature}/{ID, Name}, the liquid units of that system type.
@@ -671,15 +671,17 @@ namespace BelviLix.Plugins.MagiCOM
         }
 
         /// <summary>
-        /// The web link of the project product of that family, or an empty string.
+        /// The web link of the project product of the part's family (/Part/Productfamilykey), or an
+        /// empty string.
         /// </summary>
-        public string GetPartHyperlink(string familyId)
+        public string GetPartHyperlink(string partHandle)
         {
+            string familyId = GetPartAttribute<string>(partHandle, "/Part/Productfamilykey");
             int count = GetPartAttribute("", "Count(/Project/ProductData/Product)", 0);
             for (int i = 0; i < count; i++)
             {
                 string product = "/Project/ProductData/Product[" + i + "]";
-                if (GetPartAttribute<string>("", product + "/Productfamilykey") == familyId)
+                if (GetPartAttribute("", product + "/Productfamilykey", string.Empty) == familyId)
                     return GetPartAttribute("", product + "/Hyperlink", string.Empty);
             }
             return string.Empty;
