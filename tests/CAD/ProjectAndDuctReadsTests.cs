@@ -85,4 +85,13 @@ public class ProjectAndDuctReadsTests : IDisposable
 		Assert.Equal((998.2, 4.18, true), (systems[0].FluidDensity, systems[0].SpecificHeatCapacity, systems[0].ShcValueDefineByBelviLix));
 		Assert.Equal((1030d, 0d, false), (systems[1].FluidDensity, systems[1].SpecificHeatCapacity, systems[1].ShcValueDefineByBelviLix));
 	}
+
+	[Fact]
+	public void EscAtTheDuctPromptGivesEmptyDuctData()
+	{
+		var ductData = ReadDuct("");
+
+		Assert.NotNull(ductData);
+		Assert.Equal(0d, ductData.AirFlowLs);
+	}
 }

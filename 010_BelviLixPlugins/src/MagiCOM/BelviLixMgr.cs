@@ -8,7 +8,7 @@ namespace BelviLix.Plugins.MagiCOM
 {
     /// <summary>
     /// Reads the air data of a duct (or bend) that the user picks in the drawing: flow, pressure
-    /// drop, system type and size. Escape gives no data.
+    /// drop, system type and size. Escape gives empty data, to go on without.
     /// </summary>
     public static class BelviLixMgr
     {
@@ -31,12 +31,13 @@ namespace BelviLix.Plugins.MagiCOM
         /// </summary>
         public static void GetDataFromDuctOrBend(string prompt, PluginDevice device, CustomerData customerData, bool bendIsAllowed)
         {
-            if (ReadDuct(customerData?.ApplicationName, prompt, bendIsAllowed, out string handle) != null)
+            if (ReadDuct(customerData?.ApplicationName, prompt, bendIsAllowed, out string handle) != null && handle != null)
                 device.SystemID = MagiComUtils.GetMagiComUtilsInstance().GetPartAttribute(handle, "/Part/System/ID", device.SystemID);
         }
 
         /// <summary>
-        /// Asks until a duct (or an allowed bend) is picked; null on Escape or a failed selection.
+        /// Asks until a duct (or an allowed bend) is picked; empty data on Escape, null on a failed
+        /// selection.
         /// Duct types: 1 round duct, 2 rectangular duct, 3 rectangular bend, 4 round bend.
         /// </summary>
         private static FanDuctData ReadDuct(string applicationName, string prompt, bool bendIsAllowed, out string handle)
@@ -47,6 +48,8 @@ namespace BelviLix.Plugins.MagiCOM
             {
                 handle = null;
                 var selection = ACADUtils.SelectObjects(prompt, ref retVal, true);
+                if (retVal == SelectObjectsRetVal.Cancelled)
+                    return new FanDuctData();
                 if (retVal != SelectObjectsRetVal.Ok || selection.Count == 0)
                     return null;
                 handle = selection.GetHandlesList()[0];

@@ -341,11 +341,11 @@ namespace BelviLix.Plugins.CAD.Ventilation
             // method gets a default FanDuctData.
             if (MagiComUtils.GetMagiComUtilsInstance().IsBelviLixLoaded(20220000))
             {
-                // A null result means invalid data or a user cancel. In that case the command ends
-                // before anything is inserted.
+                // A null result means invalid data; Esc gives empty data and the command goes on. On
+                // null the command ends before anything is inserted.
                 fanDuctData = VentilationApplication.VentilationService.ReadFanDuctData($"{this.CustomerData.ApplicationName}:", bendIsAllowed);
 
-                // if fanduct data is not valid or user cancel from the GUI, we should just terminate the command.
+                // if fanduct data is not valid, we should just terminate the command.
                 if (fanDuctData == null)
                 {
                     return;
