@@ -94,4 +94,16 @@ public class ProjectAndDuctReadsTests : IDisposable
 		Assert.NotNull(ductData);
 		Assert.Equal(0d, ductData.AirFlowLs);
 	}
+
+	[Fact]
+	public void DuctSoundLevelsAreReadFromThePickedDuct()
+	{
+		string duct = ACADUtilsTests.AddLine(CadApplication.DocumentManager.MdiActiveDocument.Database, new Point3d(0, 0, 0), new Point3d(0, 4, 0));
+		OpenProject("part " + duct, "/Part/Type/Define = EWAPART_DUCT", "/Part/qv_SizingFlow/ls = 300", "/Part/Sound/Lw = 41.6 38.2 35 30 28 25 20 15.4");
+
+		var ductData = ReadDuct(duct + "\n");
+
+		Assert.Equal(300d, ductData.AirFlowLs);
+		Assert.Equal("42 38 35 30 28 25 20 15", ductData.SoundsDbInt);
+	}
 }

@@ -8,7 +8,10 @@ namespace BelviLix.Plugins.MagiCOM
 {
     /// <summary>
     /// Reads the air data of a duct (or bend) that the user picks in the drawing: flow, pressure
-    /// drop, system type and size. Escape gives empty data, to go on without.
+    /// drop, system type, size and sound levels (part attributes /Part/qv_SizingFlow/ls,
+    /// /Part/p_SizingFlow/Pa, /Part/System/Type/ID, /Part/Shape/Name, /Part/Width, /Part/Height,
+    /// /Part/Diameter and /Part/Sound/Lw, the sound power per octave band in dB separated by
+    /// blanks). Escape gives empty data, to go on without.
     /// </summary>
     public static class BelviLixMgr
     {
@@ -66,7 +69,8 @@ namespace BelviLix.Plugins.MagiCOM
                         WidthMm = isRectangular ? magiCom.GetPartAttribute(handle, "/Part/Width", 0d) : 0,
                         HeightMm = isRectangular ? magiCom.GetPartAttribute(handle, "/Part/Height", 0d) : 0,
                         DiameterMm = isRectangular ? 0 : magiCom.GetPartAttribute(handle, "/Part/Diameter", 0d),
-                        ElbowDuctUniqueId = isBend ? handle : null
+                        ElbowDuctUniqueId = isBend ? handle : null,
+                        SoundsDb = magiCom.GetPartAttribute<string>(handle, "/Part/Sound/Lw")
                     };
                 }
                 ACADUtils.WriteMessage($"\n{applicationName}: please select a duct{(bendIsAllowed ? " or a bend" : string.Empty)}.");
