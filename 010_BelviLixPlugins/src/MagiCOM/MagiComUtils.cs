@@ -22,11 +22,14 @@ namespace BelviLix.Plugins.MagiCOM
     /// part attributes, parts created and moved through XML requests, and the project's systems,
     /// duct series and products. One instance per process.
     /// Project attributes read here (handle ""): /dwg/epjfilename (the open project file);
-    /// /Project/&lt;group&gt;/System[i]/{ID, Name, UserCode, Type/ID, Usage/ID, Temp/Supply, Temp/Return}
+    /// /Project/&lt;group&gt;/System[i]/{ID, Name, UserCode, Type/ID, Usage/ID, Temp/Supply, Temp/Return,
+    /// Fluid/Density (kg/m3), Fluid/SpecificHeatCapacity (kJ/(kg K); where given, the project sets it)}
     /// with the groups DuctWork, Heating, Sewer, Sprinkler and Water;
     /// /Project/DuctWork/Serie[i]/{ID, UserCode, Name, Shape/ID (1 rectangular), Size[j]/Name};
-    /// /Project/ProductData/Product[i]/{QPDClass/Name, Usercode, Productfamilykey, Productkey};
-    /// /Project/Units/{AirFlow, LiquidFlow, LiquidPressure, LiquidTemperature}/{ID, Name}.
+    /// /Project/ProductData/Product[i]/{QPDClass/Name, Usercode, Productfamilykey, Productkey, Hyperlink};
+    /// /Project/Units/{AirFlow, LiquidFlow, LiquidPressure, LiquidTemperature}/{ID, Name};
+    /// /Project/Units/SystemType[i]/ID (a pipe system type) with /Project/Units/SystemType[i]/{LiquidFlow,
+    /// LiquidPressure, LiquidTemperature}/{ID, Name}, the liquid units of that system type.
     /// </summary>
     public class MagiComUtils
     {
@@ -125,7 +128,8 @@ namespace BelviLix.Plugins.MagiCOM
         }
 
         /// <summary>
-        /// The CAD platform and versions, with the project's units where it names them.
+        /// The CAD platform and versions, with the project's units where it names them, and the
+        /// liquid units of each pipe system type that has its own (the general ones where it names none).
         /// </summary>
         public PlatformSettings ReadPlatformSettings()
         {
@@ -143,6 +147,17 @@ namespace BelviLix.Plugins.MagiCOM
             settings.LiquidFlowUnit = ReadUnit("LiquidFlow", settings.LiquidFlowUnit);
             settings.LiquidPressureUnit = ReadUnit("LiquidPressure", settings.LiquidPressureUnit);
             settings.LiquidTemperatureUnit = ReadUnit("LiquidTemperature", settings.LiquidTemperatureUnit);
+            int systemTypes = GetPartAttribute("", "Count(/Project/Units/SystemType)", 0);
+            for (int i = 0; i < systemTypes; i++)
+            {
+                string units = "SystemType[" + i + "]/";
+                settings.SystemTypeLiquidUnits[GetPartAttribute("", "/Project/Units/" + units + "ID", EWA_SystemType.EWAT_UNKNOWN)] = new[]
+                {
+                    ReadUnit(units + "LiquidFlow", settings.LiquidFlowUnit),
+                    ReadUnit(units + "LiquidPressure", settings.LiquidPressureUnit),
+                    ReadUnit(units + "LiquidTemperature", settings.LiquidTemperatureUnit)
+                };
+            }
             return settings;
         }
 
@@ -166,7 +181,10 @@ namespace BelviLix.Plugins.MagiCOM
                     SystemTypeID = (EWA_SystemType)GetPartAttribute("", system + "/Type/ID", (int)EWA_SystemType.EWAT_UNKNOWN),
                     PipeSystemType = (Utils.PipeSystemType)GetPartAttribute("", system + "/Usage/ID", 0),
                     Temp1 = GetPartAttribute("", system + "/Temp/Supply", 0d),
-                    Temp2 = GetPartAttribute<double?>("", system + "/Temp/Return")
+                    Temp2 = GetPartAttribute<double?>("", system + "/Temp/Return"),
+                    FluidDensity = GetPartAttribute("", system + "/Fluid/Density", 0d),
+                    SpecificHeatCapacity = GetPartAttribute("", system + "/Fluid/SpecificHeatCapacity", 0d),
+                    ShcValueDefineByBelviLix = GetPartAttribute<double?>("", system + "/Fluid/SpecificHeatCapacity") != null
                 });
             }
             return systems;
@@ -653,15 +671,17 @@ namespace BelviLix.Plugins.MagiCOM
         }
 
         /// <summary>
-        /// The web link of the project product of that family, or an empty string.
+        /// The web link of the project product of the part's family (/Part/Productfamilykey), or an
+        /// empty string.
         /// </summary>
-        public string GetPartHyperlink(string familyId)
+        public string GetPartHyperlink(string partHandle)
         {
+            string familyId = GetPartAttribute<string>(partHandle, "/Part/Productfamilykey");
             int count = GetPartAttribute("", "Count(/Project/ProductData/Product)", 0);
             for (int i = 0; i < count; i++)
             {
                 string product = "/Project/ProductData/Product[" + i + "]";
-                if (GetPartAttribute<string>("", product + "/Productfamilykey") == familyId)
+                if (GetPartAttribute("", product + "/Productfamilykey", string.Empty) == familyId)
                     return GetPartAttribute("", product + "/Hyperlink", string.Empty);
             }
             return string.Empty;
