@@ -28,10 +28,10 @@ namespace Brarania.BusinessLayerEntities
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // An empty string gives 0, a null gives null, and any other value has its spaces and
-            // dashes removed, undoing ConvertMounting.
+            // dashes removed, undoing ConvertMounting, and is converted to the target type.
             if (value as string == string.Empty)
                 return 0;            
-            return ((string)value)?.Replace(" ", string.Empty).Replace("-", string.Empty);
+            return value == null ? null : Convert(((string)value).Replace(" ", string.Empty).Replace("-", string.Empty), targetType);
         }
 
         /// <summary>

@@ -203,9 +203,9 @@ namespace Brarania.AddinApplication
                 // The variable name says light, but this is the first distribution box in the
                 // selection.
                 var light = editVM.ProductPackage.GetAllDistributionBoxes().First();
+                braraniaPalette.LightVM.SelectedProductType = eElectricProductType.DISTRIBUTION_BOX;
                 braraniaPalette.LightVM.CurrentElectricProduct = braraniaPalette.LightVM.DistributionBoxes.FirstOrDefault(l => l.ProductCode.Equals(light.ProductCode));
                 braraniaPalette.LightVM.OldDeviceHandle = light.Handle;
-                braraniaPalette.LightVM.SelectedProductType = eElectricProductType.DISTRIBUTION_BOX;
                 braraniaPalette.Show(BraraniaPalette.Tabs.ElectricProducts);
             }
 

@@ -109,6 +109,8 @@ namespace Brarania.Application.ViewModels
                 if (selectedProductType != value)
                 {
                     selectedProductType = value;
+                    // The product list follows the type, so it changes before a product of the type is chosen.
+                    OnPropertyChanged("SelectedProductType");
 
                     //select automaticly the first DistributionBox from the list
                     if (selectedProductType == eElectricProductType.DISTRIBUTION_BOX && !(CurrentElectricProduct is DistributionBox))
