@@ -25,6 +25,7 @@ namespace Brarania.Application.ViewModels
         private DeviceInfo mCurrentDeviceSize;
         private decimal requiredAirflow;
         private decimal specificAirflow;
+        private bool isLockedDp;
         private int numOfConnections = 1;
         private string oldDeviceHandle = null;
 
@@ -102,7 +103,11 @@ namespace Brarania.Application.ViewModels
             set { specificAirflow = value; OnPropertyChanged(nameof(SpecificAirflow)); }
         }
 
-        public bool IsLockedDp { get; set; }
+        public bool IsLockedDp
+        {
+            get { return isLockedDp; }
+            set { isLockedDp = value; OnPropertyChanged(nameof(IsLockedDp)); }
+        }
 
         public int NumOfConnections
         {
