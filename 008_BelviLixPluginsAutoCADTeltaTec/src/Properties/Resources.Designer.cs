@@ -52,7 +52,7 @@ namespace BelviLix.Plugins.BricsCAD.TeltaTec.Properties {
         public static System.Drawing.Bitmap BR_cowl_32x32 {
             get {
                 object obj = ResourceManager.GetObject("BR_cowl_32x32", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -62,7 +62,7 @@ namespace BelviLix.Plugins.BricsCAD.TeltaTec.Properties {
         public static System.Drawing.Bitmap BR_logo_250x60 {
             get {
                 object obj = ResourceManager.GetObject("BR_logo_250x60", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -72,7 +72,7 @@ namespace BelviLix.Plugins.BricsCAD.TeltaTec.Properties {
         public static System.Drawing.Bitmap BR_silencer_32x32 {
             get {
                 object obj = ResourceManager.GetObject("BR_silencer_32x32", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
     }

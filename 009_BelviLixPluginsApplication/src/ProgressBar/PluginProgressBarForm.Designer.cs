@@ -66,7 +66,7 @@ namespace BelviLix.Plugins.Application.ProgressBar
             this.Controls.Add(this.progressBar1);
             this.Controls.Add(this.label1);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            this.Icon = new System.Drawing.Icon(new System.IO.MemoryStream((byte[])(resources.GetObject("$this.Icon"))));
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "PluginProgressBarForm";

@@ -163,7 +163,7 @@ namespace BelviLix.Plugins.Application.Properties {
         public static System.Drawing.Bitmap help_16 {
             get {
                 object obj = ResourceManager.GetObject("help_16", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -173,7 +173,7 @@ namespace BelviLix.Plugins.Application.Properties {
         public static System.Drawing.Bitmap help_32 {
             get {
                 object obj = ResourceManager.GetObject("help_32", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -216,7 +216,7 @@ namespace BelviLix.Plugins.Application.Properties {
         public static System.Drawing.Bitmap belvilixLogo {
             get {
                 object obj = ResourceManager.GetObject("belvilixLogo", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
 
@@ -414,7 +414,7 @@ namespace BelviLix.Plugins.Application.Properties {
         public static System.Drawing.Bitmap ventilation_32_32 {
             get {
                 object obj = ResourceManager.GetObject("ventilation_32_32", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
     }

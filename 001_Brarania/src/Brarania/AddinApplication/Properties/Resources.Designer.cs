@@ -53,7 +53,7 @@ namespace Brarania.AddinApplication.Properties {
         internal static System.Drawing.Bitmap Brarania_Logo_DarkBlue {
             get {
                 object obj = ResourceManager.GetObject("Brarania_Logo_DarkBlue", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -63,7 +63,7 @@ namespace Brarania.AddinApplication.Properties {
         internal static System.Drawing.Bitmap brarania_logo_desktop {
             get {
                 object obj = ResourceManager.GetObject("brarania_logo_desktop", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
         
@@ -73,7 +73,7 @@ namespace Brarania.AddinApplication.Properties {
         internal static System.Drawing.Bitmap brarania_logo_desktop_wb {
             get {
                 object obj = ResourceManager.GetObject("brarania_logo_desktop_wb", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return new System.Drawing.Bitmap(new System.IO.MemoryStream((byte[])(obj)));
             }
         }
     }
