@@ -13,22 +13,9 @@ namespace Plugins.Tests.CAD;
 /// Values read from the MEP CAD stand-in's project and from a picked duct.
 /// </summary>
 [Collection(DrawingCollection.Name)]
-public class ProjectAndDuctReadsTests : IDisposable
+public class ProjectAndDuctReadsTests : StandInProject
 {
-	private readonly string projectFile = Path.GetTempFileName();
 	private readonly MagiComUtils magiCom = MagiComUtils.GetMagiComUtilsInstance();
-
-	public void Dispose()
-	{
-		new MagiComSrv.BelviLix().setPartAtt("", "/dwg/epjfilename", "");
-		File.Delete(projectFile);
-	}
-
-	private void OpenProject(params string[] lines)
-	{
-		File.WriteAllText(projectFile, string.Join("\n", lines));
-		new MagiComSrv.BelviLix().setPartAtt("", "/dwg/epjfilename", projectFile);
-	}
 
 	private static BelviLix.Plugins.Models.Ventilation.DuctData ReadDuct(string input)
 	{

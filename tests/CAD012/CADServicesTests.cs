@@ -20,22 +20,8 @@ namespace Plugins.Tests.CAD012;
 /// The 012 services over a project of the MEP CAD stand-in that each test writes.
 /// </summary>
 [Collection(DrawingCollection.Name)]
-public partial class CADServicesTests : IDisposable
+public partial class CADServicesTests : StandInProject
 {
-	private readonly string projectFile = Path.GetTempFileName();
-
-	public void Dispose()
-	{
-		new MagiComSrv.BelviLix().setPartAtt("", "/dwg/epjfilename", "");
-		File.Delete(projectFile);
-	}
-
-	private void OpenProject(params string[] lines)
-	{
-		File.WriteAllText(projectFile, string.Join("\n", lines));
-		new MagiComSrv.BelviLix().setPartAtt("", "/dwg/epjfilename", projectFile);
-	}
-
 	[Fact]
 	public void VentilationSystemsAreSplitByTheirType()
 	{
