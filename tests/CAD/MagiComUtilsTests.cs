@@ -94,4 +94,23 @@ public class MagiComUtilsTests : IDisposable
 		magiCom.ErasePart(stub);
 		Assert.Empty(magiCom.GetAllConnectedParts(main, false));
 	}
+
+	// A placed product's ports become its connections, sized where the first commit reads them
+	// (VentilationCADService's info text; GetPartConnectionData reads the same paths but holds WPF
+	// points, which Mono cannot load): /part/connection[i]/ductsize, shape 0 round, 1 rectangular.
+	[Fact]
+	public void ConnectionsCarryTheShapeAndSizeOfTheirPorts()
+	{
+		new MagiComSrv.BelviLix().createPart("<CreatePart><Part><Position><WCS>0 0 0</WCS></Position></Part></CreatePart>", out string cowl);
+		var model = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string.Join("\n",
+			"QMODEL 1",
+			"PORT 1 DUCT 0 0 0 0 0 -1 1 0 0 1 315",
+			"PORT 2 DUCT 0 0 500 0 0 1 1 0 0 2 400 200")));
+
+		magiCom.SetGeometryForCustomObject_QModel(cowl, model, "");
+
+		Assert.Equal((0, 315), (magiCom.GetPartAttribute<int>(cowl, "/part/connection[0]/ductsize/shape/id"), magiCom.GetPartAttribute<int>(cowl, "/part/connection[0]/ductsize/diameter")));
+		Assert.Equal((1, 400, 200), (magiCom.GetPartAttribute<int>(cowl, "/Part/Connection[1]/DuctSize/Shape/ID"),
+			magiCom.GetPartAttribute<int>(cowl, "/Part/Connection[1]/DuctSize/Width"), magiCom.GetPartAttribute<int>(cowl, "/Part/Connection[1]/DuctSize/Height")));
+	}
 }

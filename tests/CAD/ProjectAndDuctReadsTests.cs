@@ -82,15 +82,18 @@ public class ProjectAndDuctReadsTests : StandInProject
 		Assert.Equal(0d, ductData.AirFlowLs);
 	}
 
+	// A rectangular duct is written with /Part/Shape/ID 1, as MagiComUtils.CreateDuct writes it.
 	[Fact]
-	public void DuctSoundLevelsAreReadFromThePickedDuct()
+	public void DuctSizeAndSoundLevelsAreReadFromThePickedDuct()
 	{
 		string duct = ACADUtilsTests.AddLine(CadApplication.DocumentManager.MdiActiveDocument.Database, new Point3d(0, 0, 0), new Point3d(0, 4, 0));
-		OpenProject("part " + duct, "/Part/Type/Define = EWAPART_DUCT", "/Part/qv_SizingFlow/ls = 300", "/Part/Sound/Lw = 41.6 38.2 35 30 28 25 20 15.4");
+		OpenProject("part " + duct, "/Part/Type/Define = EWAPART_DUCT", "/Part/qv_SizingFlow/ls = 300", "/Part/Sound/Lw = 41.6 38.2 35 30 28 25 20 15.4",
+			"/Part/Shape/ID = 1", "/Part/Width = 500", "/Part/Height = 300");
 
 		var ductData = ReadDuct(duct + "\n");
 
 		Assert.Equal(300d, ductData.AirFlowLs);
 		Assert.Equal("42 38 35 30 28 25 20 15", ductData.SoundsDbInt);
+		Assert.Equal((2, "500;300"), (ductData.DuctType, ductData.Size));
 	}
 }

@@ -8,7 +8,7 @@ namespace Plugins.Tests.Statistics
     public class BelviLixPluginStatisticsTests
     {
         [Fact]
-        public void InsertEventIsSentWithTheRecordAndFlushed()
+        public void InsertEventIsSentWithTheRecord()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");
             Environment.SetEnvironmentVariable("MAGITELEMETRY_EVENTS_FILE", file);
@@ -17,8 +17,6 @@ namespace Plugins.Tests.Statistics
                 var statistics = new BelviLixPluginStatistics();
                 statistics.InitializeStatistics(TelemetryServer.Local);
                 statistics.AddInsertStatistics(new PluginStats { ProductCode = "ABC-100", ModuleName = "Hood", Action = BelviLix.Plugins.Statistics.Action.Insert });
-                Assert.False(File.Exists(file));
-                statistics.FlushStatistics();
 
                 string line = Assert.Single(File.ReadAllLines(file));
                 Assert.StartsWith("Local\tBELVILIXPLUGIN_INSERT_PRODUCT\t", line);

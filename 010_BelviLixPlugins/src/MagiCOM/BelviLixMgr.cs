@@ -9,9 +9,9 @@ namespace BelviLix.Plugins.MagiCOM
     /// <summary>
     /// Reads the air data of a duct (or bend) that the user picks in the drawing: flow, pressure
     /// drop, system type, size and sound levels (part attributes /Part/qv_SizingFlow/ls,
-    /// /Part/p_SizingFlow/Pa, /Part/System/Type/ID, /Part/Shape/Name, /Part/Width, /Part/Height,
-    /// /Part/Diameter and /Part/Sound/Lw, the sound power per octave band in dB separated by
-    /// blanks). Escape gives empty data, to go on without.
+    /// /Part/p_SizingFlow/Pa, /Part/System/Type/ID, /Part/Shape/ID (0 round, 1 rectangular),
+    /// /Part/Width, /Part/Height, /Part/Diameter and /Part/Sound/Lw, the sound power per octave
+    /// band in dB separated by blanks). Escape gives empty data, to go on without.
     /// </summary>
     public static class BelviLixMgr
     {
@@ -59,7 +59,7 @@ namespace BelviLix.Plugins.MagiCOM
                 bool isBend = magiCom.IsPartOfType(handle, "EWAPART_BEND");
                 if (magiCom.IsPartOfType(handle, "EWAPART_DUCT") || (bendIsAllowed && isBend))
                 {
-                    bool isRectangular = magiCom.GetPartAttribute(handle, "/Part/Shape/Name", string.Empty).ToLower().Contains("rect");
+                    bool isRectangular = magiCom.GetPartAttribute(handle, "/Part/Shape/ID", 0) == 1;
                     return new FanDuctData
                     {
                         AirFlowLs = magiCom.GetPartAttribute(handle, "/Part/qv_SizingFlow/ls", 0d),

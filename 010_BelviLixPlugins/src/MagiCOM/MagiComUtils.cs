@@ -30,6 +30,8 @@ namespace BelviLix.Plugins.MagiCOM
     /// /Project/Units/{AirFlow, LiquidFlow, LiquidPressure, LiquidTemperature}/{ID, Name};
     /// /Project/Units/SystemType[i]/ID (a pipe system type) with /Project/Units/SystemType[i]/{LiquidFlow,
     /// LiquidPressure, LiquidTemperature}/{ID, Name}, the liquid units of that system type.
+    /// A part's connections: /Part/Connection[i]/{Position/WCS, Direction/WCS, Normal/WCS, ConnectedTo,
+    /// DuctSize/{Shape/ID (0 round, 1 rectangular), Diameter, Width, Height}}.
     /// </summary>
     public class MagiComUtils
     {
@@ -471,12 +473,13 @@ namespace BelviLix.Plugins.MagiCOM
                     new XElement("ID", connection.Id),
                     new XElement("Position", new XElement("WCS", Text(connection.Position))),
                     new XElement("Direction", new XElement("WCS", Text(connection.Direction))),
-                    new XElement("Normal", new XElement("WCS", Text(connection.Normal))),
-                    new XElement("Shape", new XElement("ID", connection.ShapeID)));
+                    new XElement("Normal", new XElement("WCS", Text(connection.Normal))));
+                XElement size = new XElement("DuctSize", new XElement("Shape", new XElement("ID", connection.ShapeID)));
                 if (connection.ShapeID == (int)EWA_ShapeIDs.ShapeRound)
-                    element.Add(new XElement("Diameter", Text(connection.Diameter)));
+                    size.Add(new XElement("Diameter", Text(connection.Diameter)));
                 else
-                    element.Add(new XElement("Width", Text(connection.Width)), new XElement("Height", Text(connection.Height)));
+                    size.Add(new XElement("Width", Text(connection.Width)), new XElement("Height", Text(connection.Height)));
+                element.Add(size);
                 part.Add(element);
             }
             if (!string.IsNullOrEmpty(userCode))
@@ -649,10 +652,10 @@ namespace BelviLix.Plugins.MagiCOM
                 Position = GetPartAttribute<Point3D>(partHandle, connection + "/Position/WCS"),
                 Direction = GetPartAttribute<Vector3D>(partHandle, connection + "/Direction/WCS"),
                 Normal = GetPartAttribute<Vector3D>(partHandle, connection + "/Normal/WCS"),
-                ShapeId = GetPartAttribute(partHandle, connection + "/Shape/ID", 0),
-                Diameter = GetPartAttribute(partHandle, connection + "/Diameter", 0d),
-                Width = GetPartAttribute(partHandle, connection + "/Width", 0d),
-                Height = GetPartAttribute(partHandle, connection + "/Height", 0d)
+                ShapeId = GetPartAttribute(partHandle, connection + "/DuctSize/Shape/ID", 0),
+                Diameter = GetPartAttribute(partHandle, connection + "/DuctSize/Diameter", 0d),
+                Width = GetPartAttribute(partHandle, connection + "/DuctSize/Width", 0d),
+                Height = GetPartAttribute(partHandle, connection + "/DuctSize/Height", 0d)
             };
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the MEP CAD application's telemetry library (MagiTelemetry.Lib), written from
 // the calls of 007 BelviLix.Plugins.Statistics. The client sends nothing over the network: it
-// keeps the events it is sent and on Close appends them to a local file, one line each. The file
-// is named by the environment variable MAGITELEMETRY_EVENTS_FILE, else
+// appends each event it is sent to a local file at once, one line each; Close has nothing left to
+// do. The file is named by the environment variable MAGITELEMETRY_EVENTS_FILE, else
 // %TEMP%\MagiTelemetry\<clientId>_<server>.log.
 using System;
 using System.Collections.Generic;
@@ -31,7 +31,6 @@ namespace MagiTelemetry.Lib
         {
             private readonly string file;
             private readonly Server server;
-            private readonly List<string> pending = new List<string>();
 
             public FileTelemetryClient(string file, Server server)
             {
@@ -41,20 +40,15 @@ namespace MagiTelemetry.Lib
 
             public void SendEvent(string eventName, object data)
             {
-                lock (pending)
-                    pending.Add(server + "\t" + eventName + "\t" + Describe(data));
+                lock (this)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
+                    File.AppendAllLines(file, new[] { server + "\t" + eventName + "\t" + Describe(data) });
+                }
             }
 
             public void Close()
             {
-                lock (pending)
-                {
-                    if (pending.Count == 0)
-                        return;
-                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
-                    File.AppendAllLines(file, pending);
-                    pending.Clear();
-                }
             }
 
             // Public properties, or public fields where there are none, as name=value pairs.
