@@ -241,7 +241,7 @@ namespace Brarania.Application.ViewModels
                     string[] splitted = convertedMounting.Split(' ');
 
                     //Filter lights by the selected mounting type
-                    List<Light> LightsToAdd = mLights.Where(l => splitted.All(l.QpdServerID.Contains)).ToList(); 
+                    List<Light> LightsToAdd = mLights.Where(l => l.QpdServerID != null && splitted.All(l.QpdServerID.Contains)).ToList(); 
                     
                     // Reading Lights can change CurrentElectricProduct: when the selected light is
                     // not in the filtered list it is replaced by the first match, or by null when
