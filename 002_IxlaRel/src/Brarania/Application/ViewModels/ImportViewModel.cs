@@ -70,6 +70,7 @@ namespace Brarania.Application.ViewModels
                     if (args.Length == 2 && args[1].Contains("brarania"))
                     {
                         GetPackageFromFile(args[1]);
+                        CalculateInstallationHeight();
                     }
                 }
             }
