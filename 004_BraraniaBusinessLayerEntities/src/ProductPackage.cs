@@ -75,11 +75,13 @@ namespace Brarania.BusinessLayerEntities
             string productCode = hood.ProductCode;
             int minusIndex = hood.ProductCode.IndexOf('-');
 
-            // For codes starting with "EVAC-", the dash search skips the first six characters, so
-            // the returned index is relative to that substring and not to the whole code.
+            // For codes starting with "EVAC-", the dash search skips the first six characters; a
+            // dash later in that tail is shifted back to the whole code, and one right at position
+            // six gives 0, so the full code is kept.
             if (hood.ProductCode.ToUpper().StartsWith("EVAC-"))
             {
-                minusIndex = hood.ProductCode.Substring(6).IndexOf('-');
+                int tailIndex = hood.ProductCode.Substring(6).IndexOf('-');
+                minusIndex = tailIndex > 0 ? tailIndex + 6 : tailIndex;
             }
 
             // A dash at index 0 is ignored, so the full code is kept.
