@@ -26,9 +26,10 @@ namespace BelviLix.Plugins.Models.Extensions
             string qmdFilePath = string.Empty;
             var qmdDir = new DirectoryInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
             // Searches every folder below the assembly folder; the temp folder is used only when
-            // no .qmd file exists there at all.
+            // no .qmd file for the model ID exists there.
             FileInfo[] qmdQueue = qmdDir.GetFiles("*.qmd", SearchOption.AllDirectories);
-            if (!qmdQueue.Any() && !string.IsNullOrEmpty(CustomerData.CustomerSpecificData.AppTempPath))
+            if (!qmdQueue.Any(f => f.Name.Equals(dbCommon.GeometryModelID + ".qmd", StringComparison.CurrentCultureIgnoreCase))
+                && !string.IsNullOrEmpty(CustomerData.CustomerSpecificData.AppTempPath))
             {
                 fileOnly = false;
                 qmdDir = new DirectoryInfo(CustomerData.CustomerSpecificData.AppTempPath);
