@@ -48,8 +48,8 @@ namespace BelviLix.Plugins.Models.Provision
         public double WallThicknessMm
         {
             // Rounded to one decimal through text, which depends on the current culture. Example:
-            // 60.3 and 54.5 give 5.8.
-            get { return double.Parse((OuterDiameterMm - InnerDiameterMm).ToString("0.0"));}
+            // 60.3 and 54.5 give 2.9.
+            get { return double.Parse(((OuterDiameterMm - InnerDiameterMm) / 2).ToString("0.0"));}
         }
         [JsonIgnore] public bool IsCircular => DiameterMm > 0;
     }
