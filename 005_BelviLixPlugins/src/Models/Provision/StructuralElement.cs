@@ -15,8 +15,8 @@ namespace BelviLix.Plugins.Models.Provision
 
         public bool ShouldSerializeStructuralAsset()
         {
-            // Throws NullReferenceException when StructuralAsset is null.
-            return StructuralAsset.ShouldSerializeDensityKgM3();
+            // Leaves the asset out when StructuralAsset is null.
+            return StructuralAsset != null && StructuralAsset.ShouldSerializeDensityKgM3();
         }
     }
 }
