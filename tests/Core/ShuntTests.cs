@@ -104,5 +104,17 @@ namespace Plugins.Tests.Core
             var updated = new List<Shunt> { NewShunt(), NewShunt("W=1;H=1", (short)Shunt.CalculationStatus.New), NewShunt(calcStatus: (short)Shunt.CalculationStatus.Error) };
             Assert.Equal(new List<int> { 3, 2, -2 }, service.UpdateMultipleShunts(originals, updated));
         }
+
+        // Only a PR2 shunt whose calculation data holds "main_pump" with the value 0 runs
+        // without a main pump.
+        [Fact]
+        public void OnlyAPr2ShuntWhoseMainPumpIsZeroRunsWithoutMainPump()
+        {
+            Shunt ShuntWith(string manufacturer, string code, string data) => new Shunt { Manufacturer = manufacturer, ProductCode = code, CalcToolData = data };
+            Assert.True(ShuntWith("Prema", "PRU-2-40", "{\"main_pump\":\"0\"}").IsPremaShuntWithoutMainPump());
+            Assert.False(ShuntWith("Prema", "PRU-2-40", "{}").IsPremaShuntWithoutMainPump());
+            Assert.False(ShuntWith("Prema", "PRU-2-40", "{\"flow\":\"0.5\",\"dp\":\"0\"}").IsPremaShuntWithoutMainPump());
+            Assert.False(ShuntWith("TeltaTec", "TTM-40", "{\"main_pump\":\"0\"}").IsPremaShuntWithoutMainPump());
+        }
     }
 }

@@ -252,9 +252,9 @@ namespace BelviLix.Plugins.Models.Shunt
 
         public bool IsPremaShuntWithoutMainPump()
         {
-            // Returns false only when the text lacks "main_pump" and the product is not a PR2
-            // type. A PR2 shunt without "main_pump" continues, and IndexOf then returns -1.
-            if (!CalcToolData.Contains("main_pump") && !IsPr2TypeShunt()) 
+            // Returns false when the text lacks "main_pump" or the product is not a PR2
+            // type. Only a PR2 shunt with "main_pump" continues to the IndexOf search.
+            if (!CalcToolData.Contains("main_pump") || !IsPr2TypeShunt()) 
                 return false;
             
             int indexOfMainPump = CalcToolData.IndexOf("main_pump", StringComparison.InvariantCulture);
