@@ -64,7 +64,11 @@ namespace BelviLix.Plugins.Schemas.Json
                 File.WriteAllText(mainSchemaPath, MainSchemaData, Encoding.UTF8);
 
                 // Read dependencies of the main schema.
-                var referenceNames = GetReferenceSchemas(MainSchemaData);
+                var referenceNames = GetReferenceSchemas(MainSchemaData)
+                    .Select(refName => refName.Split('#')[0])
+                    .Where(refName => refName.Contains(".json"))
+                    .Distinct()
+                    .ToList();
 
                 // Loop though the main schema dependencies or dependencies of dependencies until
                 // all external references of all NON-resolved references has been fetched.
@@ -81,7 +85,7 @@ namespace BelviLix.Plugins.Schemas.Json
                     // fails the whole validation.
                     if (string.IsNullOrEmpty(refSchema)) throw new Exception($"Unknown JSON schema: {referenceNames[i]}");
 
-                    var schemaReferences = GetReferenceSchemas(refSchema);
+                    var schemaReferences = GetReferenceSchemas(refSchema).Select(refName => refName.Split('#')[0]).ToList();
                     if (schemaReferences == null || !schemaReferences.Any())
                     {
                         continue;
