@@ -143,6 +143,11 @@ namespace BelviLix.Plugins.Application.AHU
             foreach (PluginAhu siu in projectIn.Ahus)
             {
                 PluginAhu pair = FindPairBySystemType(siu, projectOut.Ahus);
+                if (pair == null)
+                {
+                    MessageBox.Show("Update operation cancelled. No matching air handling unit was found for " + siu.Name + ".", customerData.GetApplicationNameVersion());
+                    return;
+                }
                 if (siu.Connections[0].SystemType == "supply" || siu.Connections[0].SystemType == "outdoor")
                 {
                     originalSupplyAndOutdoor = siu;
