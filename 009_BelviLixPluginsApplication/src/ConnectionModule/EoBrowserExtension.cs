@@ -109,14 +109,14 @@ namespace BelviLix.Plugins.Application.ConnectionModule
 		}
 
 		/// <summary>
-		/// Splits on both '&amp;' and '=' and drops empty pieces, then pairs them in order. For
-		/// example, "&amp;a=1&amp;b=2" gives a=1 and b=2. An empty value shifts the pairing, and an
-		/// odd count throws an index error. Values are not URL-decoded.
+		/// Splits into '&amp;'-separated fields, drops empty fields, and splits each at its first '='.
+		/// For example, "&amp;a=1&amp;b=2" gives a=1 and b=2. A field without '=' gets an empty
+		/// value. Values are not URL-decoded.
 		/// </summary>
 		public static Dictionary<string, string> GetNamesAndValuesForPostRequest(string requestData)
 		{
 			var split = new[] { "&", "=" };
-			var strings = requestData.Split(split, StringSplitOptions.None).Where(str => !string.IsNullOrEmpty(str)).ToArray();
+			var strings = requestData.Split(new[] { split[0] }, StringSplitOptions.RemoveEmptyEntries).Select(str => str.Split(new[] { '=' }, 2)).SelectMany(kv => new[] { kv[0], kv.Length > 1 ? kv[1] : string.Empty }).ToArray();
 
 			var usedPostDataDictionary = new Dictionary<string, string>();
 			// A duplicate name makes Add throw.
@@ -239,8 +239,8 @@ namespace BelviLix.Plugins.Application.ConnectionModule
 				ContentEncoding = contentEncoding
 			};
 
-			// The body is built in a fixed 4000-byte buffer; longer encoded data makes Array.Copy
-			// throw. Any other content type sends these 4000 zero bytes.
+			// The body is built in a 4000-byte buffer, enlarged when the encoded data needs more.
+			// Any other content type sends these 4000 zero bytes.
 			var resultData = new byte[4000];
 			if (contentType.Equals(Constants.ContentTypeAppFormUrlEncoded))
 			{
@@ -249,6 +249,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
 
 					// Each pair is written as "&name=value", so the body starts with '&'. Names
 					// and values are URL-encoded as UTF-8.
+					resultData = new byte[Math.Max(resultData.Length, namesAndValues.Sum(p => 2 + 3 * (Encoding.UTF8.GetByteCount(p.Key) + Encoding.UTF8.GetByteCount(p.Value))))];
 					var separator = Encoding.UTF8.GetBytes("&");
 					var equalsign = Encoding.UTF8.GetBytes("=");
 					var index = 0;
@@ -419,8 +420,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
 			{
 				case FileRule.OpenInDefaultReader:
 					e.ForceDownload = true;
-					// This flag is never reset, so every later completed download is also opened
-					// once it has been set.
+					// This flag stays set until a download under the Save rule clears it.
 					openFile = true;
 					break;
 
@@ -430,6 +430,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
 				case FileRule.Save:
 				default:
 					e.ForceDownload = true;
+					openFile = false;
 					break;
 			}
 		}
