@@ -421,7 +421,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
 
                     // Only the first input device's replaceable element and shape are carried over
                     // to every new device, keeping the shape chosen in the model.
-                    if (projectIn != null && projectIn.Devices != null && projectIn.Devices[0] != null)
+                    if (projectIn != null && projectIn.Devices != null && projectIn.Devices.Count > 0 && projectIn.Devices[0] != null)
                     {
                         device.ReplaceableElement = projectIn.Devices[0].ReplaceableElement;
                         device.Properties.SetPropertyValue("Shape_ID", projectIn.Devices[0].Properties.GetPropertyValue<int>("Shape_ID"));
