@@ -34,11 +34,11 @@ namespace BelviLix.Plugins.Application.Converters
     object parameter,
     CultureInfo culture)
         {
-            // An empty field converts back to double zero even though parsed input returns a
-            // float.
+            // An empty field converts back to float zero, the same type that parsed input
+            // returns.
             if (string.IsNullOrWhiteSpace(value as string))
             {
-                return 0d;
+                return 0f;
             }
 
             if (float.TryParse(value as string, out float floatValue))
