@@ -23,6 +23,7 @@ namespace Plugins.Tests.Application
             var project = new AhuProject();
             var unit = new PluginAhu { DxfFileName = "unit.dxf" };
             unit.Childs.Add(new PluginAhu { DxfFileName = "fan.dxf" });
+            unit.Childs.Add(new PluginAhu { DxfFileName = "" });
             var unitWithoutDrawing = new PluginAhu { DxfFileName = "" };
             unitWithoutDrawing.Childs.Add(new PluginAhu { DxfFileName = "other.dxf" });
             project.Ahus.Add(unit);

@@ -46,9 +46,8 @@ namespace BelviLix.Plugins.Application.Download
 				}
 
 				downloadables.Add(i.DxfFileName);
-				// Child names are added without an empty check, so an empty child name becomes a
-				// URL equal to DownloadUri.
-				i.Childs.ForEach(c => downloadables.Add(c.DxfFileName));
+				// Child names are added only when they are not empty.
+				i.Childs.ForEach(c => { if (!string.IsNullOrEmpty(c.DxfFileName)) downloadables.Add(c.DxfFileName); });
 			}
 
 			DownloadFiles(downloadables);
