@@ -44,8 +44,8 @@ namespace BelviLix.Plugins.Application.HoodProject
             if (dialog.ShowDialog() == true)
             {
                 var filepath = DownloadProject(dialog.FileName);
-                // DownloadProject returns "" when the file is missing or has no .xml entry; that
-                // case, and any non-.xml path, shows the file-type message.
+                // DownloadProject returns "" when the file is missing, is not a zip archive or has no
+                // .xml entry; that case, and any non-.xml path, shows the file-type message.
                 if (filepath != "" && Path.GetExtension(filepath) == ".xml")
                 {
                     string reason= string.Empty;
@@ -133,27 +133,38 @@ namespace BelviLix.Plugins.Application.HoodProject
                 {
                     dirFullPath += Path.DirectorySeparatorChar;
                 }
-                using (var archive = ZipFile.Open(filename, ZipArchiveMode.Read))
+                try
                 {
-                    foreach (var entry in archive.Entries)
+                    using (var archive = ZipFile.Open(filename, ZipArchiveMode.Read))
                     {
-                        var entryPath = Path.GetFullPath(Path.Combine(dir, entry.FullName));
-                        // Entries whose resolved path falls outside the extraction folder, such as
-                        // ones using "..", are skipped and never written.
-                        if (!entryPath.StartsWith(dirFullPath, StringComparison.OrdinalIgnoreCase))
+                        foreach (var entry in archive.Entries)
                         {
-                            continue;
-                        }
-                        // Directory entries and entries inside subfolders are extracted without
-                        // first creating their folders, so such archives fail here and the
-                        // exception escapes to the caller.
-                        entry.ExtractToFile(entryPath,true);
-                        if (entry.FullName.EndsWith(@".xml",StringComparison.OrdinalIgnoreCase))
-                        {
-                            // With several .xml entries, the last one in archive order wins.
-                            xmlFile = entryPath;
+                            var entryPath = Path.GetFullPath(Path.Combine(dir, entry.FullName));
+                            // Entries whose resolved path falls outside the extraction folder, such as
+                            // ones using "..", are skipped and never written.
+                            if (!entryPath.StartsWith(dirFullPath, StringComparison.OrdinalIgnoreCase))
+                            {
+                                continue;
+                            }
+                            // Directory entries are skipped; entries inside subfolders have their
+                            // folders created before extraction.
+                            if (string.IsNullOrEmpty(entry.Name))
+                            {
+                                continue;
+                            }
+                            Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                            entry.ExtractToFile(entryPath,true);
+                            if (entry.FullName.EndsWith(@".xml",StringComparison.OrdinalIgnoreCase))
+                            {
+                                // With several .xml entries, the last one in archive order wins.
+                                xmlFile = entryPath;
+                            }
                         }
                     }
+                }
+                catch (InvalidDataException)
+                {
+                    return "";
                 }
                 if (!string.IsNullOrEmpty(xmlFile))
                 {
