@@ -65,7 +65,7 @@ namespace BelviLix.Plugins.Application.ProgressBar
                 }
             }
 
-            Close();
+            BeginInvoke(new MethodInvoker(Close));
         }
 
         private void BackgroundWorker1_ProgressChanged(object sender, ProgressChangedEventArgs e)
