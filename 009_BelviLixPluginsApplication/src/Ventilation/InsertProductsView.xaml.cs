@@ -241,6 +241,7 @@ namespace BelviLix.Plugins.Application.Ventilation
                 using (var fileStream = new FileStream(pngFilePath, FileMode.Open, FileAccess.Read))
                 {
                     fileStream.CopyTo(memoryStream);
+                    memoryStream.Position = 0;
                     BitmapImage logo = new BitmapImage();
 
                     logo.BeginInit();
