@@ -69,7 +69,7 @@ namespace BelviLix.Plugins.Application.Ventilation
             AirFlowOk = false;
             // Parsing uses the current culture; airflow must be strictly positive, so zero is
             // rejected.
-            if (Double.TryParse(AirFlowTextBox.Text, out double item))
+            if (decimal.TryParse(AirFlowTextBox.Text, out decimal item))
             {
                     if (item > 0)
                     {
@@ -82,7 +82,7 @@ namespace BelviLix.Plugins.Application.Ventilation
         private void OffsetTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             OffsetOk = false;
-            if (Double.TryParse(OffsetTextBox.Text, out double item))
+            if (decimal.TryParse(OffsetTextBox.Text, out decimal item))
             {
                     // Offset accepts zero, unlike airflow.
                     if (item >= 0)
