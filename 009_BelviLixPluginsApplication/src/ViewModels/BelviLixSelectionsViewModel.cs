@@ -34,7 +34,7 @@ namespace BelviLix.Plugins.Application.ViewModels
             GetAhuSystems(pluginPlatform, currentAhu);
             this.pluginPlatform = pluginPlatform;
             // The value is written through the property setter, not the field, so that children
-            // are shifted by the unit's height. The setter parses with the current culture, while
+            // are shifted by the unit's height. The setter parses with the invariant culture, and
             // this getter formats with the invariant culture.
             InstallationHeightMm = currentAhuOrComponent.InstallationHeightMm.ToString(CultureInfo.InvariantCulture);
         }
@@ -84,7 +84,7 @@ namespace BelviLix.Plugins.Application.ViewModels
             // (not a component) moves its children along with it.
             set
             {
-                if (double.TryParse(value, out double result) && currentAhuOrComponent != null)
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double result) && currentAhuOrComponent != null)
                 {
                     if (!currentAhuOrComponent.IsComponent)
                     {
@@ -245,13 +245,13 @@ namespace BelviLix.Plugins.Application.ViewModels
 
             // If the connection already points to a system (not blank and not "-1") that this
             // type's filter drops, that system is appended from the full list so the current
-            // choice still appears. This needs systemsToAdd to be non-null.
+            // choice still appears. This is skipped when systemsToAdd is null.
             List<BelviLixProjectSystem> systemsToAdd = GetBelviLixSystems(systemEWATypeID);
             if (ahuConnections != null && ahuConnections.Count > 0)
             {
                 if (!string.IsNullOrWhiteSpace(ahuConnections[0].SystemID) && ahuConnections[0].SystemID != "-1")
                 {
-                    if (!systemsToAdd.Exists(c => c.ID == ahuConnections[0].SystemID))
+                    if (systemsToAdd != null && !systemsToAdd.Exists(c => c.ID == ahuConnections[0].SystemID))
                     {
                         BelviLixProjectSystem prev = GetBelviLixSystems(MagiDefines.EWA_SystemType.BelviLix_Default).FirstOrDefault(c => c.ID == ahuConnections[0].SystemID);
                         if (prev != null)
