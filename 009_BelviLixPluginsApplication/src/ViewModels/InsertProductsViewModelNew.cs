@@ -1127,10 +1127,9 @@ namespace BelviLix.Plugins.Application.ViewModels
                     && p.Variants.Any(v => v.ID == instance.VariantId));
                 prodModel.Instance = instance;
                 prodModel.OrigInstance = preProductSet.ProductInstances?.Find(prod => prod.Id == instance.Id);
-                // OrigInstance is dereferenced inside the lambda, so an instance with no match in
-                // the pre set throws once the pre set has any air devices.
-                var OrigProduct = preProductSet.AirDevices?.Find(p => p.ID.Equals(prodModel.OrigInstance.FamilyId)
-                    && p.Variants.Any(v => v.ID == prodModel.OrigInstance.VariantId));
+                // An instance with no match in the pre set finds no original product.
+                var OrigProduct = preProductSet.AirDevices?.Find(p => p.ID.Equals(prodModel.OrigInstance?.FamilyId)
+                    && p.Variants.Any(v => v.ID == prodModel.OrigInstance?.VariantId));
                 prodModel.OrigVariantCode = OrigProduct?.GetVariantById(prodModel.OrigInstance?.VariantId)?.GetProductCodeAll();
                 prodModel.Product = product;
                 prodModel.ProductCode = product.GetProductCodeAll();
