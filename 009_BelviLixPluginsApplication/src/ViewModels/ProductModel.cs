@@ -664,7 +664,7 @@ namespace BelviLix.Plugins.Application.ViewModels
         /// <summary>
         /// Returns the first system that is also preselected, matching sysType unless that is
         /// Undefined. Without preselections the first system or null is returned. With
-        /// preselections but no match it falls back to First(), which throws on an empty list.
+        /// preselections but no match it falls back to the first system, or null for an empty list.
         /// </summary>
         private BelviLixProjectSystem GetSelectedSystem(List<BelviLixProjectSystem> systems, PluginSystemTypes sysType = PluginSystemTypes.Undefined)
         {
@@ -687,7 +687,7 @@ namespace BelviLix.Plugins.Application.ViewModels
                     }
                 }
             }
-            return systems.First();
+            return systems.FirstOrDefault();
         }
         /// <summary>
         /// Maps the (system type, cooling) pair to one of four pipe system slots on a climate beam
