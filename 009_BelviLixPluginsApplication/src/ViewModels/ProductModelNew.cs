@@ -145,7 +145,7 @@ namespace BelviLix.Plugins.Application.ViewModels
       {
         // Under Revit with the Mc data set, the code stays editable only while the product may
         // still be added to that data set.
-        if (Settings.IsRevitWithMc && !AddToMcDataSetEnabled) return false;
+        if (Settings != null && Settings.IsRevitWithMc && !AddToMcDataSetEnabled) return false;
         else if (Instance != null)
         {
           return ((Instance.Operation != ProductInstance.OperationType.UPDATE));
@@ -940,7 +940,7 @@ namespace BelviLix.Plugins.Application.ViewModels
       // products without cooling or heating power get no pipe system.
       if (IsCoolingDevice)
       {
-        if (Instance != null && Instance.Operation == ProductInstance.OperationType.UPDATE)
+        if (Instance is ClimateBeamInstance && Instance.Operation == ProductInstance.OperationType.UPDATE)
           SelectedCoolingSystem = ViewModel.CoolingSystems.Find(sys => sys.ID == ((ClimateBeamInstance)Instance).CoolingSystem?.ID);
         else if (Instance == null || Instance.Operation == ProductInstance.OperationType.ADD)
           SelectedCoolingSystem = GetSelectedSystem(ViewModel.CoolingSystems, PluginSystemTypes.CoolingSupply);
@@ -949,7 +949,7 @@ namespace BelviLix.Plugins.Application.ViewModels
       // Return pipe systems are assigned only outside AutoCAD.
       if (IsCoolingDevice && !IsAutoCad)
       {
-        if (Instance != null && Instance.Operation == ProductInstance.OperationType.UPDATE)
+        if (Instance is ClimateBeamInstance && Instance.Operation == ProductInstance.OperationType.UPDATE)
           SelectedCoolingRetSystem = ViewModel.ReturnCoolingSystems.Find(sys => sys.ID == ((ClimateBeamInstance)Instance).CoolinRetSystem?.ID);
         else if (Instance == null || Instance.Operation == ProductInstance.OperationType.ADD)
           SelectedCoolingRetSystem = GetSelectedSystem(ViewModel.ReturnCoolingSystems, PluginSystemTypes.CoolingReturn);
@@ -957,7 +957,7 @@ namespace BelviLix.Plugins.Application.ViewModels
 
       if (IsHeatingDevice)
       {
-        if (Instance != null && Instance.Operation == ProductInstance.OperationType.UPDATE)
+        if (Instance is ClimateBeamInstance && Instance.Operation == ProductInstance.OperationType.UPDATE)
           SelectedHeatingSystem = ViewModel.HeatingSystems.Find(sys => sys.ID == ((ClimateBeamInstance)Instance).HeatingSystem?.ID);
         else if (Instance == null || Instance.Operation == ProductInstance.OperationType.ADD)
           SelectedHeatingSystem = GetSelectedSystem(ViewModel.HeatingSystems, PluginSystemTypes.HeatingSupply);
@@ -965,7 +965,7 @@ namespace BelviLix.Plugins.Application.ViewModels
 
       if (IsHeatingDevice && !IsAutoCad)
       {
-        if (Instance != null && Instance.Operation == ProductInstance.OperationType.UPDATE)
+        if (Instance is ClimateBeamInstance && Instance.Operation == ProductInstance.OperationType.UPDATE)
           SelectedHeatingRetSystem = ViewModel.ReturnHeatingSystems.Find(sys => sys.ID == ((ClimateBeamInstance)Instance).HeatingRetSystem?.ID);
         if (Instance == null || Instance.Operation == ProductInstance.OperationType.ADD)
           SelectedHeatingRetSystem = GetSelectedSystem(ViewModel.ReturnHeatingSystems, PluginSystemTypes.HeatingReturn);
