@@ -76,7 +76,7 @@ namespace BelviLix.Plugins.Application.Views
             DataContext = viewModel;
             ViewModel = DataContext as PumpPipeworkSelectionViewModel;
 
-            if (ViewModel?.PumpPipeworkData == null) Close();
+            if (ViewModel?.PumpPipeworkData == null) { Close(); return; }
             PumpPipeworkData = ViewModel.PumpPipeworkData;
 
             Title = CustomerSpecificData.ApplicationName;
@@ -621,47 +621,48 @@ namespace BelviLix.Plugins.Application.Views
         }
 
         /// <summary>
-        /// Uses float.TryParse with the current culture, unlike the invariant parse on OK. The
-        /// result comes only from the box just edited.
+        /// Uses float.TryParse with the invariant culture and no thousands separators, so a comma is
+        /// refused rather than read as a group separator on OK. The result comes only from the box
+        /// just edited.
         /// </summary>
         private void HeatingAndCoolingFlowTextBoxChanged(object sender, TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(HeatingAndCoolingFlowTextBox.Text, out var number));
+            SetOkButtonState(float.TryParse(HeatingAndCoolingFlowTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number));
         }
 
         private void HeatingAndCoolingPressureTextBoxChanged(object sender, TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(HeatingAndCoolingPressureTextBox.Text, out var number));
+            SetOkButtonState(float.TryParse(HeatingAndCoolingPressureTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number));
         }
 
         private void DomesticWaterFlowTextBoxChanged(object sender, TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(DomesticWaterFlowTextBox.Text, out var number));
+            SetOkButtonState(float.TryParse(DomesticWaterFlowTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number));
         }
 
         private void DomesticWaterPressureTextBoxChanged(object sender, TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(DomesticWaterPressureTextBox.Text, out var number));
+            SetOkButtonState(float.TryParse(DomesticWaterPressureTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number));
         }
 
         private void HotWaterCirculationFlowTextBoxChanged(object sender, TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(HotWaterCirculationFlowTextBox.Text, out var number));
+            SetOkButtonState(float.TryParse(HotWaterCirculationFlowTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number));
         }
 
         private void HotWaterCirculationPressureTextBoxChanged(object sender, TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(HotWaterCirculationPressureTextBox.Text, out var number));
+            SetOkButtonState(float.TryParse(HotWaterCirculationPressureTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number));
         }
 
         private void SprinklerFlowTextBoxCHanged(object sender, TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(SprinklerFlowTextBox.Text, out var number));
+            SetOkButtonState(float.TryParse(SprinklerFlowTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number));
         }
 
         private void SprinklerPressureTextBoxChanged(object sender, TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(SprinklerPressureTextBox.Text, out var number));
+            SetOkButtonState(float.TryParse(SprinklerPressureTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number));
         }
 
         /// <summary>
