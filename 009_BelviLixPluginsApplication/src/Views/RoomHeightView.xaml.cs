@@ -27,9 +27,14 @@ namespace BelviLix.Plugins.Application.Views
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
-            // The input filter keeps the text to digits and never empty, so the parse here sees a
-            // whole number such as "2400".
-            RoomHeightLevel = Convert.ToDouble(this.HeightLevel.Text);
+            // The input filter keeps typed text to digits and never empty; pasted text may still
+            // not parse, in which case the dialog stays open.
+            double level;
+            if (!double.TryParse(this.HeightLevel.Text, out level))
+            {
+                return;
+            }
+            RoomHeightLevel = level;
             DialogResult = true;
             Close();
         }
