@@ -342,9 +342,9 @@ namespace BelviLix.Plugins.CAD.Utils
                 {
                     Message = "\n" + prompt
                 };
-                // The status is not checked. A cancelled prompt returns whatever point the result
-                // holds rather than the origin.
+                // A cancelled prompt falls through and returns the origin.
                 PromptPointResult pPtRes = doc.Editor.GetPoint(pPtOpts);
+                if (pPtRes.Status == global::Bricscad.EditorInput.PromptStatus.OK)
                 {
                     Point3d pt = pPtRes.Value;
                     return new Point3D(pPtRes.Value.X, pPtRes.Value.Y, pPtRes.Value.Z);
@@ -354,7 +354,7 @@ namespace BelviLix.Plugins.CAD.Utils
             {
                 ApplicationException tmp = new ApplicationException(ex.Message); ;
             }
-            // The origin is returned only when prompting throws.
+            // The origin is returned when prompting is cancelled or throws.
             return new Point3D(0, 0, 0);
         }
 
@@ -701,8 +701,6 @@ namespace BelviLix.Plugins.CAD.Utils
                     Line line = null;
                     try
                     {
-                        doc.LockDocument();
-
                         BlockTable bt;
                         bt = tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead) as BlockTable;
 
@@ -1100,8 +1098,6 @@ namespace BelviLix.Plugins.CAD.Utils
                 {
                     try
                     {
-                        doc.LockDocument();
-
                         // The cast throws if the handle points to a non-entity or to nothing. The
                         // exception is caught and the erase is silently skipped.
                         Entity ent = (Entity)tr.GetObject(id, OpenMode.ForWrite);
@@ -1141,8 +1137,6 @@ namespace BelviLix.Plugins.CAD.Utils
                 {
                     try
                     {
-                        doc.LockDocument();
-
                         Entity ent = (Entity)tr.GetObject(id, OpenMode.ForWrite);
                         // A direct cast throws for any entity that is not a block reference, so
                         // the null check below never prevents it. Any failure is rethrown as
@@ -1208,9 +1202,9 @@ namespace BelviLix.Plugins.CAD.Utils
             var id = GetObjectId(handle);
             var doc = Bricscad.DocumentManager.MdiActiveDocument;
 
-            // This transaction is created without a using block, so it is neither committed nor
-            // disposed on the exception path.
-            Transaction tr = doc.TransactionManager.StartTransaction();
+            // This transaction is disposed when the method returns, which also ends it on the
+            // exception path.
+            using Transaction tr = doc.TransactionManager.StartTransaction();
             try
             {
                 var o = tr.GetObject(id, OpenMode.ForRead);
