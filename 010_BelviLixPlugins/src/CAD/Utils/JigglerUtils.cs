@@ -157,6 +157,7 @@ namespace BelviLix.Plugins.CAD.Utils
                             tr.Abort();
                             result = JigglingResult.JigglingResultCancelled;
                             MessageBox.Show(ex.Message);
+                            break;
                         }
                         if (jigger.IsPositionSelected && jigger.IsRotationSelected)
                             break;
