@@ -528,7 +528,7 @@ namespace BelviLix.Plugins.CAD.Spaces
                             project.SpaceList[activeSpaceIndex].ProductInstances.Add(instance);
 
                         //Check if our space project airdevices list device already has the variant in its internal variant list, if not, add it.
-                        if (!VariantExistsInList(listAirDevice, instance, handle, true))
+                        if (instance != null && !VariantExistsInList(listAirDevice, instance, handle, true))
                             listAirDevice.Variants.Add(device.Variants.FirstOrDefault(v => v.ID == instance.VariantId));
                     }
                     else if (customerData.SupportMcDatabaseProducts)
