@@ -408,10 +408,10 @@ namespace BelviLix.Plugins.CAD.Ventilation
                     }
 
                     // The series for the outdoor duct is picked from the inlet model connection at
-                    // the outdoor index, passing its height where other calls pass width or
-                    // diameter.
-                    if (GetSuitableDuctSeries(inletConns[outCowlDuctIndex].ShapeID, inletConns[outCowlDuctIndex].Height,
-                            inletConns[outCowlDuctIndex].Width, ref magiPipeSerie))
+                    // the outdoor index, passing width or diameter and height like the other calls.
+                    if (GetSuitableDuctSeries(inletConns[outCowlDuctIndex].ShapeID,
+                            inletConns[outCowlDuctIndex].ShapeID == 0 ? inletConns[outCowlDuctIndex].Diameter : inletConns[outCowlDuctIndex].Width,
+                            inletConns[outCowlDuctIndex].Height, ref magiPipeSerie))
                     {
                         var devConn = GetClosestRoofDuctConnection(cowlDuctConnections[outCowlDuctIndex].Position,
                             newInletStubConnections);
