@@ -7,8 +7,11 @@ using BelviLix.Plugins.CAD.ACAD;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.CAD.Piping;
 using BelviLix.Plugins.CAD.Shunt;
+using BelviLix.Plugins.CAD.Utils;
+using BelviLix.Plugins.CAD.Ventilation;
 using BelviLix.Plugins.Models.Shunt;
 using BelviLix.Plugins.Models.Spaces;
+using BelviLix.Plugins.Models.Ventilation;
 using Plugins.Tests.CAD;
 using Teigha.Geometry;
 using Xunit;
@@ -129,5 +132,20 @@ public partial class CADServicesTests : StandInProject
 
 		Assert.Equal(new[] { "height", "type" }, shared.Settings.Select(s => s.Item));
 		Assert.Empty(new RoomSettings().Validate(new List<RoomSettings>()).Settings);
+	}
+
+	// A database-connected insert takes the parts drawn after the object that was last before the
+	// install and carry the key of any of the device's variants.
+	[Fact]
+	public void InsertedPartsAreThoseAfterTheLastObjectOfAnyVariant()
+	{
+		var db = CadApplication.DocumentManager.MdiActiveDocument.Database;
+		string earlier = ACADUtilsTests.AddLine(db, new Point3d(0, 0, 0), new Point3d(1, 0, 0));
+		var last = ACADUtils.GetLastObjectId();
+		string inserted = ACADUtilsTests.AddLine(db, new Point3d(0, 1, 0), new Point3d(1, 1, 0));
+		OpenProject("part " + earlier, "/Part/Productkey = V1", "part " + inserted, "/Part/Productkey = V2");
+		var device = new AirDevice { Variants = new List<AirDeviceVariant> { new AirDeviceVariant { ID = "V1" }, new AirDeviceVariant { ID = "V2" } } };
+
+		Assert.Equal(new[] { inserted }, new VentilationCADService().GetHandlesOfInsertedProductVariants(device, last));
 	}
 }

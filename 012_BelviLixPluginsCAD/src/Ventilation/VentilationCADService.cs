@@ -195,7 +195,12 @@ namespace BelviLix.Plugins.CAD.Ventilation
                             partHandles.Add(part);
 
                             //Jigging must be done after the partHandles are initialized.
-                            JigglerUtils.Jigg(partHandles, offsetVectorUcs, null);
+                            if (JigglerUtils.Jigg(partHandles, offsetVectorUcs, null) != JigglerUtils.JigglingResult.ManualSelection)
+                            {
+                                magiCom.ErasePart(partHandles);
+                                DeleteTempDatabase(airDevice);
+                                return null;
+                            }
 
                             attributesJson = XmlSerializeUtils.SerializeObject(climateBeam);
                             // The jig moves the part in plan, so the position is read back after
@@ -253,7 +258,12 @@ namespace BelviLix.Plugins.CAD.Ventilation
                             partHandles.Add(part);
 
                             //Jigging must be done after the partHandles are initialized.
-                            JigglerUtils.Jigg(partHandles, offsetVectorUcs, null);
+                            if (JigglerUtils.Jigg(partHandles, offsetVectorUcs, null) != JigglerUtils.JigglingResult.ManualSelection)
+                            {
+                                magiCom.ErasePart(partHandles);
+                                DeleteTempDatabase(airDevice);
+                                return null;
+                            }
 
                             attributesJson = XmlSerializeUtils.SerializeObject(airDevice);
                             offsetVectorUcs = magiCom.GetPartAttribute<Point3D>(part, "/part/position/wcs");
@@ -292,11 +302,12 @@ namespace BelviLix.Plugins.CAD.Ventilation
                     // On older installations the DXF install path is used instead.
                     if (MagiComUtils.GetMagiComUtilsInstance().IsBelviLixLoaded(2022_0000))
                     {
+                        ObjectId lastObjectIdBeforeInstall = ACADUtils.GetLastObjectId();
                         McCadClient.CLI.AcadCommand.BelviLixInstallProduct(airDevice, false);
 
                         // Handles are matched by product key against the device variants. See
                         // GetHandlesOfInsertedProductVariants.
-                        var insertedProductVariantHandles = GetHandlesOfInsertedProductVariants(airDevice);
+                        var insertedProductVariantHandles = GetHandlesOfInsertedProductVariants(airDevice, lastObjectIdBeforeInstall);
                         foreach (var handle in insertedProductVariantHandles)
                         {
                             var customerData = CustomerData.CustomerSpecificData;
@@ -324,9 +335,10 @@ namespace BelviLix.Plugins.CAD.Ventilation
                                 var variant = airDevice.GetSelectedVariant();
                                 if (variant.LockDp)
                                 {
-                                    // This path writes the pressure drop value itself into the
-                                    // lock attribute. The AnyMode path writes 1 there.
-                                    magiCom.SetPartAttribute<double>(handle, "/internal/part/locked/dp", variant.PressureDrop);
+                                    // A locked pressure drop sets the lock flag to 1 and stores
+                                    // the target in pascals, as in the AnyMode path.
+                                    magiCom.SetPartAttribute<double>(handle, "/internal/part/locked/dp", 1);
+                                    magiCom.SetPartAttribute<double>(handle, "/part/dp_set/pa", variant.PressureDrop);
                                 }
                             }
                             // This runs once per handle, and each run sets the properties on every
@@ -944,13 +956,11 @@ namespace BelviLix.Plugins.CAD.Ventilation
 
         /// <summary>
         /// Searches the same way as GetHandleOfInsertedProduct. A handle is kept when its product
-        /// key equals the ID of every variant, so a device with one variant matches on that
-        /// variant. An empty Variants list matches every handle.
+        /// key equals the ID of any variant. An empty Variants list matches no handle.
         /// </summary>
-        public List<string> GetHandlesOfInsertedProductVariants(AirDevice device)
+        public List<string> GetHandlesOfInsertedProductVariants(AirDevice device, ObjectId lastObjectId)
         {
             var ahList = new List<string>();
-            var lastObjectId = ACADUtils.GetLastObjectId();
             var installedobjectHandles = ACADUtils.GetInstalledObjectHandles(lastObjectId);
 
             if (installedobjectHandles == null || installedobjectHandles.Count == 0)
@@ -962,7 +972,7 @@ namespace BelviLix.Plugins.CAD.Ventilation
             foreach (var handle in installedobjectHandles)
             {
                 var productKey = magiCom.GetPartAttribute<string>(handle, "/part/productkey");
-                if (device.Variants.All(v => v.ID == productKey))
+                if (device.Variants.Any(v => v.ID == productKey))
                 {
                     ahList.Add(handle);
                 }
@@ -978,20 +988,20 @@ namespace BelviLix.Plugins.CAD.Ventilation
         }
 
         /// <summary>
-        /// The picked handle is stored for removal before validation, so a later database-connected
-        /// insert erases it even when this method returns null.
+        /// The picked handle is stored for removal only when it passes validation, so a later
+        /// database-connected insert erases it.
         /// </summary>
         public override AirDeviceVariant SelectDuctFanForUpdate(ref FanDuctData ductData)
         {
             var customerData = CustomerData.CustomerSpecificData;
 
             var cancelledValue = SelectObjectsRetVal.Ok;
+            ProductToBeRemovedHandle = null;
             var ahList = ACADUtils.SelectObjects($"{customerData.ApplicationName}: Select fan", ref cancelledValue, true);
 
             if (ahList != null && cancelledValue == SelectObjectsRetVal.Ok && ahList.Count > 0)
             {
                 var handle = ahList.First();
-                ProductToBeRemovedHandle = handle;
                 if (!string.IsNullOrEmpty(handle) &&
                     !string.IsNullOrEmpty(customerData.XRecordApplicationName) &&
                     !string.IsNullOrEmpty(customerData.XRecordVariableName))
@@ -1064,6 +1074,7 @@ namespace BelviLix.Plugins.CAD.Ventilation
                         }
                     }
 
+                    ProductToBeRemovedHandle = handle;
                     return airDevice?.GetSelectedVariant();
                 }
             }
@@ -1262,6 +1273,7 @@ namespace BelviLix.Plugins.CAD.Ventilation
                 {
                     ACADUtils.RemoveObject(ProductToBeRemovedHandle);
                 }
+                ProductToBeRemovedHandle = null;
             }
             return retVal;
         }
