@@ -172,11 +172,11 @@ namespace Welvidor.PluginService
                         catch (System.Exception ex)
                         {
                             // Also reached when Tx is still null, if the transaction could not be
-                            // started. The error is shown and the loop condition decides whether
-                            // to retry.
-                            Tx.Abort();
+                            // started. The error is shown and the jiggling ends as cancelled.
+                            Tx?.Abort();
                             result = JigglingResult.JigglingResultCancelled;
                             MessageBox.Show(ex.Message);
+                            break;
                         }
                     }
                     while((positionEntity == true && !HJig.IsPositionSelected)
