@@ -15,9 +15,9 @@ namespace Welvidor.PluginService
 
         public static void DisablePagiCADProjectFileAccessChecks()
         {
-            // Written as 0 to the drawing-level flag, with an empty handle meaning the drawing
+            // Written as 1 to the drawing-level flag, with an empty handle meaning the drawing
             // rather than a part.
-            MagiComAttributeUtils.SetPartAtt("", "/dwg/flag/noPrjFileAccessCheck", 0);
+            MagiComAttributeUtils.SetPartAtt("", "/dwg/flag/noPrjFileAccessCheck", 1);
         }
 
         
