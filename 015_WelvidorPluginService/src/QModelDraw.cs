@@ -38,6 +38,8 @@ namespace Welvidor.PluginService
 			else
 				geometry.setViewMode(viewMode.VIEWMODE_ORTHOGONAL);
 
+			setDirectionAndAdjustDimLines(geometry, viewD);
+
 			// white background for PNG
 			geometry.setRenderBkgColor(r, g, b);
 

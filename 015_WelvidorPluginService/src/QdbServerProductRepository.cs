@@ -90,7 +90,7 @@ namespace Welvidor.PluginService
 
             QModelDraw draw = new QModelDraw();
             if (IsPicture)
-                return draw.CreatePNGFile<T>(new ViewDirection(), geometry, target, qpdParams, 800, 600, showDimLines, 255, 255, 255);
+                return draw.CreatePNGFile<T>(new ViewDirection { direction = eViewDirection.TopLeft }, geometry, target, qpdParams, 800, 600, showDimLines, 255, 255, 255);
             else
                 return (T)(object)draw.CreateDXFFile(geometry, filePath, qpdParams);
         }
