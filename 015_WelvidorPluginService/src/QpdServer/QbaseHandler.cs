@@ -133,12 +133,17 @@ namespace Welvidor.PluginService.QpdServer
 						else
 						{
 							// Reuses the key table already stored on the family so earlier
-							// variants stay in the list.
+							// variants stay in the list; a family missing there is copied as for
+							// a new database.
 							getOrigFamily = newDB.fetchEqualRec(T_AIRDEVICE, CopyFromFamilyID);
 							string[] productKeyDBArray = null;
-							newDB.getStrArray(A_PRODUCTTREE_KEY_TABLE, ref productKeyDBArray);
-							for (int i = 0; i < productKeyDBArray.Length; i++)
-								productKeyList.Add(productKeyDBArray[i]);
+							if (getOrigFamily)
+								newDB.getStrArray(A_PRODUCTTREE_KEY_TABLE, ref productKeyDBArray);
+							else
+								CopyFamily(CopyFromFamilyID, ref getOrigFamily, newDB, ref copyToRecord);
+							if (productKeyDBArray != null)
+								for (int i = 0; i < productKeyDBArray.Length; i++)
+									productKeyList.Add(productKeyDBArray[i]);
 						}
 						// Duplicates are not filtered; adding the same ID twice lists it twice.
 						productKeyList.Add(CopyToRecordID);
@@ -219,6 +224,7 @@ namespace Welvidor.PluginService.QpdServer
 			qbase.copyRecTo(ref copyToRecord);
 			if (newDB.createRec(T_AIRDEVICE, CopyToRecordID))
 			{
+				newDB.copyRecFrom(copyToRecord);
 				string imperialModelName = String.Empty;
 				// Curve and sound data come from the spigot record, while rallalorns and the
 				// imperial model name come from the source variant.
