@@ -79,8 +79,8 @@ namespace Welvidor.PluginService
 
         string dxfFilePath = QPD.GetDxfFile(obj.QpdServerID, m_ApplicationTempFolder, obj.GenerateQPDParams());  //1.95i
 
-        // This is always false, so the create block always runs. If it fails, handle stays empty
-        // and the later steps get an empty handle.
+        // This is always false, so the create block always runs. If it fails, the error is logged
+        // and the export stops.
         bool ignoreUeErrors = false;
         string handle = string.Empty;
 
@@ -130,6 +130,7 @@ namespace Welvidor.PluginService
           catch (System.Exception e)
           {
             m_ErrorHandler.AddError(e);
+            return;
           }
         }
 
@@ -375,8 +376,7 @@ namespace Welvidor.PluginService
         {
           foreach (string handle in handles)
           {
-            // All selected hoods share one transaction. Commit is called inside the loop, so this
-            // assumes a single hood is selected.
+            // All selected hoods share one transaction, which is committed once after the loop.
             DBObject dbObj = (DBObject)tr.GetObject(AutoCADUtils.GetObjectId(handle), OpenMode.ForWrite);
             string XData = null;
 
@@ -413,11 +413,11 @@ namespace Welvidor.PluginService
                 AutoCADUtils.SetXData(hood.Handle, m_ApplicationName, "ExpData", hood_serialized);
 
 
-                tr.Commit();
 
               }
             }
           }
+          tr.Commit();
         }
       }
 
