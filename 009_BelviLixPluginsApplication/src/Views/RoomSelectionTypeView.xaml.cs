@@ -60,8 +60,9 @@ namespace BelviLix.Plugins.Application.Views
         {
             if (this.DataContext is RoomSelectionTypeViewModel obj)
             {
-                // The text holds only digits by this point, so the parse yields a whole number.
-                obj.RoomHeightLevel = Convert.ToDouble(this.HeightLevelTextBox.Text);
+                // Typed text holds only digits; pasted text that does not parse keeps the height.
+                if (double.TryParse(this.HeightLevelTextBox.Text, out double level))
+                    obj.RoomHeightLevel = level;
             }
 
             DialogResult = true;
