@@ -68,6 +68,9 @@ namespace BelviLix.Plugins.Application.AHU
                             // skipped, so names holding ".." or rooted paths are never written.
                             if (!IsInsideFolder(extractFolder, Path.Combine(extractFolder, entry.FullName)))
                                 continue;
+                            // Directory entries are skipped; subfolders are created before extraction.
+                            if (string.IsNullOrEmpty(entry.Name))
+                                continue;
                             // When several XML entries exist, the last one in archive order is the
                             // file passed to the reader.
                             if (entry.FullName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
@@ -75,6 +78,7 @@ namespace BelviLix.Plugins.Application.AHU
                             fileName = Path.Combine(extractFolder, entry.FullName);
                             // Existing files of the same name in the shared temp folder are
                             // overwritten.
+                            Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                             entry.ExtractToFile(fileName, true);
                         }
 

@@ -578,6 +578,11 @@ namespace BelviLix.Plugins.Application.ConnectionModule
                         {
                             continue;
                         }
+                        // Directory entries are skipped; subfolders are created before extraction.
+                        if (string.IsNullOrEmpty(entry.Name))
+                        {
+                            continue;
+                        }
 
                         if (entry.FullName.EndsWith(".xml",
                                 StringComparison.OrdinalIgnoreCase))
@@ -585,6 +590,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
                             deviceQueryResultsFilename = Path.Combine(path, entry.FullName);
                         }
 
+                        Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(path, entry.FullName)));
                         entry.ExtractToFile(Path.Combine(path, entry.FullName), true);
                     }
                 }

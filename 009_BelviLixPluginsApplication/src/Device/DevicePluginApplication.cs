@@ -51,12 +51,16 @@ namespace BelviLix.Plugins.Application.Device
 							// Resolves the target path first, so an entry that would escape the
 							// temp folder throws before anything is written.
 							string entryPath = GetEntryPath(zipDirectory, f.FullName);
+							// Directory entries are skipped; subfolders are created before extraction.
+							if (string.IsNullOrEmpty(f.Name))
+								continue;
 							if (f.FullName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
 							{
 								// When several XML entries exist, only the last one seen is
 								// loaded.
 								xmlFilePath = entryPath;
 							}
+							Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
 							f.ExtractToFile(entryPath, overwrite: true);
 						}
 					}
