@@ -25,9 +25,10 @@ namespace BelviLix.Plugins.Models.Extensions
             string qmdFilePath = string.Empty;
             var qmdDir = new DirectoryInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
             FileInfo[] qmdQueue = qmdDir.GetFiles("*.qmd", SearchOption.AllDirectories);
-            // The temp folder is used only when no .qmd file exists anywhere below the assembly
-            // folder.
-            if (!qmdQueue.Any() && !string.IsNullOrEmpty(CustomerData.CustomerSpecificData.AppTempPath))
+            // The temp folder is used only when no .qmd file for the model ID exists below the
+            // assembly folder.
+            if (!qmdQueue.Any(f => f.Name.Equals(shunt.GeometryModelID + ".qmd", StringComparison.CurrentCultureIgnoreCase))
+                && !string.IsNullOrEmpty(CustomerData.CustomerSpecificData.AppTempPath))
             {
                 fileOnly = false;
                 qmdDir = new DirectoryInfo(CustomerData.CustomerSpecificData.AppTempPath);
