@@ -68,6 +68,9 @@ namespace BelviLix.Plugins.Application.AHU
                             // skipped, so names holding ".." or rooted paths are never written.
                             if (!IsInsideFolder(extractFolder, Path.Combine(extractFolder, entry.FullName)))
                                 continue;
+                            // Directory entries are skipped; subfolders are created before extraction.
+                            if (string.IsNullOrEmpty(entry.Name))
+                                continue;
                             // When several XML entries exist, the last one in archive order is the
                             // file passed to the reader.
                             if (entry.FullName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
@@ -75,6 +78,7 @@ namespace BelviLix.Plugins.Application.AHU
                             fileName = Path.Combine(extractFolder, entry.FullName);
                             // Existing files of the same name in the shared temp folder are
                             // overwritten.
+                            Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                             entry.ExtractToFile(fileName, true);
                         }
 
@@ -143,6 +147,11 @@ namespace BelviLix.Plugins.Application.AHU
             foreach (PluginAhu siu in projectIn.Ahus)
             {
                 PluginAhu pair = FindPairBySystemType(siu, projectOut.Ahus);
+                if (pair == null)
+                {
+                    MessageBox.Show("Update operation cancelled. No matching air handling unit was found for " + siu.Name + ".", customerData.GetApplicationNameVersion());
+                    return;
+                }
                 if (siu.Connections[0].SystemType == "supply" || siu.Connections[0].SystemType == "outdoor")
                 {
                     originalSupplyAndOutdoor = siu;
