@@ -14,7 +14,7 @@ namespace Brarania.BusinessLayerLogic
         {
             QpdProductManager productManager = new QpdProductManager("Brarania");
             
-            // The picture is drawn from the product's current parameters, so set rallalorns before
+            // The picture is drawn from the product's current parameters, so set dimensions before
             // calling this.
             if (GetAsMemoryStream) product.Image = productManager.GetPictureAsMemoryStream(product.QpdServerID, "BelviLix plugin for BraraniaTemps", product.GenerateQPDParams(), showDimLines);
         }

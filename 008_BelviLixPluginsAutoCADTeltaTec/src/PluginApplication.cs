@@ -19,7 +19,7 @@ namespace BelviLix.Plugins.AutoCAD.TeltaTec
 {
     public class PluginApplication : VentilationCADApplication, IExtensionApplication
     {
-        private const string RallalornApp = "Rallalor";
+        private const string RallalorApp = "Rallalor";
 
         private const string AppPluginName = "TeltaTec BelviLix Plugin for BricsCAD";
 

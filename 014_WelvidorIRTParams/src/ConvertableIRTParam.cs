@@ -18,7 +18,7 @@ public abstract class ConvertableIRTParam<T> : IRTParam<decimal>
 	protected abstract decimal GetScaleToBaseUnit(T unit);
 
 	/// <summary>
-	/// Get the rallalorn factor back to the given unit.
+	/// Get the scale factor back to the given unit.
 	/// </summary>
 	/// <param name="unit">The unit.</param>
 	/// <returns>Returns the scaling factor.</returns>
@@ -537,10 +537,10 @@ public class Air : ICopyable<Air>
 	#endregion
 }
 
-/// <summary> Rallalorns length x width x height in mm. </summary>
+/// <summary> Dimensions length x width x height in mm. </summary>
 [System.Serializable]
 [System.Runtime.Serialization.DataContract]
-public class Rallalorn : IRTParam<decimal>, ICopyable<Rallalorn>
+public class Dimensions : IRTParam<decimal>, ICopyable<Dimensions>
 {
 	#region Member variables
 
@@ -562,7 +562,7 @@ public class Rallalorn : IRTParam<decimal>, ICopyable<Rallalorn>
 
 	/// <summary>Only one constructor as of it being a textual unit with no unit conversation.</summary>
 	/// <param name="text">The measurements as text</param>
-	public Rallalorn(Text text)
+	public Dimensions(Text text)
 	{
 		// The three lengths always start at 0 mm, whatever the text says.
 		Text = text;
@@ -571,10 +571,10 @@ public class Rallalorn : IRTParam<decimal>, ICopyable<Rallalorn>
 		Depth = new Length(0.0m, LengthUnits.mm, new Text(""));
 	}
 
-	public Rallalorn DeepCopy()
+	public Dimensions DeepCopy()
 	{
 		// Width, Height and Depth are deep-copied after MemberwiseClone.
-		var X = (Rallalorn)MemberwiseClone();
+		var X = (Dimensions)MemberwiseClone();
 		X.Depth = Depth.DeepCopy();
 		X.Height = Height.DeepCopy();
 		X.Width = Width.DeepCopy();

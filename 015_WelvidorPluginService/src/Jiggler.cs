@@ -17,7 +17,7 @@ namespace Welvidor.PluginService
         private List<Autodesk.AutoCAD.DatabaseServices.Entity> mEntities = new List<Autodesk.AutoCAD.DatabaseServices.Entity>();
         JigglerAction mJigglerAction = JigglerAction.JigglerActionMove;
         Autodesk.AutoCAD.Geometry.Point3d mDisplacementPoint = new Point3d(0, 0, 0);
-        double mScaleRallalorn = 0;
+        double mScaleFactor = 0;
         double mRotationAngle = 0;
         Autodesk.AutoCAD.Geometry.Point3d mBasePointBeforeSelection = new Point3d(0, 0, 0);
         private bool mPositionSelected = false;
@@ -199,20 +199,20 @@ namespace Welvidor.PluginService
         /// </summary>
         protected SamplerStatus SamplerActionScale(JigPrompts prompts)
         {
-            JigPromptAngleOptions joScaleRallalorn = new JigPromptAngleOptions("\nScale:");
+            JigPromptAngleOptions joScale = new JigPromptAngleOptions("\nScale:");
             if (mPositionFeature == true)
-                joScaleRallalorn.Keywords.Add("Displacement");
+                joScale.Keywords.Add("Displacement");
             if (mRotateFeature == true)
-                joScaleRallalorn.Keywords.Add("Rotate");
-            joScaleRallalorn.Keywords.Add("BasePoint");
-            joScaleRallalorn.Keywords.Add("\r", "", "", false, true);
-            joScaleRallalorn.UserInputControls = UserInputControls.Accept3dCoordinates | UserInputControls.GovernedByUCSDetect | UserInputControls.UseBasePointElevation;
-            joScaleRallalorn.BasePoint = mDisplacementPoint;
+                joScale.Keywords.Add("Rotate");
+            joScale.Keywords.Add("BasePoint");
+            joScale.Keywords.Add("\r", "", "", false, true);
+            joScale.UserInputControls = UserInputControls.Accept3dCoordinates | UserInputControls.GovernedByUCSDetect | UserInputControls.UseBasePointElevation;
+            joScale.BasePoint = mDisplacementPoint;
             // Resetting mRotationDone here and in the rotate prompt lets the rotation show again
             // in the preview after a previous TransformEntities.
             mRotationDone = false;
-            joScaleRallalorn.UseBasePoint = true;
-            PromptDoubleResult prScale = prompts.AcquireAngle(joScaleRallalorn);
+            joScale.UseBasePoint = true;
+            PromptDoubleResult prScale = prompts.AcquireAngle(joScale);
             if (prScale.Status == Autodesk.AutoCAD.EditorInput.PromptStatus.Keyword)
             {
 
@@ -241,9 +241,9 @@ namespace Welvidor.PluginService
 
                 // The tolerance is the point tolerance, applied to a scalar. A repeat within it
                 // still marks the scale as chosen but returns NoChange.
-                if (Math.Abs(Math.Abs(mScaleRallalorn - prScale.Value)) > Tolerance.Global.EqualPoint)
+                if (Math.Abs(Math.Abs(mScaleFactor - prScale.Value)) > Tolerance.Global.EqualPoint)
                 {
-                    mScaleRallalorn = prScale.Value;
+                    mScaleFactor = prScale.Value;
                     IsScaleSelected = true;
                     return SamplerStatus.OK;
                 }
@@ -420,7 +420,7 @@ namespace Welvidor.PluginService
             {
                 // Scaling replaces the displacement rather than combining with it. The scale
                 // centre is the displacement matrix's origin, which equals the translation vector.
-                mat = Matrix3d.Scaling(mScaleRallalorn, mat.CoordinateSystem3d.Origin);
+                mat = Matrix3d.Scaling(mScaleFactor, mat.CoordinateSystem3d.Origin);
             }
             if (mRotateFeature == true && mRotationDone == false)
             {

@@ -19,10 +19,10 @@ namespace BelviLix.Plugins.Application.ConnectionModule
     public class WebConnectorModule
     {
         public WebConnectorModule(
-            string rallalorningProgramName,
+            string dimensioningProgramName,
             List<System.Type> knownTypes)
         {
-            this.rallalorningProgramName = rallalorningProgramName;
+            this.dimensioningProgramName = dimensioningProgramName;
             this.knownTypes = knownTypes;
         }
 
@@ -30,13 +30,13 @@ namespace BelviLix.Plugins.Application.ConnectionModule
 
         protected List<System.Type> knownTypes;
         protected ConnectionMode connectionMode = ConnectionMode.Insert;
-        private string rallalorningProgramName;
+        private string dimensioningProgramName;
 
         /// <summary>
         /// Opens the unit selection tool, seeded with the first non-zero values found in the input
         /// units, and returns the units chosen there, or null on cancel, error or empty result.
         /// </summary>
-        public virtual AhuProject OpenRallalorningSoftware(
+        public virtual AhuProject OpenDimensioningSoftware(
             AhuProject projectIn,
             CustomerData customerData,
             ConnectionMode mode,
@@ -57,7 +57,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
                 customerData.XMLDownloadUrl + customerData.SessionGuid.ToString() +
                 downloadExtension;
 
-            // AirFlow parameters into Rallalorning software:
+            // AirFlow parameters into dimensioning software:
             var airFlowSupply_ls = string.Empty;
             var airFlowExtract_ls = string.Empty;
             var pressureDropSupply_Pa = string.Empty;
@@ -260,7 +260,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
                 ahu.CalculateDpMinMaxLimits();
             }
 
-            // Geted from rallalorning.
+            // Geted from dimensioning.
             var projectFileName = outProject.ID;
             // The returned project file name may be changed by an overriding
             // ConfirmProjectFileSaving; the base version leaves it unchanged.
@@ -301,7 +301,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
         /// Device variant: opens the terminal device selection tool in one of two web dialogs and
         /// returns the chosen devices, or null if cancelled.
         /// </summary>
-        public virtual DeviceProject OpenRallalorningSoftware(
+        public virtual DeviceProject OpenDimensioningSoftware(
             DeviceProject projectIn,
             CustomerData customerData,
             ConnectionMode mode,
@@ -319,7 +319,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
             viewModel.SessionID = customerData.SessionGuid.ToString();
             viewModel.DownloadUri = customerData.XMLDownloadUrl + customerData.SessionGuid.ToString() + ".xml";
 
-            // AirFlow parameters into Rallalorning software:
+            // AirFlow parameters into dimensioning software:
             var shapeID = string.Empty;
             var diameter_mm = string.Empty;
             var width_mm = string.Empty;
@@ -428,7 +428,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
                     }
                 }
 
-                // Geted from rallalorning.
+                // Geted from dimensioning.
                 var projectFileName = outProject.ID;
                 ConfirmProjectFileSaving(Path.GetFileName(outProject.ID), customerData, ref projectFileName);
             }

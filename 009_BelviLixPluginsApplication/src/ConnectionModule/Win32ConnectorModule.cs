@@ -11,23 +11,23 @@ namespace BelviLix.Plugins.Application.ConnectionModule
 {
     public abstract class Win32ConnectorModule
     {
-        protected abstract string GetArgumentsForRallalorningProgram(
+        protected abstract string GetArgumentsForDimensioningProgram(
             AhuProject projectIn,
             ConnectionMode mode,
             string xmlFileName);
 
         private List<Type> knownTypes;
-        private string rallalorningProgramName = string.Empty;
+        private string dimensioningProgramName = string.Empty;
 
         public Win32ConnectorModule(
-            string rallalorningProgramName,
+            string dimensioningProgramName,
             List<Type> knownTypes)
         {
-            this.rallalorningProgramName = rallalorningProgramName;
+            this.dimensioningProgramName = dimensioningProgramName;
             this.knownTypes = knownTypes;
         }
 
-        public virtual AhuProject OpenRallalorningSoftware(
+        public virtual AhuProject OpenDimensioningSoftware(
             AhuProject projectIn,
             CustomerData customerData,
             ConnectionMode mode,
@@ -37,8 +37,8 @@ namespace BelviLix.Plugins.Application.ConnectionModule
             retVal = false;
             if (!File.Exists(exeName))
             {
-                MessageBox.Show("Cannot find " + rallalorningProgramName +
-                                ". Make sure newest version of " + rallalorningProgramName +
+                MessageBox.Show("Cannot find " + dimensioningProgramName +
+                                ". Make sure newest version of " + dimensioningProgramName +
                                 " is installed.", customerData.GetApplicationNameVersion());
                 return null;
             }
@@ -47,7 +47,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
             var xmlFileName = System.IO.Path.Combine(customerData.GetApplicationTempFilePath(), Guid.NewGuid().ToString() + ".xml");
             // Derived modules build the command line, including where the program must write its
             // XML result.
-            var arguments = GetArgumentsForRallalorningProgram(projectIn, mode, xmlFileName);
+            var arguments = GetArgumentsForDimensioningProgram(projectIn, mode, xmlFileName);
             var app = new Win32Application(exeName);
             var result = app.Run(arguments);
             // Exit code 0 counts as success, yet the XML file is still converted whatever the exit

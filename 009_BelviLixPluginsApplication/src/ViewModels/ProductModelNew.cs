@@ -363,7 +363,7 @@ namespace BelviLix.Plugins.Application.ViewModels
           case Utils.DallasType.OutdoorType: searchableSystems.Add(EWA_SystemType.SYSTEM_Intake); break;
           case Utils.DallasType.CoolingBeamType:
             {
-              // A cooling beam without air device rallalorn data offers only Unknown systems, and
+              // A cooling beam without air device dimension data offers only Unknown systems, and
               // gets no dummy entry.
               if (((VentilationProduct)Product).AirDeviceDimData != null)
               {
@@ -974,7 +974,7 @@ namespace BelviLix.Plugins.Application.ViewModels
 
     /// <summary>
     /// True when the product's ducts can be connected to a ventilation system. Air devices need
-    /// rallalorn data for this, and fans must serve more than one system.
+    /// dimension data for this, and fans must serve more than one system.
     /// </summary>
     internal bool EnableVentilationSystems()
     {
@@ -986,7 +986,7 @@ namespace BelviLix.Plugins.Application.ViewModels
         case Utils.DallasType.OutdoorType:
         case Utils.DallasType.CoolingBeamType:
         case Utils.DallasType.FancoilUnitType:
-          // if aird has not RallalornData then donot try to connect aird
+          // if aird has not dimension data then donot try to connect aird
           if (((VentilationProduct)Product).AirDeviceDimData == null) return false;
           return true;
         case Utils.DallasType.FireDamperType: case Utils.DallasType.FlowDamperType: case Utils.DallasType.SilencerType:

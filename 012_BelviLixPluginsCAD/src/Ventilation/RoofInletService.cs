@@ -49,7 +49,7 @@ namespace BelviLix.Plugins.CAD.Ventilation
             var variant = inlet.Variant;
 
             // FetchEqualRec also makes the variant record current, which the attribute reads below
-            // (geometry parameters, pressure-drop curve, rallalorns, attenuation) rely on.
+            // (geometry parameters, pressure-drop curve, dimensions, attenuation) rely on.
             if (!qpdManager.FetchEqualRec(5724225u, variant.ID))
                 return false;
 
@@ -555,7 +555,7 @@ namespace BelviLix.Plugins.CAD.Ventilation
             if (autoSelected)
             {
                 // Shape 1 is treated as rectangular and adds a size such as "400x200"; any other
-                // shape adds the single rallalorn, such as "250".
+                // shape adds the single dimension, such as "250".
                 var addedSize = shapeId == 1
                     ? $"{widthOrDiameter}x{height}"
                     : $"{widthOrDiameter}";
@@ -593,7 +593,7 @@ namespace BelviLix.Plugins.CAD.Ventilation
             CalculateInletConnPosition(conn, inletDist, cowlConnData.Position, inletPos, angle);
 
             // Upward connections take the cowl connection's shape and size so the duct matches the
-            // cowl; others use the inlet's own rallalorn data.
+            // cowl; others use the inlet's own dimension data.
             if (conn.IsUpwardDirection())
             {
                 conn.ShapeID = cowlConnData.ShapeId;
@@ -604,8 +604,8 @@ namespace BelviLix.Plugins.CAD.Ventilation
             else
             {
                 conn.ShapeID = shapeId;
-                // A positive second rallalorn means a rectangular width and height; otherwise the
-                // first rallalorn is a diameter.
+                // A positive second dimension means a rectangular width and height; otherwise the
+                // first dimension is a diameter.
                 if (dim2 > 0)
                 {
                     conn.Height = dim2;

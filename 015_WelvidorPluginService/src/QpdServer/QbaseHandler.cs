@@ -226,7 +226,7 @@ namespace Welvidor.PluginService.QpdServer
 			{
 				newDB.copyRecFrom(copyToRecord);
 				string imperialModelName = String.Empty;
-				// Curve and sound data come from the spigot record, while rallalorns and the
+				// Curve and sound data come from the spigot record, while dimensions and the
 				// imperial model name come from the source variant.
 				var copyFromData = GetStructureArrayAttribute(qbase, A_DP_CURVE_TABLE, exhaustSpigotDataRecID, typeof(CaDpCurves));
 				var copyFromLW = GetStructureArrayAttribute(qbase, A_DP_LW_TABLE, exhaustSpigotDataRecID, typeof(CQvDpLwPoints));

@@ -147,7 +147,7 @@ namespace Brarania.AddinApplication
                 // The Contains* checks come first, so First() should find an element here. Only
                 // the first hood of the selection is edited.
                 braraniaPalette.HoodVM.CurrentHood = editVM.ProductPackage.GetAllHoods().First();
-                // The build info and rallalorns are copied from the hood's stored build info, so
+                // The build info and dimensions are copied from the hood's stored build info, so
                 // the palette opens with the placed hood's values.
                 braraniaPalette.HoodVM.hoodBuildInfo = braraniaPalette.HoodVM.CurrentHood.hoodBuildInfo;
                 // The handle is kept so the edited product replaces the existing object rather

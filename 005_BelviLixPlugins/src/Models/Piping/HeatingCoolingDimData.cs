@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 namespace BelviLix.Plugins.Models.Piping
 {
     /// <summary>
-    /// Flow and pressure-drop limits used for rallalorning, stored in pascals.
+    /// Flow and pressure-drop limits used for dimensioning, stored in pascals.
     /// </summary>
     public class HeatingCoolingDimData
     {

@@ -1,7 +1,7 @@
 namespace BelviLix.Plugins.Models.Provision
 {
     /// <summary>
-    /// Product size in millimetres; zero means the rallalorn is not used.
+    /// Product size in millimetres; zero means the dimension is not used.
     /// </summary>
     public class ProvisionProductSize
     {

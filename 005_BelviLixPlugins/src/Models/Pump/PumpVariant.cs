@@ -5,7 +5,7 @@ using BelviLix.Plugins.Models.Piping;
 namespace BelviLix.Plugins.Models.Pump
 {
     /// <summary>
-    /// A pump variant with its rallalorning data and performance curves.
+    /// A pump variant with its dimensioning data and performance curves.
     /// </summary>
     public class PumpVariant : ProductVariant
     {

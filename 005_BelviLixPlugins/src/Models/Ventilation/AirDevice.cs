@@ -500,7 +500,7 @@ namespace BelviLix.Plugins.Models.Ventilation
         #endregion
 
         /// <summary>
-        /// A cooling feature needs both rallalorn data and a positive power value.
+        /// A cooling feature needs both dimension data and a positive power value.
         /// </summary>
         public bool HasCoolingFeature()
         {

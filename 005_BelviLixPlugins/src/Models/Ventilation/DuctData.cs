@@ -59,7 +59,7 @@ namespace BelviLix.Plugins.Models.Ventilation
         [XmlElement("type")]
         public string Type
         {
-            // Type and Size are derived from DuctType and the rallalorns. Their setters are empty
+            // Type and Size are derived from DuctType and the dimensions. Their setters are empty
             // so XmlSerializer can handle them, which means the XML values are discarded on read.
             get => DuctType > 2 ? "B" : "S";
             set { }

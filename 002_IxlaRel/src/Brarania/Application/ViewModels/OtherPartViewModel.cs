@@ -236,7 +236,7 @@ namespace Brarania.Application.ViewModels
             Obstacle exportObs = obstacles.Find(o => o.GeometryType == this.Geometry);
             if (exportObs != null)
             {
-                // The template held in the list is changed in place, so its rallalorns carry over
+                // The template held in the list is changed in place, so its dimensions carry over
                 // to the next export. Dim3 is sent even for round shapes, where its field is
                 // hidden.
                 exportObs.dim1 = this.Dim1;
