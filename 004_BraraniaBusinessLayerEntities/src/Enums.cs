@@ -43,8 +43,3 @@ namespace Brarania.BusinessLayerEntities
         Obstacle
     }
 }
-
-// The former name of Welvidor.IRTParams, still imported by some files; its types now live there.
-namespace IRTParams
-{
-}

@@ -4,7 +4,6 @@ namespace Brarania.BusinessLayerEntities
     using System;
     using System.Text;
     using System.Xml.Serialization;
-    using global::IRTParams;
     
     // QPD
     using System.Runtime.Serialization;

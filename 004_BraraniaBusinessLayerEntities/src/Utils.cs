@@ -6,7 +6,6 @@ namespace Brarania.BusinessLayerEntities
     using System.Reflection;
     using System.Runtime.Serialization;
     using System.Runtime.Serialization.Formatters.Binary;
-    using IRTParams;
 
     /// <summary>
     /// Utils is a class used for providing a static method that can make a deep clone of an object.
