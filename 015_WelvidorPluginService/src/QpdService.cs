@@ -287,7 +287,7 @@ namespace Welvidor.PluginService
         {
           foreach (string handle in handles)
           {
-            DBObject dbObj = (DBObject)tr.GetObject(AutoCADUtils.GetObjectId(handle), OpenMode.ForRead);
+            DBObject dbObj = tr.GetObject(AutoCADUtils.GetObjectId(handle), OpenMode.ForRead);
             string XData = null;
 
             XData = AutoCADUtils.GetXData(handle, m_ApplicationName, "ExpData");
@@ -340,7 +340,7 @@ namespace Welvidor.PluginService
         {
           foreach (string handle in handles)
           {
-            DBObject dbObj = (DBObject)tr.GetObject(AutoCADUtils.GetObjectId(handle), OpenMode.ForRead);
+            DBObject dbObj = tr.GetObject(AutoCADUtils.GetObjectId(handle), OpenMode.ForRead);
             string XData = null;
 
             XData = AutoCADUtils.GetXData(handle, m_ApplicationName, "ExpData");
@@ -377,7 +377,7 @@ namespace Welvidor.PluginService
           foreach (string handle in handles)
           {
             // All selected hoods share one transaction, which is committed once after the loop.
-            DBObject dbObj = (DBObject)tr.GetObject(AutoCADUtils.GetObjectId(handle), OpenMode.ForWrite);
+            DBObject dbObj = tr.GetObject(AutoCADUtils.GetObjectId(handle), OpenMode.ForWrite);
             string XData = null;
 
             XData = AutoCADUtils.GetXData(handle, m_ApplicationName, "ExpData");
@@ -443,7 +443,7 @@ namespace Welvidor.PluginService
         {
           foreach (string handle in handles)
           {
-            DBObject dbObj = (DBObject)tr.GetObject(AutoCADUtils.GetObjectId(handle), OpenMode.ForRead);
+            DBObject dbObj = tr.GetObject(AutoCADUtils.GetObjectId(handle), OpenMode.ForRead);
             string XData = null;
 
             XData = AutoCADUtils.GetXData(handle, m_ApplicationName, "ExpData");

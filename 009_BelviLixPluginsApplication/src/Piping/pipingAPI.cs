@@ -73,7 +73,7 @@ namespace BelviLix.Plugins.Application.Piping
                 {
                     // The explicit cast throws if the pump is not a DBCommon, and the catch below
                     // ends the command silently.
-                    AddStatistics(this, Action.Insert, ((DBCommon)pump).GetProductCodeAll(), insertId, pump.StatisticsProductClass(), pump.StatisticsCustomClass());
+                    AddStatistics(this, Action.Insert, pump.GetProductCodeAll(), insertId, pump.StatisticsProductClass(), pump.StatisticsCustomClass());
                 }
             }
             catch { }

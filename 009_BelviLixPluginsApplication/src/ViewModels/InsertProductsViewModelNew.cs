@@ -581,7 +581,7 @@ namespace BelviLix.Plugins.Application.ViewModels
                     {
                         // The cast assumes every selected product is a VentilationProduct; any
                         // other type throws an InvalidCastException here.
-                        if (prodModel.IsSelected && (!prodModel.EnableVentilationSystems() || ((VentilationProduct)prodModel.Product).AirDeviceDimData == null )) return false;
+                        if (prodModel.IsSelected && (!prodModel.EnableVentilationSystems() || prodModel.Product.AirDeviceDimData == null )) return false;
                     }
                     return true;
                 }

@@ -365,7 +365,7 @@ namespace BelviLix.Plugins.Application.ViewModels
             {
               // A cooling beam without air device dimension data offers only Unknown systems, and
               // gets no dummy entry.
-              if (((VentilationProduct)Product).AirDeviceDimData != null)
+              if (Product.AirDeviceDimData != null)
               {
                 searchableSystems.Add(EWA_SystemType.SYSTEM_Supply);
                 searchableSystems.Add(EWA_SystemType.SYSTEM_Extract);
@@ -374,7 +374,7 @@ namespace BelviLix.Plugins.Application.ViewModels
               break;
             }
           case Utils.DallasType.FancoilUnitType:
-            if (((VentilationProduct)Product).AirDeviceDimData != null) searchableSystems.Add(EWA_SystemType.SYSTEM_Supply);
+            if (Product.AirDeviceDimData != null) searchableSystems.Add(EWA_SystemType.SYSTEM_Supply);
             break;
           case Utils.DallasType.FireDamperType: case Utils.DallasType.FlowDamperType: case Utils.DallasType.SilencerType:
             return new List<BelviLixProjectSystem> { BelviLixProjectSystem.DummySystem("", EWA_SystemType.SYSTEM_Unknown, Utils.PipeSystemType.NONE) };
@@ -987,7 +987,7 @@ namespace BelviLix.Plugins.Application.ViewModels
         case Utils.DallasType.CoolingBeamType:
         case Utils.DallasType.FancoilUnitType:
           // if aird has not dimension data then donot try to connect aird
-          if (((VentilationProduct)Product).AirDeviceDimData == null) return false;
+          if (Product.AirDeviceDimData == null) return false;
           return true;
         case Utils.DallasType.FireDamperType: case Utils.DallasType.FlowDamperType: case Utils.DallasType.SilencerType:
           return false;

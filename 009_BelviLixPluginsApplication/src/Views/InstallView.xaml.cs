@@ -20,7 +20,7 @@ namespace BelviLix.Plugins.Application.Views
 
     public object PreviewContent
     {
-      get { return (object)GetValue(PreviewContentProperty); }
+      get { return GetValue(PreviewContentProperty); }
       set { SetValue(PreviewContentProperty, value); }
     }
 

@@ -17,7 +17,7 @@ namespace BrivoLin.Utils
                 "StringFilterControl",
                 typeof(IFilterControl<string>),
                 typeof(ContentFilterHelper),
-                new PropertyMetadata((object)null, new PropertyChangedCallback(ContentFilterHelper.OnStringFilterSet))
+                new PropertyMetadata(null, new PropertyChangedCallback(ContentFilterHelper.OnStringFilterSet))
             );
 
         /// <summary>

@@ -1335,7 +1335,7 @@ namespace BelviLix.Plugins.CAD.Utils
 
             Point3d result = AcadPointToTransform.TransformBy(mx);
 
-            return AcadPointToDotNetPoint((Point3d)result);
+            return AcadPointToDotNetPoint(result);
         }
 
         /// <summary>
@@ -1380,7 +1380,7 @@ namespace BelviLix.Plugins.CAD.Utils
 
             Vector3d result = AcadVectorToTransForm.TransformBy(mx);
 
-            return AcadVectorToDotNetVector((Vector3d)result);
+            return AcadVectorToDotNetVector(result);
         }
 
         /// <summary>

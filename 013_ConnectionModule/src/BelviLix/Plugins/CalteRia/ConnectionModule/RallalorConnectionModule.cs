@@ -238,7 +238,7 @@ namespace BelviLix.Plugins.CalteRia.ConnectionModule
                 var variantRecordID =
                     qpdManager.FindRecordIDWithProductCode(devicePackage.Inlet.Variant.ProductCodes.First().Value,
                         devicePackage.Inlet.Class, true, "");
-                ((AirDevice) devicePackage.Inlet).GetSelectedVariant().GeometryModelParams =
+                devicePackage.Inlet.GetSelectedVariant().GeometryModelParams =
                     qpdManager.GetStringAttribute(1507);
 
                 recordIDs.Add(productRecordID, QPDManager.MagiQpdClassId(devicePackage.Inlet.Class));
