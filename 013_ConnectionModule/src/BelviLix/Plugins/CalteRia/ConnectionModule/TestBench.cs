@@ -13,19 +13,16 @@ namespace BelviLix.Plugins.CalteRia.ConnectionModule
 
         public string GenerateDummyRoofCowlXML()
         {
-            String rallalorOutput = "";
-            return rallalorOutput;
+            return "";
         }
 
         public string GenerateDummyCombinationRoofCowlXML()
         {
-            String rallalorOutput = "";
-            return rallalorOutput;
+            return "";
         }
 
         public string GenerateDummySilencerXML()
         {
-            String rallalorOutput = "";
             var silencer = new Silencer();
             silencer.Class = "dSilencerType";
             silencer.UserCode = "CWT";
@@ -47,14 +44,12 @@ namespace BelviLix.Plugins.CalteRia.ConnectionModule
             silencer.Variants = new List<AirDeviceVariant>();
             silencer.Variants.Add(variant);
 
-            rallalorOutput = XmlSerializeUtils.SerializeObject(silencer);
-            return rallalorOutput;
+            return XmlSerializeUtils.SerializeObject(silencer);
         }
 
         public string readTestFileXml(string filePath)
         {
-            string rallalorOutput = File.ReadAllText(filePath);
-            return rallalorOutput;
+            return File.ReadAllText(filePath);
         }
     }
 }
