@@ -129,7 +129,7 @@ namespace BelviLix.Plugins.Application.Shunt
             // status codes must match Action values.
             switch (opStatus)
             {
-                case -1:
+                case ShuntService.UpdateStatus.Failure:
                     msgBoxIcon = MessageBoxImage.Error;
                     break;
                 default:
@@ -309,16 +309,16 @@ namespace BelviLix.Plugins.Application.Shunt
             {
                 switch (operationStatus[i])
                 {
-                    case -2: //No shunt unit data updates
+                    case ShuntService.UpdateStatus.NotUpdated: //No shunt unit data updates
                         calcReportList[i].UpdateStatus = string.Empty;
                         break;
-                    case -1: //Update operation has failed
+                    case ShuntService.UpdateStatus.Failure: //Update operation has failed
                         calcReportList[i].UpdateStatus = "Failed";
                         break;
-                    case 2: //Shunt unit has been replaced
+                    case ShuntService.UpdateStatus.ReplaceUpdate: //Shunt unit has been replaced
                         calcReportList[i].UpdateStatus = "Replaced";
                         break;
-                    case 3: //Shunt unit has been updated
+                    case ShuntService.UpdateStatus.AutoUpdate: //Shunt unit has been updated
                         calcReportList[i].UpdateStatus = "Updated";
                         break;
                 }
