@@ -63,12 +63,12 @@ namespace BelviLix.Plugins.Application.Views
         // Nothing is written when there are no connections, but the confirmation message below is
         // still shown.
         if (systems.Count <= 0) return;
-        string systemsSembed = JsonConvert.SerializeObject(systems);
-        if (!string.IsNullOrWhiteSpace(systemsSembed))
+        string systemsJson = JsonConvert.SerializeObject(systems);
+        if (!string.IsNullOrWhiteSpace(systemsJson))
         {
           // The key name includes the manufacturer name and the value name includes the platform,
           // so defaults are stored per manufacturer and per platform.
-          WinRegistryReader.WriteToRegistry($@"HKEY_CURRENT_USER\SOFTWARE\{CustomerData.CustomerSpecificData.ManufacturerName} BelviLix plugin", $@"DefaultSystems_{belviLixSelectionsViewModel.pluginPlatform}", systemsSembed);
+          WinRegistryReader.WriteToRegistry($@"HKEY_CURRENT_USER\SOFTWARE\{CustomerData.CustomerSpecificData.ManufacturerName} BelviLix plugin", $@"DefaultSystems_{belviLixSelectionsViewModel.pluginPlatform}", systemsJson);
         }
       }
       MessageBox.Show("Default systems saved", CustomerData.CustomerSpecificData.ApplicationName, MessageBoxButton.OK);
