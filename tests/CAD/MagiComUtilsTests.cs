@@ -95,7 +95,7 @@ public class MagiComUtilsTests : IDisposable
 		Assert.Empty(magiCom.GetAllConnectedParts(main, false));
 	}
 
-	// A placed product's ports become its connections, sized where the first commit reads them
+	// A placed product's ports become its connections, sized where the plug-ins read them
 	// (VentilationCADService's info text; GetPartConnectionData reads the same paths but holds WPF
 	// points, which Mono cannot load): /part/connection[i]/ductsize, shape 0 round, 1 rectangular.
 	[Fact]
