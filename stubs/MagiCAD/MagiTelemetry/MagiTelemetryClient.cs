@@ -1,5 +1,5 @@
 // Stand-in for the MEP CAD application's telemetry library (MagiTelemetry.Lib), written from
-// the calls of 007 BelviLix.Plugins.Statistics. The client sends nothing over the network: it
+// the calls of BelviLix.Plugins.Statistics. The client sends nothing over the network: it
 // appends each event it is sent to a local file at once, one line each; Close has nothing left to
 // do. The file is named by the environment variable MAGITELEMETRY_EVENTS_FILE, else
 // %TEMP%\MagiTelemetry\<clientId>_<server>.log.

@@ -11,15 +11,14 @@ using BelviLix.Plugins.CAD.Piping;
 using BelviLix.Plugins.CAD.Shunt;
 using BelviLix.Plugins.CAD.Ventilation;
 using Bricscad.ApplicationServices;
-using Plugins.Tests.CAD;
 using Teigha.Geometry;
 using Xunit;
 using CadApplication = Bricscad.ApplicationServices.Application;
 
-namespace Plugins.Tests.CAD012;
+namespace Plugins.Tests.CAD;
 
 /// <summary>
-/// The 012 applications and the shunt circuit reads.
+/// The BelviLix.Plugins.CAD applications and the shunt circuit reads.
 /// </summary>
 public partial class CADServicesTests
 {

@@ -12,15 +12,14 @@ using BelviLix.Plugins.CAD.Ventilation;
 using BelviLix.Plugins.Models.Shunt;
 using BelviLix.Plugins.Models.Spaces;
 using BelviLix.Plugins.Models.Ventilation;
-using Plugins.Tests.CAD;
 using Teigha.Geometry;
 using Xunit;
 using CadApplication = Bricscad.ApplicationServices.Application;
 
-namespace Plugins.Tests.CAD012;
+namespace Plugins.Tests.CAD;
 
 /// <summary>
-/// The 012 services over a project of the MEP CAD stand-in that each test writes.
+/// The BelviLix.Plugins.CAD services over a project of the MEP CAD stand-in that each test writes.
 /// </summary>
 [Collection(DrawingCollection.Name)]
 public partial class CADServicesTests : StandInProject
