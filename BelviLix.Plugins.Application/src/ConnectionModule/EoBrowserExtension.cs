@@ -115,8 +115,7 @@ namespace BelviLix.Plugins.Application.ConnectionModule
 		/// </summary>
 		public static Dictionary<string, string> GetNamesAndValuesForPostRequest(string requestData)
 		{
-			var split = new[] { "&", "=" };
-			var strings = requestData.Split(new[] { split[0] }, StringSplitOptions.RemoveEmptyEntries).Select(str => str.Split(new[] { '=' }, 2)).SelectMany(kv => new[] { kv[0], kv.Length > 1 ? kv[1] : string.Empty }).ToArray();
+			var strings = requestData.Split(new[] { "&" }, StringSplitOptions.RemoveEmptyEntries).Select(str => str.Split(new[] { '=' }, 2)).SelectMany(kv => new[] { kv[0], kv.Length > 1 ? kv[1] : string.Empty }).ToArray();
 
 			var usedPostDataDictionary = new Dictionary<string, string>();
 			// A duplicate name makes Add throw.
