@@ -411,9 +411,6 @@ namespace Welvidor.PluginService
                 //Save XDATA to database.
                 string hood_serialized = Serializer.Serialize(hood);
                 AutoCADUtils.SetXData(hood.Handle, m_ApplicationName, "ExpData", hood_serialized);
-
-
-
               }
             }
           }
