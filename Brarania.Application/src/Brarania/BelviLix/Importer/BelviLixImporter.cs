@@ -50,6 +50,7 @@ namespace Brarania.BelviLix.Importer
             // order.
             m_Package_partlist = new SortedSet<string>();
             bool is_loaded = MagiComCommonUtils.IsBelviLixLoaded();
+            bool importStarted = false;
             var t1 = Task.Factory.StartNew(() =>
             {
                 // One counter is shared by supply and extract devices, so user code "K1" gives
@@ -60,7 +61,7 @@ namespace Brarania.BelviLix.Importer
                 // doing anything.
                 if (is_loaded && !isImporting)
                 {
-                    lock (lockker) { isImporting = true; };
+                    lock (lockker) { isImporting = true; importStarted = true; };
                     AdjustInstallationHeigth(package, Iinfo);
                     foreach (QPDProduct product in package.products)
                     {
@@ -108,15 +109,16 @@ namespace Brarania.BelviLix.Importer
             });
             Task t2 = t1.ContinueWith((earlierTask) =>
             {
+                // Only the import that set the flag clears it, also when it failed.
+                if (importStarted)
+                {
+                    lock (lockker) { isImporting = false; }
+                }
+
                 // Rethrows the first inner exception so the returned task faults with it.
                 if (earlierTask.Exception != null)
                 {
                     throw earlierTask.Exception.InnerException;
-                }
-
-                lock (lockker)
-                {
-                    isImporting = false;
                 }
             },
             TaskScheduler.FromCurrentSynchronizationContext());
