@@ -19,6 +19,8 @@ namespace BelviLix.Plugins.Application.Views
         RoomSelectionTypeViewModel vm;
         private const int SpaceReservationExplanationText = 55;
         private const int SpaceReservationRoomHeightField = 25;
+        // True while the window is shrunk for the space type.
+        private bool spaceTypeLayout;
 
         /// <summary>
         /// singleRoomOnly keeps the default button texts; firstSelection hides the select-tool
@@ -100,10 +102,9 @@ namespace BelviLix.Plugins.Application.Views
         }
 
         /// <summary>
-        /// Height is adjusted by fixed amounts on each change: AutoCAD shrinks by 55, otherwise by
-        /// 55 + 25 = 80 when the space type is chosen, and non-AutoCAD grows back by 80 for any
-        /// other type. The amounts assume the selection alternates between the space type and
-        /// others.
+        /// Height is adjusted by fixed amounts only when the choice moves to or from the space
+        /// type: AutoCAD shrinks by 55, otherwise by 55 + 25 = 80, and grows back by as much for
+        /// any other type.
         /// </summary>
         private void SelTypeCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -120,13 +121,14 @@ namespace BelviLix.Plugins.Application.Views
                 if (vm.IsAutoCAD)
                 {
                     ExplanationText.Visibility = Visibility.Collapsed;
-                    this.Height -= SpaceReservationExplanationText;
+                    if (!spaceTypeLayout) this.Height -= SpaceReservationExplanationText;
                 }
                 else
                 {
                     ExplanationText.Visibility = Visibility.Collapsed;
-                    this.Height -= (SpaceReservationExplanationText + SpaceReservationRoomHeightField);
+                    if (!spaceTypeLayout) this.Height -= (SpaceReservationExplanationText + SpaceReservationRoomHeightField);
                 }
+                spaceTypeLayout = true;
             }
             else
             {
@@ -135,12 +137,14 @@ namespace BelviLix.Plugins.Application.Views
                 if (vm.IsAutoCAD)
                 {
                     ExplanationText.Visibility = Visibility.Collapsed;
+                    if (spaceTypeLayout) this.Height += SpaceReservationExplanationText;
                 }
                 else
                 {
                     ExplanationText.Visibility = Visibility.Visible;
-                    this.Height += (SpaceReservationExplanationText + SpaceReservationRoomHeightField);
+                    if (spaceTypeLayout) this.Height += (SpaceReservationExplanationText + SpaceReservationRoomHeightField);
                 }
+                spaceTypeLayout = false;
             }
         }
 
