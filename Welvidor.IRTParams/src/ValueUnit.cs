@@ -42,6 +42,11 @@ public class ValueUnit<T> : ICopyable<ValueUnit<T>>
 	private static int mDecimalCount = 3;
 
 	/// <summary>
+	/// The decimals given to SetValue for this value, or null for the unit's default.
+	/// </summary>
+	private int? mDecimals;
+
+	/// <summary>
 	/// Generate deafult desimals for different units.
 	/// </summary>
 	private static void GenerateDefaultDesimalCounts()
@@ -69,10 +74,8 @@ public class ValueUnit<T> : ICopyable<ValueUnit<T>>
 	/// <param name="Decimals">Number of decimals, or -1 for the unit's default.</param>
 	public void SetValue(T value, Units Unit, int Decimals = -1)
 	{
-		// mDecimalCount is static, so it is shared by every ValueUnit<T> of the same T. The last
-		// SetValue call decides the fallback decimals for units missing from DesimalsByUnit.
-		// Passing -1 stores the unit's own default.
-		mDecimalCount = Decimals != -1 ? Decimals : GetDesimalCountForUnit(Unit);
+		// The decimals are kept for this value only. Passing -1 keeps the unit's own default.
+		mDecimals = Decimals != -1 ? Decimals : null;
 		Value = value;
 		CurrentUnit = Unit;
 		// The symbol is saved when the unit is set, so it still describes this unit if the lookup
@@ -87,8 +90,7 @@ public class ValueUnit<T> : ICopyable<ValueUnit<T>>
 	/// <returns>The number of digits.</returns>
 	public static int GetDesimalCountForUnit(Units unit)
 	{
-		// Units not listed in DesimalsByUnit fall back to the shared mDecimalCount. Its value is 3
-		// until some SetValue call changes it.
+		// Units not listed in DesimalsByUnit fall back to mDecimalCount, 3.
 		return DesimalsByUnit.TryGetValue(unit, out int desimalCount) ? desimalCount : mDecimalCount;
 	}
 
@@ -194,11 +196,11 @@ public class ValueUnit<T> : ICopyable<ValueUnit<T>>
 	{
 		// Only decimal and double values are rounded. A count outside 0..14 (other than -1) falls
 		// through and prints the unrounded value. Example: 2.345 with Celcius and -1 gives "2.3",
-		// because the default for Celcius is 1 decimal.
+		// because the default for Celcius is 1 decimal, unless SetValue was given the decimals.
 		if (Value is decimal or double)
 		{
 			if (decimalCount == -1)
-				return Math.Round(Convert.ToDecimal(Value), GetDesimalCountForUnit(CurrentUnit)).ToString();
+				return Math.Round(Convert.ToDecimal(Value), mDecimals ?? GetDesimalCountForUnit(CurrentUnit)).ToString();
 			else if (decimalCount >= 0 && decimalCount < 15)
 				return Math.Round(Convert.ToDecimal(Value), decimalCount).ToString();
 		}
@@ -208,7 +210,7 @@ public class ValueUnit<T> : ICopyable<ValueUnit<T>>
 
 	/// <summary>
 	/// mUnitSymbol is copied directly, so the copy keeps the saved symbol rather than looking it up
-	/// again.
+	/// again; the copy keeps the given decimals too.
 	/// </summary>
-	public ValueUnit<T> DeepCopy() => new() { CurrentUnit = CurrentUnit, Value = Value, mUnitSymbol = mUnitSymbol };
+	public ValueUnit<T> DeepCopy() => new() { CurrentUnit = CurrentUnit, Value = Value, mUnitSymbol = mUnitSymbol, mDecimals = mDecimals };
 }

@@ -52,6 +52,14 @@ public class ConversionTests
 		Assert.Equal(2.345m.ToString(), value.GetValueString(20));
 		Assert.Equal("°C", value.GetUnitSymbol());
 		Assert.Equal(Units.ls, ValueUnit<decimal>.GetUnitBySymbol("l/s"));
+
+		// A unit without its own count keeps 3 decimals whatever other values were set to; a
+		// value given its decimals keeps them.
+		var length = new ValueUnit<decimal>();
+		length.SetValue(1.23456m, Units.mm);
+		Assert.Equal(1.235m.ToString(), length.GetValueString());
+		value.SetValue(2.346m, Units.Celcius, 2);
+		Assert.Equal(2.35m.ToString(), value.GetValueString());
 	}
 
 	[Fact]
