@@ -322,22 +322,23 @@ namespace Welvidor.PluginService
                             AddRegAppTableRecord(tr, acDoc.Database, AppName);
                             ResultBuffer acRb = new ResultBuffer(
                                 new TypedValue((int)DxfCode.ExtendedDataRegAppName, AppName));
-                            // Each chunk is stored as Name:index="chunk", so the chunk size is
-                            // 32768 less the name length and a few characters for the separators
-                            // and quotes. With StringName "Desc" that gives 32768 - 4 - 2 - 4 =
-                            // 32758 characters per chunk.
-                            int iDataSize = 32768 - StringName.Length - 2 - 4;
+                            // Each chunk is stored as Name:index="chunk" in one XData string of
+                            // at most 255 characters, so the chunk size is 255 less the name
+                            // length, two index digits and four characters for the separators
+                            // and quotes. With StringName "Desc" that gives 255 - 4 - 2 - 4 =
+                            // 245 characters per chunk.
+                            int iDataSize = 255 - StringName.Length - 2 - 4;
                             // lCounter is one more than the number of chunks, because the loop
-                            // below runs from 1 while i < lCounter. For a 70000-character value
-                            // and a 32758 chunk size, 70000 / 32758 = 2 with remainder 4484, so
-                            // there are 3 chunks and lCounter = 4. An empty value gives lCounter =
-                            // 1, so no strings are added and only the app name is stored.
+                            // below runs from 1 while i < lCounter. For a 500-character value
+                            // and a 245 chunk size, 500 / 245 = 2 with remainder 10, so there
+                            // are 3 chunks and lCounter = 4. An empty value gives lCounter = 1,
+                            // so no strings are added and only the app name is stored.
                             int lCounter = 1 + ((StringValue.Length % iDataSize == 0) ? StringValue.Length / iDataSize : StringValue.Length / iDataSize + 1);
                             for (int i = 1; i < lCounter; i++)
                             {
                                 // Chunk i covers characters from (i - 1) * iDataSize. Every chunk
-                                // but the last is full size, and the last takes the rest: 70000 -
-                                // 2 * 32758 = 4484 in the example. Indices are 1-based to match
+                                // but the last is full size, and the last takes the rest: 500 -
+                                // 2 * 245 = 10 in the example. Indices are 1-based to match
                                 // what GetXData looks for.
                                 acRb.Add(new TypedValue((int)DxfCode.ExtendedDataAsciiString, string.Format("{0}:{1}=\"{2}\"", StringName, i, StringValue.Substring((i - 1) * iDataSize, i * iDataSize < StringValue.Length ? iDataSize : StringValue.Length - (i - 1) * iDataSize))));
                             }

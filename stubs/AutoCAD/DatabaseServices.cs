@@ -263,6 +263,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             set
             {
                 TypedValue[] values = value.AsArray();
+                // The host keeps each extended data string to 255 characters.
+                if (values.Any(v => v.Value is string text && text.Length > 255))
+                    throw new ArgumentException("An extended data string is longer than 255 characters.");
                 for (int start = 0; start < values.Length; start++)
                 {
                     int end = start + 1;
