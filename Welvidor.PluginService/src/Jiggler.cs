@@ -17,7 +17,7 @@ namespace Welvidor.PluginService
         private List<Autodesk.AutoCAD.DatabaseServices.Entity> mEntities = new List<Autodesk.AutoCAD.DatabaseServices.Entity>();
         JigglerAction mJigglerAction = JigglerAction.JigglerActionMove;
         Autodesk.AutoCAD.Geometry.Point3d mDisplacementPoint = new Point3d(0, 0, 0);
-        double mScaleFactor = 0;
+        double mScaleFactor = 1;
         double mRotationAngle = 0;
         Autodesk.AutoCAD.Geometry.Point3d mBasePointBeforeSelection = new Point3d(0, 0, 0);
         private bool mPositionSelected = false;
@@ -194,12 +194,12 @@ namespace Welvidor.PluginService
         }
 
         /// <summary>
-        /// Scale is read with an angle prompt based at the displacement point, so the stored value
-        /// is the angle returned, not a distance ratio.
+        /// Scale is read with a distance prompt based at the displacement point: the number typed,
+        /// or the distance to the picked point, is the scale factor.
         /// </summary>
         protected SamplerStatus SamplerActionScale(JigPrompts prompts)
         {
-            JigPromptAngleOptions joScale = new JigPromptAngleOptions("\nScale:");
+            JigPromptDistanceOptions joScale = new JigPromptDistanceOptions("\nScale:");
             if (mPositionFeature == true)
                 joScale.Keywords.Add("Displacement");
             if (mRotateFeature == true)
@@ -212,7 +212,7 @@ namespace Welvidor.PluginService
             // in the preview after a previous TransformEntities.
             mRotationDone = false;
             joScale.UseBasePoint = true;
-            PromptDoubleResult prScale = prompts.AcquireAngle(joScale);
+            PromptDoubleResult prScale = prompts.AcquireDistance(joScale);
             if (prScale.Status == Autodesk.AutoCAD.EditorInput.PromptStatus.Keyword)
             {
 
@@ -405,22 +405,20 @@ namespace Welvidor.PluginService
         /// </summary>
         public void TransformEntities()
         {
-            // A default Matrix3d is all zeros, not identity. If positioning is off and nothing
-            // later replaces it, entities get a zero matrix.
-            Matrix3d mat = new Matrix3d();
+            // Starts from identity, so a step that is off leaves the entities as they are.
+            Matrix3d mat = Matrix3d.Identity;
             if (mPositionFeature == true)
             {
-                // The Z of the displacement point is dropped, so a base point with nonzero Z moves
-                // the entities vertically to Z 0. For example, base (0,0,5) and pick (10,0,5) give
-                // vector (10,0,-5).
-                Autodesk.AutoCAD.Geometry.Point3d displacement = new Autodesk.AutoCAD.Geometry.Point3d(mDisplacementPoint.X, mDisplacementPoint.Y, 0);
+                // The displacement keeps the picked point's Z, as the preview does. For example,
+                // base (0,0,5) and pick (10,0,5) give vector (10,0,0).
+                Autodesk.AutoCAD.Geometry.Point3d displacement = new Autodesk.AutoCAD.Geometry.Point3d(mDisplacementPoint.X, mDisplacementPoint.Y, mDisplacementPoint.Z);
                 mat = Matrix3d.Displacement(mBasePointBeforeSelection.GetVectorTo(displacement));
             }
             if (mScaleFeature == true)
             {
-                // Scaling replaces the displacement rather than combining with it. The scale
-                // centre is the displacement matrix's origin, which equals the translation vector.
-                mat = Matrix3d.Scaling(mScaleFactor, mat.CoordinateSystem3d.Origin);
+                // Scaling follows the displacement, about the displacement point as the rotation
+                // below; the factor is 1 until one is picked.
+                mat = Matrix3d.Scaling(mScaleFactor, mDisplacementPoint).PostMultiplyBy(mat);
             }
             if (mRotateFeature == true && mRotationDone == false)
             {

@@ -115,6 +115,16 @@ namespace Autodesk.AutoCAD.EditorInput
         public bool UseBasePoint { get; set; }
     }
 
+    public class JigPromptDistanceOptions : JigPromptOptions
+    {
+        public JigPromptDistanceOptions(string message) : base(message)
+        {
+        }
+
+        public Point3d BasePoint { get; set; }
+        public bool UseBasePoint { get; set; }
+    }
+
     public class PromptResult
     {
         internal PromptResult(PromptStatus status, string stringResult)
@@ -256,7 +266,7 @@ namespace Autodesk.AutoCAD.EditorInput
             return double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         }
 
-        private static bool TryParsePoint(string text, out Point3d point)
+        internal static bool TryParsePoint(string text, out Point3d point)
         {
             string[] parts = text.Split(',');
             double[] c = new double[3];
@@ -286,17 +296,26 @@ namespace Autodesk.AutoCAD.EditorInput
         }
 
         /// <summary>An angle is typed in degrees and returned in radians.</summary>
-        public PromptDoubleResult AcquireAngle(JigPromptAngleOptions options)
+        public PromptDoubleResult AcquireAngle(JigPromptAngleOptions options) =>
+            AcquireDouble(options, line => Editor.TryParseNumber(line, out double degrees) ? degrees * Math.PI / 180 : (double?)null);
+
+        /// <summary>A number, or a point whose distance from the base point is taken.</summary>
+        public PromptDoubleResult AcquireDistance(JigPromptDistanceOptions options) =>
+            AcquireDouble(options, line => Editor.TryParseNumber(line, out double value) ? value
+                : options.UseBasePoint && Editor.TryParsePoint(line, out Point3d point) ? (point - options.BasePoint).Length : (double?)null);
+
+        private PromptDoubleResult AcquireDouble(JigPromptOptions options, Func<string, double?> read)
         {
             string line = CommandLine.ReadLine(options.Message + " ");
             PromptDoubleResult result;
             string keyword = line == null ? null : options.Keywords.Match(line.Trim());
+            double? value = line == null || keyword != null ? null : read(line);
             if (line == null)
                 result = new PromptDoubleResult(PromptStatus.Cancel, null, 0);
             else if (keyword != null)
                 result = new PromptDoubleResult(PromptStatus.Keyword, keyword, 0);
-            else if (Editor.TryParseNumber(line, out double degrees))
-                result = new PromptDoubleResult(PromptStatus.OK, null, degrees * Math.PI / 180);
+            else if (value != null)
+                result = new PromptDoubleResult(PromptStatus.OK, null, value.Value);
             else
                 result = new PromptDoubleResult(line.Trim().Length == 0 ? PromptStatus.None : PromptStatus.Error, null, 0);
             Last = result;
