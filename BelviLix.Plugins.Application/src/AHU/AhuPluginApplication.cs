@@ -372,9 +372,9 @@ namespace BelviLix.Plugins.Application.AHU
             }
             else
             {
-                // Here static data flows from the incoming unit into the existing one, the reverse
-                // of the branch above.
-                singleIn.UpdateStaticData(singleOut);
+                // Static data flows from the existing unit into the incoming one, as in the branch
+                // above.
+                singleOut.UpdateStaticData(singleIn);
 
                 // at this point we know the values are equal
                 // Force dialog if the component selection is different
