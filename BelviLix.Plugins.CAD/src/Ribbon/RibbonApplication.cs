@@ -171,9 +171,9 @@ namespace BelviLix.Plugins.CAD.Ribbon
                 }
 
                 // This calls Equals on CommandParameter, which throws if an existing button has a
-                // null parameter. It compares against CommandName, while new buttons store
-                // ExecCommand as their parameter.
-                if(!existingButton.CommandParameter.Equals(commandList.First()?.CommandName))
+                // null parameter. It compares against ExecCommand, which new buttons store as their
+                // parameter.
+                if(!existingButton.CommandParameter.Equals(commandList.First()?.ExecCommand))
                 {
                     continue;
                 }
@@ -187,7 +187,7 @@ namespace BelviLix.Plugins.CAD.Ribbon
         {
             // A new button is inserted at the front only when no matching button was found or the
             // found one carries a different command.
-            if (ribbonButton == null || (!string.IsNullOrEmpty(commandList.First()?.CommandName) && ribbonButton.CommandParameter is string commandParameter && commandList.First()?.CommandName != commandParameter))
+            if (ribbonButton == null || (!string.IsNullOrEmpty(commandList.First()?.ExecCommand) && ribbonButton.CommandParameter is string commandParameter && commandList.First()?.ExecCommand != commandParameter))
             {
                 ribbonButton = CreateNewButton(commandList.First());
                 ribbonPanel.Source.Items.Insert(0, ribbonButton);
@@ -224,10 +224,9 @@ namespace BelviLix.Plugins.CAD.Ribbon
             bool buttonExists = false;
             foreach (var item in ribbonSplitButton.Items)
             {
-                // Existing child buttons are matched by command parameter against CommandName.
-                // Because new buttons store ExecCommand, a match is found only when the two values
-                // are equal.
-                if (!(item is RibbonButton button) || !(button.CommandParameter is string commandParameter) || !commandParameter.Equals(commandData.CommandName))
+                // Existing child buttons are matched by command parameter against ExecCommand,
+                // which new buttons store.
+                if (!(item is RibbonButton button) || !(button.CommandParameter is string commandParameter) || !commandParameter.Equals(commandData.ExecCommand))
                 {
                     continue;
                 }
