@@ -4,6 +4,7 @@ using System.Linq;
 using MagiQpdSrv;
 using Welvidor.GlobalEntities;
 using Welvidor.PluginService;
+using Welvidor.PluginService.QpdServer;
 using Xunit;
 
 namespace Plugins.Tests.PluginService;
@@ -75,5 +76,17 @@ public class QpdServerTests
 		Assert.Equal("Cannot create dxf.", Assert.Throws<Exception>(() => new QpdProductManager("Brarania").GetDxfFile("Ventilation;Brarania_22a;NONE", "QpdServerTests", "")).Message);
 		Assert.Equal("Cannot create png.", Assert.Throws<Exception>(() => repo.GeneratePicOrCadDrawing<string>("Ventilation;Brarania_22a;NONE", "QpdServerTests", "", true, false)).Message);
 		Assert.Equal("Drawing allowed only to filepath or memorystream", Assert.Throws<Exception>(() => repo.GeneratePicOrCadDrawing<byte[]>(HoodSize, "QpdServerTests", "", true, false)).Message);
+	}
+
+	// A temp database that cannot be written stops the exhaust spigot copy with the error.
+	[Fact]
+	public void ExhaustSpigotCopyFailsWhenTheTempDatabaseCannotBeWritten()
+	{
+		string ddq = Path.Combine(TestDatabase.Folder, "Magiqpd.ddq");
+		File.WriteAllText(ddq, "");
+		var handler = new QbaseHandler(ddq, Path.Combine(TestDatabase.Folder, "Brarania_22a.qpd"));
+		string tempDb = Path.Combine(TestDatabase.Folder, "missing", "spigots.qpd");
+
+		Assert.ThrowsAny<IOException>(() => handler.AddExhaustSpigotToTempDB(tempDb, "HOOD-T-1500", "HOOD", "HOOD-T-1200", "HOOD-T-1200-2"));
 	}
 }

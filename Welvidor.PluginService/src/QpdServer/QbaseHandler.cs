@@ -160,7 +160,8 @@ namespace Welvidor.PluginService.QpdServer
 			}
 			catch (Exception ex)
 			{
-
+				// The caller must not go on with an incomplete temp database.
+				throw;
 			}
 		}
 
